@@ -1,0 +1,9 @@
+namespace CYRORIO.Control.Models
+{
+	/// <summary>
+	/// Computer list with plain entries.
+	/// </summary>
+	public class RegisterGroupTaskComputersData : RegisterGroupTaskComputersBaseData<RegisterGroupTaskComputerData>
+	{
+	}
+}

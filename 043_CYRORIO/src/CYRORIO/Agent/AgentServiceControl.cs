@@ -1,0 +1,103 @@
+using CYRORIO.Agent.Common.Helpers;
+using CYRORIO.Agent.Common.Models;
+using CYRORIO.Agent.Services;
+using System;
+using System.Threading.Tasks;
+using Topshelf;
+
+namespace CYRORIO.Agent {
+    public class AgentServiceControl : ServiceControl {
+        private readonly IServiceProvider _serviceProvider;
+
+        private readonly ProxyConfig _proxyConfig;
+
+        private readonly string _pluginFilterName;
+
+        private IAgentService _agentService;
+
+        public AgentServiceControl(IServiceProvider serviceProvider, ProxyConfig proxyConfig, string pluginFilterName) {
+            _serviceProvider = serviceProvider;
+            _proxyConfig = proxyConfig;
+            _pluginFilterName = pluginFilterName;
+        }
+
+        /// <summary>
+        /// Returns once the service is resolved; the agent itself starts on a background task.
+        /// </summary>
+        public bool Start(HostControl hostControl) {
+            Serilog.Log.Information($"Agent version: {AppHelper.GetCyrorioAgentAssemblyVersion()}");
+            if (!string.IsNullOrEmpty(_pluginFilterName)) {
+                Serilog.Log.Information("Plugin filter configured: " + _pluginFilterName);
+            }
+            
+            try {
+                Init();
+
+                // Not awaited, so Start returns true before the agent runs; errors in OnStart are
+                // only logged.
+                Task.Run(OnStart);
+
+                return true;
+            }
+            catch (Exception ex) {
+                Serilog.Log.Error(ex, "OnStart:");
+
+                // Errors from Stop are swallowed so the logged start error is what remains.
+                try {
+                    if (_agentService != null) {
+                        _agentService.Stop();
+                    }
+                }
+                catch { }
+            }
+
+            // False reports a failed start to Topshelf.
+            return false;
+        }
+
+        public bool Stop(HostControl hostControl) {
+            Serilog.Log.Information("Stopping service");
+
+            try {
+                // Resolves the service even if Start never ran.
+                Init();
+                _agentService.Stop();
+            }
+            catch (Exception ex) {
+                Serilog.Log.Error(ex, "OnStop:");
+            }
+            finally {
+                Serilog.Log.Information("Service stopped");
+            }
+
+            // Always true, so the host finishes stopping even after an error.
+            return true;
+        }
+
+        /// <summary>
+        /// Resolves the agent service once; later calls keep the same instance.
+        /// </summary>
+        private void Init() {
+            if (_agentService == null) {
+                _agentService = (IAgentService)_serviceProvider.GetService(typeof(IAgentService));
+            }
+        }
+
+
+        private void OnStart() {
+            try {
+                _agentService.Start(_proxyConfig, _pluginFilterName);
+            }
+            catch (Exception ex) {
+                Serilog.Log.Error(ex, "OnStart:");
+
+                try {
+                    if (_agentService != null) {
+                        _agentService.Stop();
+                    }
+                }
+                catch { }
+            }
+        }
+    }
+}

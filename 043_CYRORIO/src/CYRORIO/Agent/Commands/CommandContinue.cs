@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+
+using CYRORIO.Agent.Services;
+using CYRORIO.Control.Models.Commands;
+
+namespace CYRORIO.Agent.Commands
+{
+    public static class CommandContinue
+    {
+        /// <summary>
+        /// Resumes the agent; it takes no payload.
+        /// </summary>
+        public static void Execute(IAgentService agentService)
+        {
+            agentService.Continue();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace CYRORIO.Agent.Options
+{
+	public class BufferOptions
+	{
+		/// <summary>
+		/// Defaults apply when configuration leaves a value unset: first run after 30 seconds, then
+		/// every 300 seconds.
+		/// </summary>
+		private int _initialDelayInSeconds = 30;
+		private int _delayInSeconds = 300;
+
+		public int InitialDelayInSeconds { get => _initialDelayInSeconds; set => _initialDelayInSeconds = value; }
+		public int DelayInSeconds { get => _delayInSeconds; set => _delayInSeconds = value; }
+
+		public override string ToString()
+        {
+			return $"Initial Delay: {InitialDelayInSeconds}, Delay: {DelayInSeconds}";
+        }
+	}
+}

@@ -1,0 +1,21 @@
+namespace CYRORIO.Plugin.Base.Attributes
+{
+    /// <summary>
+    /// Defines the schedule task attributes that will configure the plugin task to run with some kind of schedule after the host starts, this specific attribute has a schedule of 10 minutes
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ScheduleEveryTenMinutesTaskAttribute : ScheduleTaskAttribute
+    {
+        /// <summary>
+        /// Creates a schedule task that will ran every 10 minutes after host starts
+        /// </summary>
+        /// <param name="addStatData">Whether the wrapper service should always send the device stats to the cloud</param>
+        /// <param name="useFastQueue">Whether this task will be stored as fast task queue, only use this with the to be completed task on start to not block the overall queue</param>
+        /// <param name="alwaysForcedSend">Forcess the return message of this task to always be sent no matter its state at the moment, this is usefull on information that are frequently changed like network and OS</param>
+        public ScheduleEveryTenMinutesTaskAttribute(bool addStatData = false, bool useFastQueue = false, bool alwaysForcedSend = false)
+            : base(600, 6000, addStatData, useFastQueue, alwaysForcedSend)
+        {
+
+        }
+    }
+}

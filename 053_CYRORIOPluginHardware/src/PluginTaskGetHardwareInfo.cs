@@ -1,0 +1,15 @@
+using CYRORIO.DataProvider;
+using CYRORIO.Plugin.Base.Attributes;
+
+namespace CYRORIO.Plugin.Hardware
+{
+    /// <summary>
+    /// Runs on the command and hourly, with a first run at startup.
+    /// </summary>
+    [CommandTask("HardwareCmd")]
+    [ScheduleEverySixtyMinutesTask(startImmediately: true)]
+    public class PluginTaskGetHardwareInfo : PluginTaskCommonAsync<Plugin_HardwareInventory_Services>
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+using CYRORIO.DataProvider;
+using CYRORIO.Plugin.Base.Attributes;
+
+namespace CYRORIO.Plugin.Software;
+
+/// <summary>
+/// Task named SoftwareCmd, whose services come from Plugin_SoftwareInventory_Services.
+/// </summary>
+[CommandTask("SoftwareCmd")]
+[ScheduleEverySixtyMinutesTask(IsScheduleRandomized: true, IsScheduled: false, IsScheduleOnce: false)]
+public class PluginTaskGetSoftwareInfoEx : PluginTaskCommonAsync<Plugin_SoftwareInventory_Services>
+{
+}

@@ -29,7 +29,7 @@ namespace CYRORIO.Alert.Models
             }
 
             // Each case pairs an alert class with its own DetailData type. A new AlertType value
-            // falls to the default arm and stays untyped until a case is added here. ServiceStatus
+            // falls to the default arm and stays untyped until a case is added here. ServiceState
             // maps to AlertServiceState, so case names need not match class names.
             return enumType switch
             {
@@ -56,7 +56,7 @@ namespace CYRORIO.Alert.Models
                 AlertType.HardwareChanges => AlertBase.CreateFromBase<AlertHardwareChanges,
                     AlertHardwareChanges.DetailData>(alert),
                 AlertType.SnmpDevice => AlertBase.CreateFromBase<AlertSnmpDevice, AlertSnmpDevice.DetailData>(alert),
-                AlertType.ServiceStatus => AlertBase.CreateFromBase<AlertServiceState,
+                AlertType.ServiceState => AlertBase.CreateFromBase<AlertServiceState,
                     AlertServiceState.DetailData>(alert),
                 _ => alert
             };

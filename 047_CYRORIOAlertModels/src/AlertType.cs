@@ -40,6 +40,6 @@ namespace CYRORIO.Alert.Models
         [Description("SNMP device")]
         SnmpDevice = 13,
         [Description("Service state")]
-        ServiceStatus = 14,
+        ServiceState = 14,
     }
 }

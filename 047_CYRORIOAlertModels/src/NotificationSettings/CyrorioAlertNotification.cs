@@ -127,7 +127,7 @@ namespace CYRORIO.Alert.Models.NotificationSettings
                                                           LocalizedMessages.Default.EMPTY_WHITESPACE_AREA);
                     }
 
-                    string result = LocalizedMessages.Default.EMAIL_INCORRECT;
+                    string result = string.Empty;
                     try
                     {
                         // MailAddress also accepts forms such as a display name with an address;

@@ -9,7 +9,7 @@ namespace CYRORIO.Alert.Models.NotificationSettings.Alerts
         /// <summary>
         /// One static array shared by all instances and returned by reference from GetAlertTypes.
         /// </summary>
-        private static readonly AlertType[] AlertTypes = new[] { AlertType.ServiceStatus };
+        private static readonly AlertType[] AlertTypes = new[] { AlertType.ServiceState };
         /// <summary>
         /// Required, but it starts as an empty list, so an instance with no services listed still
         /// passes this check.

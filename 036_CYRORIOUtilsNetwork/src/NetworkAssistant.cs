@@ -139,7 +139,7 @@ public static class NetworkAssistant
 
         var allDevices = SnmpCollapseDevices(devices);
 
-        SnmpExpandDevices(allDevices, oids);
+        SnmpExpandDevices(allDevices, oids, timeoutMs);
 
         return allDevices;
     }
@@ -187,18 +187,19 @@ public static class NetworkAssistant
 
         foreach (var device in devices)
         {
+            var deviceOids = oids;
+
             if (device.Variables is not null)
             {
-                // The OID list is narrowed cumulatively. An OID a device already holds is also
-                // dropped for every device after it in endpoint order.
-                oids = oids.Except(device.Variables.Select(x => x.Id)).ToArray();
+                // OIDs the device already holds are not requested again.
+                deviceOids = oids.Except(device.Variables.Select(x => x.Id)).ToArray();
             }
 
             // Nothing is left to request, so the SNMP round trip is skipped.
-            if (oids.Length == 0) continue;
+            if (deviceOids.Length == 0) continue;
 
             // Getting variables from connected devices...
-            var vars = SnmpGet(device.Endpoint, device.ActualDiscoveryOptions.SnmpAuthData, oids, timeoutMs);
+            var vars = SnmpGet(device.Endpoint, device.ActualDiscoveryOptions.SnmpAuthData, deviceOids, timeoutMs);
 
             // Filtering out unsupported OIDs...
             if (vars is not null && vars.Length > 0)
@@ -779,7 +780,7 @@ public static class NetworkAssistant
             devices.AddRange(rawDevices.Select(x => new SnmpDevice()
             {
                 Endpoint = $"{x.Agent}",
-                Variables = new SnmpVariable[] { x.Variable?.ParseSnmpVariable() },
+                Variables = x.Variable?.ParseSnmpVariable() is { } variable ? new[] { variable } : Array.Empty<SnmpVariable>(),
                 DiscoveryOptions = new SnmpDiscoveryOptions[] { discoveryOptions }
             }));
         }

@@ -17,13 +17,12 @@ namespace CYRORIO.Utils.Network.Helpers
         public IPEnumerator(string startAddress, string endAddress)
         {
             _startAddress = startAddress;
-            _currentIP = IPEnumeration.AddressToInt(startAddress);
+            _currentIP = IPEnumeration.AddressToInt(startAddress) - 1;
             _endIP = IPEnumeration.AddressToInt(endAddress);
         }
 
         /// <summary>
-        /// Advances before testing, so the first address yielded is start plus one. The end address
-        /// is included.
+        /// Advances before testing; the start and end addresses are both included.
         /// </summary>
         public bool MoveNext()
         {
@@ -33,8 +32,7 @@ namespace CYRORIO.Utils.Network.Helpers
 
         public void Reset()
         {
-            // After a reset, the next MoveNext again yields start plus one.
-            _currentIP = IPEnumeration.AddressToInt(_startAddress);
+            _currentIP = IPEnumeration.AddressToInt(_startAddress) - 1;
         }
 
         public IPAddress Current

@@ -134,22 +134,22 @@ namespace CYRORIO.Utils.Helpers
 
             public string FormatInterval()
             {
-                // Values of 1000 or more are divided and rounded. Math.Round on decimal rounds
-                // halves to even, so 2500 gives 2.
-                if (IntervalMs < 1000)
+                // Rounded to whole units; Math.Round on decimal rounds halves to even, so 2500 ms
+                // gives 2 seconds.
+                if (IntervalMs < 60000)
                 {
-                    return $"{IntervalMs}{Constants.retry_seconds}";
-                }
-                else if (IntervalMs < 60000)
-                {
-                    return $"{Math.Round(IntervalMs / (decimal) 1000)}{Constants.retry_minutes}";
+                    return $"{Math.Round(IntervalMs / (decimal) 1000)}{Constants.retry_seconds}";
                 }
                 else if (IntervalMs < 3600000)
                 {
-                    return $"{Math.Round(IntervalMs / (decimal) 60000)}{Constants.retry_hours}";
+                    return $"{Math.Round(IntervalMs / (decimal) 60000)}{Constants.retry_minutes}";
+                }
+                else if (IntervalMs < 86400000)
+                {
+                    return $"{Math.Round(IntervalMs / (decimal) 3600000)}{Constants.retry_hours}";
                 }
                 
-                return $"{Math.Round(IntervalMs / (decimal) 3600000)}{Constants.retry_days}";
+                return $"{Math.Round(IntervalMs / (decimal) 86400000)}{Constants.retry_days}";
             }
         }
 

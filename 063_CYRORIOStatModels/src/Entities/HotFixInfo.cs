@@ -1,7 +1,6 @@
 using Nest;
 using Newtonsoft.Json;
 using CYRORIO.Stat.Models.Attributes;
-using CYRORIO.Stat.Models.JsonConverters;
 
 namespace CYRORIO.Stat.Models.Entities
 {

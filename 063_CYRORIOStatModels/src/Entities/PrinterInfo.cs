@@ -1,6 +1,5 @@
 using Nest;
 using CYRORIO.Stat.Models.Attributes;
-using CYRORIO.Stat.Models.JsonConverters;
 
 namespace CYRORIO.Stat.Models.Entities
 {

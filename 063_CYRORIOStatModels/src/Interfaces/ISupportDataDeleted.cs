@@ -1,0 +1,7 @@
+namespace CYRORIO.Stat.Models.Interfaces
+{
+    public interface ISupportDataDeleted
+    {
+        bool DataDeleted { get; set; }
+    }
+}

@@ -1,7 +1,7 @@
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
-using CYRORIO.Alert.Models.Data.AlertServiceState.DetailData;
+using static CYRORIO.Alert.Models.Data.AlertServiceState.DetailData;
 using CYRORIO.Alert.Models.NotificationSettings;
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Alert.Models.NotificationSettings.Alerts;

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using CYRORIO.Plugins.Models.Policy.Common;
 using CYRORIO.Stat.Models.Entities;
-using CYRORIO.Stat.Models.Extension;
+using CYRORIO.Stat.Models.Extensions;
 using System;
 
 namespace CYRORIO.Plugins.Models.Entities

@@ -9,5 +9,7 @@ namespace CYRORIO.Utils.Schedule.Enums
         IgnoreMisfires = 1,
         FireAndProceed = 2,
         WaitTilNextTask = 3,
+        ExecuteNow = FireAndProceed,
+        DoNothing = WaitTilNextTask,
     }
 }

@@ -1,25 +1,17 @@
 using System;
 using Microsoft.Extensions.Logging;
-using Quobject.EngineIoClientDotNet.Modules;
 
 namespace CYRORIO.Agent.SIO.Client.Common
 {
     /// <summary>
-    /// Adapter that routes the socket library's log calls into an ILogger.
+    /// Adapter that routes the socket client's log calls into an ILogger. The served socket library
+    /// takes no logger of its own, so SIOClientService writes its socket events here.
     /// </summary>
-    internal class SIOLogger : ISocketIOLog
+    internal class SIOLogger
     {
         private ILogger Logger { get; set; }
-        /// <summary>
-        /// Registers this instance as the library-wide logger; Logger stays unset here, so only
-        /// instances built with a logger can write.
-        /// </summary>
-        public SIOLogger()
-        {
-            LogManager.SetLogger(this);
-        }
 
-        private SIOLogger(ILogger logger)
+        public SIOLogger(ILogger logger)
         {
             Logger = logger;
         }
@@ -27,7 +19,7 @@ namespace CYRORIO.Agent.SIO.Client.Common
         /// <summary>
         /// Every requested name shares this one instance.
         /// </summary>
-        public ISocketIOLog GetLogger(string name)
+        public SIOLogger GetLogger(string name)
         {
             return this;
         }

@@ -5,7 +5,8 @@ namespace SELLARIO.Settings.Models.Enums
     /// </summary>
     public enum OsPlatformType
     {
-        None,
+        Undefined = 0, // same value as None; placed first so Json.NET still writes "None"
+        None = 0,
         Workstation,
         Server
     }

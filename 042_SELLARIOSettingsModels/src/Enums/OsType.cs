@@ -6,6 +6,7 @@ namespace SELLARIO.Settings.Models.Enums
     public enum OsType
     {
         None = 0,
+        Undefined = None,
         Windows = 1 ,
         Mac = 2,
         Linux = 4,

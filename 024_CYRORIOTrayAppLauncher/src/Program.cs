@@ -53,12 +53,11 @@ namespace CYRORIO.TrayAppLauncher
             Exception exception = e.ExceptionObject as Exception;
             if (exception?.InnerException != null)
             {
-                // Only one level of inner exception is unwrapped. If ExceptionObject is not an
-                // Exception, exception is null and the Message access throws here.
+                // Only one level of inner exception is unwrapped.
                 exception = exception.InnerException;
             }
             string sourceName = GlobalConstants.GetApplicationLogSource();
-            WindowsEventLog.Error(exception, sourceName + "> [Program] UNHANDLED EXCEPTION: " + exception.Message, sourceName);
+            WindowsEventLog.Error(exception, sourceName + "> [Program] UNHANDLED EXCEPTION: " + (exception?.Message ?? e.ExceptionObject?.ToString()), sourceName);
         }
     }
 }

@@ -131,9 +131,9 @@ namespace CYRORIO.Common.Snmp.Convertors.Snmp
             {
                 sec = 0;
             }
-            // This byte is passed as milliseconds, so the value 5 means 5 ms.
+            // Deci-seconds (0..9), passed on as milliseconds.
             byte fr = data[7];
-            DateTime dt = new DateTime(day, month, date, hours, min, sec, fr);
+            DateTime dt = new DateTime(day, month, date, hours, min, sec, fr * 100);
             if (isOver)
             {
                 dt = dt.AddSeconds(1);

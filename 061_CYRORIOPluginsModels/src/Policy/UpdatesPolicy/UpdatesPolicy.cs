@@ -21,6 +21,7 @@ namespace CYRORIO.Plugins.Models.Policy.UpdatesPolicy
         Important,
         Moderate,
         Low,
+        Unspecified,
     }
     /// <summary>
     /// Filter lists start empty rather than null, so callers can add to them without a null check.

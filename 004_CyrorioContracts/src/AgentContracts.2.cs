@@ -47,7 +47,10 @@ public enum JobState
     Succeeded,
     Failed,
     Canceled,
-    TimedOut
+    TimedOut,
+    Delivered,
+    Rejected,
+    Expired
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter<AlertSeverity>))]
@@ -64,5 +67,5 @@ public sealed record AgentCommandResult(
     JobState State,
     DateTimeOffset OccurredAt,
     int ExitCode,
-    string Output,
-    string Error);
+    string? Output,
+    string? Error);

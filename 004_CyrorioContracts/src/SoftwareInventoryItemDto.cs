@@ -5,8 +5,8 @@ namespace Cyrorio.Contracts;
 /// </summary>
 public sealed record SoftwareInventoryItemDto(
     string Name,
-    string Version,
-    string Publisher,
+    string? Version,
+    string? Publisher,
     DateOnly? InstalledOn,
     string Architecture);
 

@@ -3,8 +3,8 @@ using Cyrorio.Contracts;
 namespace Cyrorio.Agent.Collectors;
 
 /// <summary>
-/// Dated server releases enter NeedsUpgradePlanning one year before end of support. Non-LTSC
-/// Windows 10 moves to NeedsUpgradePlanning, never OutOfSupport, on its end date.
+/// Dated server releases enter MigrationRequired one year before end of support. Non-LTSC
+/// Windows 10 moves to MigrationRequired, never Unsupported, on its end date.
 /// </summary>
 public static class WindowsLifecycleClassifier
 {
@@ -47,19 +47,19 @@ public static class WindowsLifecycleClassifier
                 return LifecycleState.Supported;
 
             return asOf >= Windows10EndOfSupport
-            ? LifecycleState.NeedsUpgradePlanning
+            ? LifecycleState.MigrationRequired
             : LifecycleState.Supported;
         }
 
         // Any Windows desktop that is neither 10 nor 11 lands here.
-        return LifecycleState.OutOfSupport;
+        return LifecycleState.Unsupported;
     }
 
     private static LifecycleState ClassifyDatedProduct(DateOnly asOf, DateOnly endOfSupport)
     {
         if (asOf >= endOfSupport)
-            return LifecycleState.OutOfSupport;
+            return LifecycleState.Unsupported;
         // Example: end of support 2027-01-12 means planning from 2026-01-12.
-        return asOf >= endOfSupport.AddYears(-1) ? LifecycleState.NeedsUpgradePlanning : LifecycleState.Supported;
+        return asOf >= endOfSupport.AddYears(-1) ? LifecycleState.MigrationRequired : LifecycleState.Supported;
     }
 }

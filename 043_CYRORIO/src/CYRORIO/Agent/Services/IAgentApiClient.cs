@@ -20,5 +20,5 @@ public interface IAgentApiClient
     Task<IReadOnlyList<AgentCommandEnvelope>> LeaseCommandsAsync(AgentIdentity identity, CancellationToken cancellationToken);
     Task<bool> SendSpoolEnvelopeAsync(AgentIdentity identity, AgentSpoolEnvelope envelope, CancellationToken cancellationToken);
     Task<bool> SendCommandResultAsync(AgentIdentity identity, AgentCommandResult result, CancellationToken cancellationToken);
-    Task<bool> UploadUserIssueAsync(AgentIdentity identity, Guid issueId, string? reporter, string description, IssueEvidence kind, Stream evidence, CancellationToken ct);
+    Task<bool> UploadUserIssueAsync(AgentIdentity identity, Guid issueId, string? reporter, string description, IssueEvidence kind, Stream? evidence, CancellationToken ct);
 }

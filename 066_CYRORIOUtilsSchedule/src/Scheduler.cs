@@ -65,7 +65,10 @@ namespace CYRORIO.Utils.Schedule
             var builder = TriggerBuilder.Create().WithIdentity(jobKey);
             if (schedule is ScheduleCronBase cron)
             {
-                builder.StartAt(cron.DateStart.Date);
+                // A start already past fires once at once only with FireAndProceed; otherwise the
+                // times missed before now are skipped.
+                var dateStart = cron.DateStart.Date;
+                builder.StartAt(schedule.MisfireHandling != ScheduleMisfireHandling.FireAndProceed && dateStart < DateTime.Now ? DateTime.Now : dateStart);
                 if (cron.DateEnd != null)
                 {
                     // The end date itself still runs (see ScheduleCronBase.IsExpired).

@@ -99,3 +99,11 @@ namespace CYRORIO.Utils.Schedule.Models.Base
     {
     }
 }
+
+namespace CYRORIO.Utils.Schedule.Constants
+{
+    // Imported by 043 with nothing used from it; a namespace exists for other assemblies only with a type in it.
+    internal static class NamespaceMarker
+    {
+    }
+}

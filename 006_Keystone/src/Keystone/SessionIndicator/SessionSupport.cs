@@ -33,7 +33,7 @@ namespace Keystone.SessionIndicator
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 30 };
             bottom.Controls.Add(input); bottom.Controls.Add(send);
             chat.Controls.Add(log); chat.Controls.Add(bottom);
-            chat.AcceptButton = send;
+            chat.AcceptButton = send; chat.ActiveControl = input;
             send.Click += (_, __) => Send();
             // Closing only hides the chat; the session goes on.
             chat.FormClosing += (_, e) => { if (!disposed && e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; chat.Hide(); } };

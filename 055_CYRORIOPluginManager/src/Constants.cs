@@ -10,5 +10,6 @@ namespace CYRORIO.Plugin.Manager
         public const string ParameterForceMode = "ForceMode";
         public const string ParameterAddStatData = "AddStatData";
         public const string ParameterSkipCheckChanges = "SkipCheckChanges";
+        public const string LOG_TRACE_FLAG = "LogTrace";
     }
 }

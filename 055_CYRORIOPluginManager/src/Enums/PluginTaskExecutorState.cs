@@ -9,5 +9,6 @@ namespace CYRORIO.Plugin.Manager.Enums
         Running = 1,
         Stopping = 2,
         Stopped = 3,
+        Completed = 4,
     }
 }

@@ -67,7 +67,7 @@ namespace CYRORIO.Plugin.Manager.Executors
                 // Оповещаем о старте таска плагина
                 try
                 {
-                    this.RaiseTaskStarted(new PluginTaskStartedEventArgs(this.Task.GetTaskGuid(), this.Task.PluginData, this.AsyncMode, new()
+                    this.RaiseTaskStarted(new PluginTaskStartedEventArgs(this.Task.GetTaskGuid(), this.Task.PluginData, this.AsyncMode, new Dictionary<string, string>()
                         {
                             { Constants.LOG_TRACE_FLAG, $"{true}" },
                         }));
@@ -145,7 +145,7 @@ namespace CYRORIO.Plugin.Manager.Executors
                 try
                 {
                     this.Logger.Debug($"{this.Task.PluginData.Name} -> {this.TaskGuid} Оповещаем о завершении таска плагина");
-                    this.RaiseTaskCompleted(new PluginTaskCompletedEventArgs(this.Task.GetTaskGuid(), this.Task.PluginData, this.AsyncMode, this.Result, this.Error, this.Exception, new()
+                    this.RaiseTaskCompleted(new PluginTaskCompletedEventArgs(this.Task.GetTaskGuid(), this.Task.PluginData, this.AsyncMode, this.Result, this.Error, this.Exception, new Dictionary<string, string>()
                         {
                             { Constants.LOG_TRACE_FLAG, $"{true}" },
                         })); // Оповещаем об завершении таска плагина

@@ -174,6 +174,8 @@ public class ScheduleTaskExecutor : TaskExecutorBase
                 {
                     try
                     {
+                        if (State == Enums.PluginTaskExecutorState.Completed)
+                            State = Enums.PluginTaskExecutorState.Running;
                         // Resets the per-run outputs so a result or error from the previous
                         // iteration is never reported again.
                         AsyncMode = false;
@@ -328,6 +330,9 @@ public class ScheduleTaskExecutor : TaskExecutorBase
                     try
                     {
                         stopwatch.Restart();
+                        // Completed between runs, so Stop can cancel the wait instead of waiting
+                        // for a Running state that lasts until cancellation.
+                        State = Enums.PluginTaskExecutorState.Completed;
                         // The delay counts from when this wait starts, after the run and report,
                         // and is checked every 100 ms. Force() ends it early. With
                         // DelayTimeInSeconds = 60, the next run starts about 60 seconds after the

@@ -12,7 +12,7 @@ namespace CYRORIO.Plugin.Manager.Helpers
         private readonly AssemblyDependencyResolver _resolver;
         public static Assembly LoadAssembly(string relativePath)
         {
-            var pluginLocation = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(relativePath), relativePath));
+            var pluginLocation = Path.GetFullPath(relativePath);
             var loader = new AssemblyLoader(pluginLocation);
             return loader.LoadFromAssemblyName(new AssemblyName(Path.GetFileNameWithoutExtension(pluginLocation)));
         }

@@ -23,7 +23,7 @@ namespace CYRORIO.Plugin.Manager.Models
         /// field with a different runtime type throws on the cast. The last argument is always 3000
         /// here, whatever the object holds.
         /// </summary>
-        public PluginData PluginData => new((Guid)_task.PluginData.Guid, (string)_task.PluginData.Name, (Version)_task.PluginData.Version, (string)_task.PluginData.Stamp, 3000);
+        public PluginData PluginData => new((Guid)_task.PluginData.Id, (string)_task.PluginData.Name, (Version)_task.PluginData.Version, (string)_task.PluginData.Description, 3000);
         public Type GetTaskType()
         {
             // For dynamically loaded tasks, return the actual dynamic type

@@ -70,7 +70,7 @@ namespace CYRORIO.Plugin.Commands
     [ExceptionClass("Common commands for all plugins", 5021, "Previous task not completed")]
     public class PreviousTaskNotCompletedException : RootException
     {
-        public PreviousTaskNotCompletedException(string information, Exception ex = null) : base(
+        public PreviousTaskNotCompletedException(string information = "", Exception ex = null) : base(
             5021, $"Previous task not completed. {information}", ex)
         {
             ;

@@ -19,7 +19,11 @@ namespace CYRORIO.Plugin.Commands.Model
         Sync,
         SyncImmediate,
         Async,
-        AsyncImmediate
+        AsyncImmediate,
+        RELAY,
+        Local,
+        SyncSelfProcessing = SyncImmediate,
+        AsyncSelfProcessing = AsyncImmediate
     }
 
     [Serializable]

@@ -20,7 +20,7 @@ namespace CYRORIO.Utils
     }
 
     /// <summary>Hardware id of this machine: a GUID kept in a file under the local application data.</summary>
-    public static class MSP360Data
+    public static partial class MSP360Data
     {
         private static readonly string HidPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "CYRORIO", "hid");
         private static string _hid;

@@ -1,0 +1,7 @@
+namespace CYRORIO.Agent.Settings.Options
+{
+    public class AppOptions
+    {
+        public bool AutoUpdate { get; set; }
+    }
+}

@@ -122,9 +122,9 @@ namespace Keystone.UserSupport
             {
                 for (int y = 0; y < image.Height; y++)
                 {
-                    // Copies only Width*4 bytes per row, dropping any stride padding, and reverses
-                    // row order: source row 0 lands in the last row of pixels.
-                    Marshal.Copy(IntPtr.Add(data.Scan0, y * data.Stride), pixels, (image.Height - 1 - y) * row, row);
+                    // Copies only Width*4 bytes per row, dropping any stride padding, top row first
+                    // as the positive default stride set in the constructor declares.
+                    Marshal.Copy(IntPtr.Add(data.Scan0, y * data.Stride), pixels, y * row, row);
                 }
             }
             finally

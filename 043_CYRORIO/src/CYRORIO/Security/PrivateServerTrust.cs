@@ -14,13 +14,16 @@ internal static class PrivateServerTrust
             return;
         }
 
-        // The length is capped before Base64 decoding to bound the decoding work.
+        // The length is capped before decoding to bound the decoding work.
         if (rootCertificate.Length > 16 * 1024)
         {
             throw new InvalidOperationException("The Lanlevan server trust certificate is too large.");
         }
 
-        var certificate = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(rootCertificate));
+        // AgentOptions.ServerTlsRoot is documented as PEM; bare Base64 DER is read too.
+        var certificate = rootCertificate.Contains("-----BEGIN", StringComparison.Ordinal)
+            ? X509Certificate2.CreateFromPem(rootCertificate)
+            : X509CertificateLoader.LoadCertificate(Convert.FromBase64String(rootCertificate));
         var selfIssued = certificate.SubjectName.RawData.AsSpan()
             .SequenceEqual(certificate.IssuerName.RawData);
         var isCertificateAuthority = certificate.Extensions

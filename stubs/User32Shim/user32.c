@@ -1,7 +1,10 @@
-/* Stands in for the few user32.dll entry points Keystone.UserSupport calls (SupportTray) that
- * Mono on X11 lacks: EnumWindows, IsWindowVisible, GetWindowText(W), GetWindowThreadProcessId
- * over the X server's top-level windows, and DestroyIcon over Mono's GDI+ icon handles.
- * Built as libuser32.dll.so next to the exe, where Mono looks for "user32.dll". */
+/* Stands in for the user32.dll entry points the desktop helpers call that Mono on X11 lacks
+ * (Mono's own user32 map has no-op or no entries for them). Keystone.UserSupport (SupportTray):
+ * EnumWindows, IsWindowVisible, GetWindowText(W), GetWindowThreadProcessId over the X server's
+ * top-level windows, DestroyIcon over Mono's GDI+ icon handles. Keystone.SessionIndicator:
+ * ReleaseCapture, SendMessage(WM_NCLBUTTONDOWN, HTCAPTION) as the window move loop, and
+ * SetWindowPos z-order changes. Window handles are Mono's X window ids.
+ * Built as libuser32.dll.so next to the exe, where Mono looks for "user32.dll" first. */
 #include <X11/Xlib.h>
 #include <X11/Xatom.h>
 #include <X11/extensions/XRes.h>
@@ -9,6 +12,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <unistd.h>
 
 typedef int (*EnumWindowsProc)(intptr_t window, intptr_t data);
 
@@ -85,4 +89,55 @@ int DestroyIcon(intptr_t icon) {
         if (gdiplus) dispose = (int (*)(intptr_t))dlsym(gdiplus, "GdipDisposeImage");
     }
     return dispose && dispose(icon) == 0;
+}
+
+static Window toplevel(Display *d, Window window) {
+    Window root, parent, *children;
+    unsigned int count;
+    while (XQueryTree(d, window, &root, &parent, &children, &count)) {
+        if (children) XFree(children);
+        if (parent == root || !parent) break;
+        window = parent;
+    }
+    return window;
+}
+
+/* Mono's capture ends with the button release, which the move loop waits for. */
+int ReleaseCapture(void) { return 1; }
+
+/* WM_NCLBUTTONDOWN on HTCAPTION: moves the window with the pointer until the left button is up. */
+intptr_t SendMessage(intptr_t window, int message, intptr_t wParam, intptr_t lParam) {
+    Display *d = display();
+    Window root, child, top;
+    int x, y, wx, wy, left, topY;
+    unsigned int mask;
+    XWindowAttributes attributes;
+    if (!d || message != 0xA1 || wParam != 2) return 0;
+    top = toplevel(d, (Window)window);
+    if (!XGetWindowAttributes(d, top, &attributes) || !XQueryPointer(d, DefaultRootWindow(d), &root, &child, &x, &y, &wx, &wy, &mask)) return 0;
+    left = attributes.x - x; topY = attributes.y - y;
+    while (mask & Button1Mask) {
+        XMoveWindow(d, top, x + left, y + topY);
+        XFlush(d);
+        usleep(10000);
+        if (!XQueryPointer(d, DefaultRootWindow(d), &root, &child, &x, &y, &wx, &wy, &mask)) break;
+    }
+    return 0;
+}
+
+/* Z-order only (the callers pass SWP_NOMOVE | SWP_NOSIZE): HWND_TOPMOST/HWND_TOP raise, HWND_BOTTOM
+ * lowers, a window handle places this one directly behind it. */
+int SetWindowPos(intptr_t window, intptr_t insertAfter, int x, int y, int width, int height, unsigned int flags) {
+    Display *d = display();
+    Window top;
+    if (!d) return 0;
+    top = toplevel(d, (Window)window);
+    if (insertAfter == -1 || insertAfter == 0) XRaiseWindow(d, top);
+    else if (insertAfter == 1) XLowerWindow(d, top);
+    else if (insertAfter != -2) {
+        XWindowChanges changes = { .sibling = toplevel(d, (Window)insertAfter), .stack_mode = Below };
+        XConfigureWindow(d, top, CWSibling | CWStackMode, &changes);
+    }
+    XFlush(d);
+    return 1;
 }

@@ -26,6 +26,18 @@ namespace CYRORIO.Agent.Constants
         /// </summary>
         public const string CyrorioAgentDllName = "CYRORIO.Agent.dll";
 
+        // Install command lines (CommandInstallApp): "%FILE%" stands for the downloaded file, and
+        // "#program#arguments" runs it with its own interpreter.
+        public const string INSTALL_ARGUMENT_SILENT = "";
+        public const string INSTALL_ARGUMENT_RESTART = "/forcerestart";
+        public const string INSTALL_ARGUMENT_SPASE = " ";
+        public const string WINDOWS_SILENT_FLAG = "/quiet ";
+        public const string SCRIPT_PATH_URL_TOKEN = "%FILE%";
+        public const string SCRIPT_PATH_URL_EXAMPLE = "#/bin/sh#-x %FILE%";
+        public const string MACOS_SHELL_BASH = "/bin/bash";
+        public const string LINUX_SHELL_BASH = "/bin/bash";
+        public const string LINUX_SHELL_BASH_SYMLINC = "/usr/bin/bash";
+
         /// <summary>
         /// Null means not yet checked; the field is written without locking, so two first callers
         /// may both run the check.

@@ -1,5 +1,8 @@
 using System.Diagnostics;
 
+// Each test starts its own Xvfb with xvfb-run -a, which can race for a display number when run in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Keystone.Desktop.Tests;
 
 /// <summary>Copies a program's build output to a temp install root and runs scripts under their own Xvfb.</summary>

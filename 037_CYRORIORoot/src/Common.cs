@@ -19,7 +19,7 @@ namespace CYRORIO.Root
     /// Shared base for plugin classes: logging to console and the agent logger, fatal-error file,
     /// result callbacks, JSON helpers and cancellable sleep.
     /// </summary>
-    public class Common
+    public partial class Common
     {
 
         #region STATICS

@@ -141,8 +141,8 @@ namespace CYRORIO.DataProvider
                 try
                 {
                     Information("[QUEUE] Start");
-                    // Polls once per second until the token from the latest Run call is cancelled.
-                    // The token is read on each pass, so a reassigned token is seen too.
+                    // Polls once per second until the provider's token (given at Load) is
+                    // cancelled.
                     while (!CancellationToken.IsCancellationRequested)
                     {
                         // The next command is taken only after the previous one released the lock

@@ -186,9 +186,6 @@ $"{NL}--------------------------------------------------------------------------
 
             this.ExternalContext = externalContext;
             this.CancellationToken = cancellationToken;
-            // The launcher's polling loop watches this token, so cancelling one task's token stops
-            // the whole queue.
-            this.CommandLauncher.CancellationToken = cancellationToken;
 
             var pluginTaskResult = new PluginTaskResult(new object[0]);
             try

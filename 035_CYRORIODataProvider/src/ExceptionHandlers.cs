@@ -28,7 +28,7 @@ namespace CYRORIO.DataProvider
                     exception is PowerShellNotAllowedException ?
                     ProblemKnownType.COMMAND_PERMISSIONS_DENCIDE
                     : ProblemKnownType.COMMAND_EXECUTION_FAILURE,
-                    detailsDev: null,
+                    instance: null,
                     solutions:null,
                     innerException: exception);
             }
@@ -43,7 +43,7 @@ namespace CYRORIO.DataProvider
                     null,
                     priority: ProblemPriority.FIX_AS_SOON_AS_POSSIBLE,
                     knownType: ProblemKnownType.COMMAND_EXECUTION_FAILURE,
-                    detailsDev: null,
+                    instance: null,
                     solutions:null,
                     innerException: exception);
         }

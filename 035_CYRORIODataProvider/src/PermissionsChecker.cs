@@ -33,7 +33,7 @@ namespace CYRORIO.DataProvider
             {
                 // Missing or malformed permission text blocks the command, with an
                 // incorrect-parameter error.
-                command.PrivateData = Deserialize<PrivateData>(permissions);
+                command.PrivateData = Deserialize<PrivateData>(permissions) ?? throw new FormatException();
             }
             catch (Exception ex)
             {

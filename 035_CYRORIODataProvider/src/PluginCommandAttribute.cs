@@ -12,11 +12,11 @@ namespace CYRORIO.DataProvider
         /// Initializes instance of <see cref="PluginCommandAttribute"/> class.
         /// </summary>
         /// <param name="ID">Command ID to handle.</param>
-        public PluginCommandAttribute(string ID)
+        public PluginCommandAttribute(string name)
         {
             // Matched against the incoming command ID case-insensitively; for scheduled commands
             // it is not consulted.
-            this.ID = ID;
+            this.ID = name;
         }
 
         /// <summary>

@@ -11,4 +11,6 @@ public abstract class PluginTaskCommon : PluginTaskBase
     {
         base.SetAsyncMode(value);
     }
+
+    public void SetAsyncMode() => SetAsyncMode(true);
 }

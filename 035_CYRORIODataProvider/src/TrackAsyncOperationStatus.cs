@@ -51,12 +51,12 @@ namespace CYRORIO.DataProvider
                 };
                 var tracker = new CommandExecutionStatusAdapter(status, cts);
                 // Keys are lower-cased so lookups by async ID are case-insensitive;
-                // AddOrGetExisting returns null when the key was new, and the existing item when
-                // it was already present.
+                // AddOrGetExisting returns an item with a null value when the key was new, and the
+                // existing item when it was already present.
                 var addResult = this._cache.AddOrGetExisting(new CacheItem(this._command.Command.AsyncID.ToLowerInvariant(), tracker), new());
                 // Only a newly added tracker becomes the "last operation"; a second run with an
                 // async ID still cached is rejected instead of replacing the first tracker.
-                if (StringComparer.OrdinalIgnoreCase.Equals(addResult.Key, this._command.Command.AsyncID.ToLowerInvariant())) {
+                if (addResult.Value == null) {
                     this._cache.Set(new CacheItem(this._lastAsyncOperationCacheKey, this._command.Command.AsyncID.ToLowerInvariant()), new());
                 } else {
                     throw new InvalidOperationException();

@@ -115,8 +115,8 @@ public sealed class OfflineSpoolJob
         await Lab.Until(() => Task.FromResult(lab.AgentLog.Contains("Agent enrolled as device")));
         var spool = new FileInfo(Path.Combine(lab.DataDirectory, "offline-spool.jsonl"));
         lab.StopServer();
-        await Lab.Until(() => { spool.Refresh(); return Task.FromResult(spool.Exists && spool.Length > 0); });
-        var spooledTelemetry = File.ReadAllLines(spool.FullName)[0];
+        var spooledTelemetry = await Lab.Until(() => Task.FromResult(File.Exists(spool.FullName)
+            ? File.ReadAllLines(spool.FullName).FirstOrDefault(static line => line.Contains("\"kind\":\"Telemetry\""))! : null!));
         await lab.StartServerAsync();
         await Lab.Until(() => { spool.Refresh(); return Task.FromResult(spool.Length == 0); });
         var id = JsonDocument.Parse(spooledTelemetry).RootElement.GetProperty("payload").GetProperty("samples")[0].GetProperty("collectedAt").GetString();

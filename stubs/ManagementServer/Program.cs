@@ -2,7 +2,7 @@
 // certificate, one-command leases, heartbeat/telemetry/inventory/command-result posts, user-issue
 // upload, and a small user API to queue jobs and read back what devices sent. State is kept in a
 // JSON file (--StateFile) so a restarted server still knows its devices.
-// Start: dotnet ManagementServer.dll --urls http://127.0.0.1:5080 --EnrollmentToken <token> [--StateFile state.json]
+// Start: dotnet ManagementServer.dll [--urls http://127.0.0.1:5080] --EnrollmentToken <token> [--StateFile management-state.json]
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
@@ -11,6 +11,8 @@ using Cyrorio.Contracts;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+// Loopback only, unless --urls says otherwise.
+if (builder.Configuration["urls"] is null) builder.WebHost.UseUrls("http://127.0.0.1:5080");
 var app = builder.Build();
 var enrollmentToken = app.Configuration["EnrollmentToken"] ?? string.Empty;
 var store = new StateStore(app.Configuration["StateFile"] ?? "management-state.json");

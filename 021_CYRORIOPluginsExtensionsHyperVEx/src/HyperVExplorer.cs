@@ -22,7 +22,7 @@ public class HyperVExplorer : Common
         // Compares service names ignoring case, because Windows service names are not
         // case-sensitive.
         var x = ServiceController.GetServices().Where(x => x.ServiceName.Equals(HyperVServiceName, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-        return x is null ? throw new HyperVServiceNotFoundException() : x;
+        return x is null ? throw new HyperVServiceNotFoundException("") : x;
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ public class HyperVExplorer : Common
     {
         if (VMMService().Status != ServiceControllerStatus.Running)
         {
-            throw new HyperVServiceNotRunningException();
+            throw new HyperVServiceNotRunningException("");
         }
     }
 

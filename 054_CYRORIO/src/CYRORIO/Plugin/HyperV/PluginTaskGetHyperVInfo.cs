@@ -8,7 +8,7 @@ using CYRORIO.Root;
 
 namespace CYRORIO.Plugin.HyperV;
 
-[CommandTask(nameof(HyperVCmd))]
+[CommandTask("HyperVCmd")]
 [ScheduleEverySixtyMinutesTask(true, false, false)]
 public class PluginTaskGetHyperVInfo : PluginTaskCommon
 {

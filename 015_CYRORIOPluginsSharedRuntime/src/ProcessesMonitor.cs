@@ -40,7 +40,7 @@ namespace CYRORIO.Plugins.Shared.Runtime
                     _previousSample!.Value.Processes,
                     x => x.ProcessId,
                     x => x.ProcessId,
-                    (currentSample, previousSample) => currentSample.TotalProcessorTime - previousSample.SingleOrDefault()?.TotalProcessorTime ?? 0)
+                    (currentSample, previousSample) => currentSample.TotalProcessorTime - (previousSample.SingleOrDefault()?.TotalProcessorTime ?? 0))
                 .Sum();
 
             // The idle row is kept apart from Processes, so its time is added back below to form

@@ -201,7 +201,7 @@ public class ServicesExplorer : Common
     {
         var sc = new ServiceController(serviceName);
 
-        if (sc.Status != ServiceControllerStatus.Running & sc.Status != ServiceControllerStatus.ContinuePending)
+        if (sc.Status == ServiceControllerStatus.Paused)
             sc.Continue();
 
 

@@ -16,7 +16,7 @@ namespace CYRORIO.Plugins.Shared.Hdd
     /// Data provider that answers both scheduled and on-demand requests with the drive list,
     /// volumes and low-space states.
     /// </summary>
-    public class Hdd : DataProvider
+    public class Hdd : DataProvider.DataProvider
     {
         public Hdd(Common common, bool localProvider) : base(common, localProvider) { MakeSynchronousExceptGroup = true;
         }

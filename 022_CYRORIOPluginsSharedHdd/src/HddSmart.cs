@@ -8,7 +8,7 @@ namespace CYRORIO.Plugins.Shared.Hdd
     /// <summary>
     /// Data provider that returns SMART data for every disk drive.
     /// </summary>
-    public class HddSmart : DataProvider
+    public class HddSmart : DataProvider.DataProvider
     {
         public HddSmart(Common common, bool localProvider) : base(common, localProvider) { MakeSynchronousExceptGroup = true;
         }

@@ -4,6 +4,7 @@ using System.Reflection;
 using CYRORIO.Plugin.Base.Interfaces;
 using CYRORIO.Plugin.Base.Models;
 using CYRORIO.Plugin.Manager.EventArgs;
+using CYRORIO.Plugin.Manager.Models;
 using CYRORIO.Plugin.Manager.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -13,7 +14,7 @@ namespace CYRORIO.Plugin.Tests;
 
 /// <summary>
 /// The host service over a copy of the built plugins folder (hardware, Hyper-V and a broken
-/// assembly), loaded and started once for the collection.
+/// assembly), loaded and started once for the collection; the hardware schedule is set to 1 s.
 /// </summary>
 public sealed class PluginHost : IAsyncLifetime, ILoggerFactory, ILogger
 {
@@ -43,7 +44,7 @@ public sealed class PluginHost : IAsyncLifetime, ILoggerFactory, ILogger
         Service = new PluginTaskService(Storage, http, this);
         Service.TaskCompleted += (_, e) => Completed.Enqueue(e);
         Service.ReportMessage += (_, e) => Reports.Enqueue(e.Message);
-        Service.LoadPlugins("stage", _dir, null, null, _cts.Token);
+        Service.LoadPlugins("stage", _dir, null, new Dictionary<string, ScheduleTaskSettings> { ["hardware"] = new() { DelayTimeInSeconds = 1 } }, _cts.Token);
         await Service.StartAsync();
     }
 

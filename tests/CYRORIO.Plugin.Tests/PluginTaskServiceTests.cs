@@ -36,6 +36,9 @@ public class PluginTaskServiceTests
         Assert.True(hardware.Error);
         Assert.IsType<PlatformNotSupportedException>(hardware.Exception.InnerException);
         Assert.Equal(("False", "True", "False"), (hardware.GetParameter("STAT"), hardware.GetParameter("DEADLINE FORCE"), hardware.GetParameter("ALWAYSFORCED FORCE")));
+        // Its next run comes after the configured delay, within the deadline.
+        PluginHost.WaitFor(() => _host.Completed.Count(e => e.PluginData.Name == "hardware") >= 2, 10);
+        Assert.Equal("False", _host.Completed.Where(e => e.PluginData.Name == "hardware").ElementAt(1).GetParameter("DEADLINE FORCE"));
 
         var hyperV = _host.Completed.First(e => e.PluginData.Name != "hardware");
         Assert.False(hyperV.Error);

@@ -91,7 +91,9 @@ namespace CYRORIO.Plugin.Base.Wrappers
             _factory = factory;
         }
 
-        public HttpClient CreateClient(string name) => _factory.CreateClient(name);
+        // The host's factory is an internal type: late binding would see only object, so the
+        // interface is called when the host shares this IHttpClientFactory.
+        public HttpClient CreateClient(string name) => _factory is IHttpClientFactory factory ? factory.CreateClient(name) : _factory.CreateClient(name);
     }
 
     public partial class LoggerWrapper

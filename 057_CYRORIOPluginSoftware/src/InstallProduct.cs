@@ -37,8 +37,6 @@ public class InstallProduct : IPluginCommandHandler
         AsyncCallStrategy = typeof(
             TrackAsyncOperationStatusAndPublishAsyncOperationResultWhenCompleted)
     )]
-    private static void CreateCachedWinGetWrapper() => WinGet.SoftwareWinGet.ClearCache();
-
     public async Task<bool> Execute([ID("URL")] string url, [ID("HASH")] string hash,
         [ID("LENGTH")] long length, [ID("ARGUMENTS")] string arguments,
         IProgress<string> progress,
@@ -145,4 +143,6 @@ public class InstallProduct : IPluginCommandHandler
             }
         }
     }
+
+    private static void CreateCachedWinGetWrapper() => WinGet.SoftwareWinGet.ClearCache();
 }

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using CYRORIO.DataProvider;
 using CYRORIO.Plugin.Base.Attributes;
 using CYRORIO.Plugin.Software.Commands;
-using CYRORIO.Stat.Models.Common.Enums;
 
 namespace CYRORIO.Plugin.Software
 {

@@ -7,7 +7,7 @@ namespace CYRORIO.Plugin.Software;
 /// Task named SoftwareCmd, whose services come from Plugin_SoftwareInventory_Services.
 /// </summary>
 [CommandTask("SoftwareCmd")]
-[ScheduleEverySixtyMinutesTask(IsScheduleRandomized: true, IsScheduled: false, IsScheduleOnce: false)]
+[ScheduleEverySixtyMinutesTask(true, false, false)]
 public class PluginTaskGetSoftwareInfoEx : PluginTaskCommonAsync<Plugin_SoftwareInventory_Services>
 {
 }

@@ -1,7 +1,6 @@
 using CYRORIO.DataProvider;
 using CYRORIO.DataProvider.Services.AsyncCall;
 using CYRORIO.DataProvider.Services.Context;
-using CYRORIO.Plugin.Software.ObsoleteJustInCase;
 using CYRORIO.Plugin.Software.WinGet;
 using CYRORIO.Plugins.Shared.Software;
 using System.Threading;

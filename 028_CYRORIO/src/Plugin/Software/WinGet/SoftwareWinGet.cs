@@ -960,6 +960,28 @@ namespace CYRORIO.Plugin.Software.WinGet
       return res;
     }
 
+    /// <summary>
+    /// Reads "winget show": the "Found Name [Id]" line and the Version, Publisher and Description fields.
+    /// </summary>
+    public SoftwareWinGetDetailInfo Detail(string id, string source, CancellationToken ct)
+    {
+      SoftwareWinGetDetailInfo res = new SoftwareWinGetDetailInfo { SearchText = id };
+      string show = @"show " + QuoteArgument(id) + @" --source " + QuoteArgument(source);
+      this.ExecWinGet(show, out string sOut, out string sErr, ct);
+      Match found = Regex.Match(sOut ?? string.Empty, @"^Found (.+) \[(.+)\]\s*$", RegexOptions.Multiline);
+      res.Found = string.IsNullOrEmpty(sErr) && found.Success;
+      if (res.Found)
+      {
+        res.Name = found.Groups[1].Value.Trim();
+        res.Id = found.Groups[2].Value.Trim();
+        res.Version = ParseShowAttribute(sOut, "Version");
+        res.Publisher = ParseShowAttribute(sOut, "Publisher");
+        res.Description = ParseShowAttribute(sOut, "Description");
+      }
+
+      return res;
+    }
+
     public bool CheckExists(string id, string source, CancellationToken ct)
     {
       string res;

@@ -1,5 +1,4 @@
 using System;
-using CYRORIO.Stat.Models.Ex;
 
 namespace CYRORIO.Plugin.Software.WinGet
 {

@@ -13,7 +13,6 @@ using System.Threading;
 using CYRORIO.Plugin.Software.WinGet;
 using SoftwareInfo = CYRORIO.Stat.Models.Entities.SoftwareInfo;
 using CanUninstall = CYRORIO.Stat.Models.Entities.CanUninstall;
-using CYRORIO.Plugins.Shared.WMIHelper;
 
 namespace CYRORIO.Plugins.Shared.Software
 {
@@ -727,6 +726,23 @@ namespace CYRORIO.Plugins.Shared.Software
 
             progress.Report("Winget search completed");
             return result;
+        }
+
+        /// <summary>
+        /// Shows winget details per id. Accepts Winget ids separated by line end or comma or semicolon
+        /// </summary>
+        public async Task<WingetDetailResult> DetailSoftwareUsingWingetAsync(string commandData, IProgress<string> progress, TimeSpan timeout, CancellationToken ct)
+        {
+            progress.Report("Winget detail started");
+            var wingetService = new SoftwareWinGet { WaitForExitMs = Convert.ToInt32(timeout.TotalMilliseconds) };
+            var details = new List<SoftwareWinGetDetailInfo>();
+            foreach (var id in commandData.Split('\r', '\n', ',', ';').Select(x => x.Trim()).Where(x => x.Length > 0))
+            {
+                details.Add(await Task.Run(() => wingetService.Detail(id, SoftwareWinGet.InstallSourceWinGet, ct)));
+            }
+
+            progress.Report("Winget detail completed");
+            return new WingetDetailResult { IsCompletedSuccessfully = true, Message = "Detail completed", DetailResult = details };
         }
     }
 }

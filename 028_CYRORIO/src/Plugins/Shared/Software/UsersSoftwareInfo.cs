@@ -4,12 +4,9 @@ using Microsoft.Win32;
 
 using CYRORIO.Plugin.Software.WinGet;
 using CYRORIO.Plugins.Extensions.ProcessAsyncExecutor;
-using CYRORIO.Plugins.Extensions.WmiHelper;
 using CYRORIO.Plugins.Shared.Software;
 using CYRORIO.Stat.Models;
-using CYRORIO.Stat.Models.Chart;
 using CYRORIO.Stat.Models.Entities;
-using CYRORIO.Stat.Models.Ex;
 
 namespace CYRORIO.Plugins.Shared.Software
 {

@@ -87,6 +87,15 @@ public class PluginTaskServiceTests
     }
 
     [Fact]
+    public async Task Active_command_without_private_data_is_a_format_error()
+    {
+        _host.Service.SetSettingValue("ReadOnly", "False");
+        var result = await Invoke("HyperVCmd", "{\"Id\":\"Reboot\",\"Parameters\":[{\"Name\":\"VMNAME\",\"Value\":\"vm1\"}]}");
+        Assert.True(result.Error);
+        Assert.IsType<IncorrectParameterFormatException>(result.Exception.InnerException);
+    }
+
+    [Fact]
     public void Data_written_report_updates_the_plugin_snapshot()
     {
         PluginHost.WaitFor(() => _host.Completed.Any(e => e.PluginData.Name == "hardware"));

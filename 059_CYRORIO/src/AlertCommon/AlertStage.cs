@@ -29,4 +29,9 @@ public enum AlertStage
     /// 알림 종료됨
     /// </summary>
     Closed = 4,
+
+    /// <summary>Names the older alerts use: Start = NotAlert, Increasing = WaitDuration, Finish = Progress.</summary>
+    Start = NotAlert,
+    Increasing = WaitDuration,
+    Finish = Progress,
 }

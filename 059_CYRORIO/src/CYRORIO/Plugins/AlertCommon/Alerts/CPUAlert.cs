@@ -1,5 +1,4 @@
 using CYRORIO.Root;
-using CYRORIO.Stat.Interfaces;
 using System.Collections.Generic;
 using CYRORIO.Plugins.CommonDefines;
 using CYRORIO.Plugins.Models.Entities;
@@ -22,7 +21,7 @@ namespace CYRORIO.Plugins.AlertCommon.Alerts
         {
             return new ResourceUsageAlertConfig
             {
-                AlertType = AlertType.High_CPU_Usage,
+                AlertType = AlertType.HighCpuUsage,
                 ResourceTitle = AlertSettings.CpuDescription(),
                 AlertPercent = SettingsAlerts.Settings.HighCpuUsage.AlertPercent,
                 AlertPercentMin = SettingsAlerts.Settings.HighCpuUsage.AlertPercentMin,

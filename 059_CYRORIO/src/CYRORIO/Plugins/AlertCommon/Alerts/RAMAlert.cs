@@ -1,5 +1,4 @@
 using CYRORIO.Root;
-using CYRORIO.Stat.Interfaces;
 using System.Collections.Generic;
 using CYRORIO.Plugins.CommonDefines;
 using CYRORIO.Plugins.Models.Entities;
@@ -22,7 +21,7 @@ namespace CYRORIO.Plugins.AlertCommon.Alerts
         {
             return new ResourceUsageAlertConfig
             {
-                AlertType = AlertType.High_Memory_Usage,
+                AlertType = AlertType.HighMemoryUsage,
                 ResourceTitle = AlertSettings.RamDescription(),
                 AlertPercent = SettingsAlerts.Settings.HighMemoryUsage.AlertPercent,
                 AlertPercentMin = SettingsAlerts.Settings.HighMemoryUsage.AlertPercentMin,

@@ -114,7 +114,7 @@ namespace CYRORIO.Plugins.AlertCommon.Alerts
                 return new SummaryStateInfoExt()
                 {
                     SummaryStateInfo = result,
-                    ProcessRuntimeInfoListWithTotal = processesWithTotal
+                    ProcessRuntimeInfoListWithTotal = processesWithTotal.ToList<CYRORIO.Stat.Models.Entities.ProcessRuntimeInfo>()
                 };
             }
             catch (Exception exc)

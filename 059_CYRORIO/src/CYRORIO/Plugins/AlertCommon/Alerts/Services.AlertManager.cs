@@ -86,7 +86,7 @@ public class ServiceAlert(Common parent) : Common(parent)
 				AlertId = Guid.NewGuid().ToString(),
 				State = AlertState.Warning,
 				Title = global::CommonDefines.Resources.Alert.P_202,
-				Message = $"{global::CommonDefines.Resources.Alert.P_211}{currentChangesCount}{(currentChangesCount > 20 ? $"{global::CommonDefines.Resources.Alert.P_212}{currentChangesCount}{global::CommonDefines.Resources.Alert.P_213}" : global::CommonDefines.Resources.Alert.P_214)}{global::CommonDefines.Resources.Alert.P_215}",
+				Message = $"{(global::CommonDefines.Resources.Alert.P_211)}{currentChangesCount}{(currentChangesCount > 20 ? $"{(global::CommonDefines.Resources.Alert.P_212)}{currentChangesCount}{(global::CommonDefines.Resources.Alert.P_213)}" : global::CommonDefines.Resources.Alert.P_214)}{(global::CommonDefines.Resources.Alert.P_215)}",
 				Detail = new AlertServiceState.DetailData()
 			};
 

@@ -7,6 +7,7 @@ using CYRORIO.DataProvider;
 using CYRORIO.Plugin.Commands.Model;
 using CYRORIO.Root;
 using CYRORIO.Alert.Models;
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 
 namespace CYRORIO.Plugins.AlertCommon.DataProviders.Summary
 {

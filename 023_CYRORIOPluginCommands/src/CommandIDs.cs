@@ -36,6 +36,7 @@ namespace CYRORIO.Plugin.Commands
         public const string GetRefreshedInfo = "GetRefreshedInfo";
         public const string GetPerformanceInfo = "GetPerformanceInfo";
         public const string Restart = "Restart";
+        public const string Lock = "Lock";
     }
 
     public static class NetworkCommandID

@@ -5,6 +5,7 @@ namespace CYRORIO.Alert.Models.NotificationSettings.Alerts
 {
     public class HighCpuUsageNotification : CyrorioAlertNotificationBase
     {
+        public List<HighResourceUsageForProcessNotification> SelectedProcesses { get; set; }
         /// <summary>
         /// Computed from AlertPercent and not serialized. With the default of 90 this gives 70.
         /// </summary>

@@ -189,7 +189,7 @@ namespace CYRORIO.TrayApp
                     {
                         OwnerWindow = null,
                         MessageText = exception.Message,
-                        Caption = Resources.ErrorOccurred,
+                        Caption = CYRORIO.TrayApp.Properties.Resources.ErrorOccurred,
                         MessageBoxButton = MessageBoxButton.OK,
                         MessageBoxImage = MessageBoxImage.Error,
                     });

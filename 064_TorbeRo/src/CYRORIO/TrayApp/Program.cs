@@ -35,7 +35,7 @@ namespace CYRORIO.TrayApp
     /// Holds process-wide configuration, loggers and services as statics; App reads Logger and
     /// FeedbackService from here.
     /// </summary>
-    class Program
+    partial class Program
     {
         private static string RootDir => Path.GetDirectoryName(new Uri(typeof(Program).Assembly.Location).LocalPath);
         private static IConfiguration Configuration;

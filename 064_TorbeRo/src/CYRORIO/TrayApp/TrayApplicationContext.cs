@@ -87,8 +87,9 @@ namespace CYRORIO.TrayApp
             lock (m_changeStateLock)
             {
                 // Equal states are ignored, so repeated events for the same service status never
-                // re-run Activate on the state already shown.
-                if (m_currentState == newState)
+                // re-run Activate on the state already shown. A status with no state (paused,
+                // pause or continue pending) keeps the current one.
+                if (newState == null || m_currentState == newState)
                 {
                     return;
                 }
@@ -647,8 +648,7 @@ namespace CYRORIO.TrayApp
                 // written last.
                 var currentState = GetSetServiceState(m_currentServiceStatus);
                 // GetSetServiceState returns null for any status other than Stopped, Running,
-                // StartPending, StopPending or not installed (null). In that case a null state is
-                // passed on and reaches ChangeStateHandler.
+                // StartPending, StopPending or not installed (null); ChangeStateHandler ignores it.
                 m_changeStateDelegate.Invoke(currentState!);
             });
         }

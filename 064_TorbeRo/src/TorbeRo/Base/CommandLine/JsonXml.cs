@@ -1,4 +1,3 @@
-using TorbeRo.Base.Structs;
 
 namespace TorbeRo.Base.CommandLine
 {

@@ -12,27 +12,23 @@ namespace CYRORIO.Utils
         Custom,
     }
 
-    /// <summary>Text encryption with a shared key and an optional salt (the HID): Base64 of IV + ciphertext.</summary>
+    /// <summary>Text encryption with a shared key and an optional salt (the HID): Base64 of the ciphertext; equal texts give equal
+    /// output, so stored keys can be looked up by their encrypted form.</summary>
     public static class CryptoHelper
     {
         public static string SimpleEncrypt(string text, string key, string salt = null, CryptoAlgorithm algorithm = CryptoAlgorithm.AES)
         {
             using var cipher = Create(key, salt, algorithm);
-            if (algorithm != CryptoAlgorithm.Custom)
-                cipher.GenerateIV();
-            var data = cipher.EncryptCbc(Encoding.UTF8.GetBytes(text), cipher.IV);
-            return Convert.ToBase64String(cipher.IV.Concat(data).ToArray());
+            return Convert.ToBase64String(cipher.EncryptCbc(Encoding.UTF8.GetBytes(text), cipher.IV));
         }
 
         public static string SimpleDecrypt(string text, string key, string salt = null, CryptoAlgorithm algorithm = CryptoAlgorithm.AES)
         {
             using var cipher = Create(key, salt, algorithm);
-            var bytes = Convert.FromBase64String(text);
-            var ivLength = cipher.BlockSize / 8;
-            return Encoding.UTF8.GetString(cipher.DecryptCbc(bytes.AsSpan(ivLength), bytes.AsSpan(0, ivLength)));
+            return Encoding.UTF8.GetString(cipher.DecryptCbc(Convert.FromBase64String(text), cipher.IV));
         }
 
-        /// <summary>AES-256 (AES, Custom with a fixed IV so equal texts give equal output) or Triple DES (SSL); key from PBKDF2 of key and salt.</summary>
+        /// <summary>AES-256 (AES, Custom) or Triple DES (SSL); key and IV from PBKDF2 of key and salt.</summary>
         private static SymmetricAlgorithm Create(string key, string salt, CryptoAlgorithm algorithm)
         {
             SymmetricAlgorithm cipher = algorithm == CryptoAlgorithm.SSL ? TripleDES.Create() : System.Security.Cryptography.Aes.Create();

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 
 using CYRORIO.Agent.Services;
-using CYRORIO.Control.Models.Commands;
 
 namespace CYRORIO.Agent.Commands
 {

@@ -113,7 +113,7 @@ public class CommandLoginSnmpDevice : CommandSnmpRegisterDeviceBase
             }
             catch (Exception ex)
             {
-                _logger.Error(ex, autoContext: true);
+                _logger.Error(ex, includeCallerInfo: true);
                 await _agentService.SendAsync(channelId, $"{MSP360Data.GetHid(true)}{SERVER_CONTROLLER_METHOD_LOGIN_SNMP_DEVICE}", JsonConvert.SerializeObject(new ErrorResponseData()
                 {
                     Error = true,

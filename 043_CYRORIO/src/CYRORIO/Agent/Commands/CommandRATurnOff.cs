@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using CYRORIO.Agent.Commands.Models;
+using CYRORIO.Agent.Enum;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -82,7 +83,7 @@ namespace CYRORIO.Agent.Commands
             }
             catch (Exception e)
             {
-                logger.Error(e, dbLog: true, appName: Api.Sep_15.CommandRATurnOff, initiator: Api.Sep_15.UnableToTurnOffRa);
+                logger.Error(e);
                 result.SetData((int)CommandResult.Error, e.GetMessage());
             }
             finally

@@ -43,7 +43,7 @@ namespace CYRORIO.Agent.Commands
             {
                 InstallAppParameters parameters = JsonConvert.DeserializeObject<InstallAppParameters>(request);
 
-                logger.Information($"{Api.Sep_15.ProcessExecutableLink}{parameters?.LinkToSetup}{Api.Sep_15.ProcessAllowRestart}{parameters?.AllowRestart}{Api.Sep_15.ProcessCLIParameters}{parameters?.CLIParameters}{Api.Sep_15.ProcessBuildUrl}{parameters?.BuildUrl}", dbLog: false, initiator: Api.Sep_15.RemoteAssistant);
+                logger.Information($"{Api.Sep_15.ProcessExecutableLink}{parameters?.LinkToSetup}{Api.Sep_15.ProcessAllowRestart}{parameters?.AllowRestart}{Api.Sep_15.ProcessCLIParameters}{parameters?.CLIParameters}{Api.Sep_15.ProcessBuildUrl}{parameters?.BuildUrl}");
 
                 if (parameters == null || string.IsNullOrWhiteSpace(parameters.LinkToSetup))
                 {
@@ -89,7 +89,7 @@ namespace CYRORIO.Agent.Commands
                     installParameters += $"{Api.Sep_15.Space}{parameters.CLIParameters}";
                 }
 
-                logger.Information($"{Api.Sep_15.ProcessPath}{buildFile.FilePath}{Api.Sep_15.Space}{installParameters}", dbLog: false, initiator: Api.Sep_15.ProcessShell);
+                logger.Information($"{Api.Sep_15.ProcessPath}{buildFile.FilePath}{Api.Sep_15.Space}{installParameters}");
 
                 SystemHelper.WriteLog($"[{AgentConstants.GetApplicationLogSource()}] Update running process \"{buildFile.FilePath} {installParameters}\"...", AgentConstants.GetApplicationLogSource());
 
@@ -99,7 +99,7 @@ namespace CYRORIO.Agent.Commands
                 {
                     if (process.ExitCode != 0)
                     {
-                        logger.Error($"{Api.Sep_15.ProcessExitCode}{process.ExitCode}", dbLog: true, initiator: Api.Sep_15.ProcessShell);
+                        logger.Error($"{Api.Sep_15.ProcessExitCode}{process.ExitCode}");
                         if (process.ExitCode == 5) //Access denied
                         {
                             result.SetData((int)CommandResult.SuccessWithWarning, Api.Sep_15.ProcessSuccesWithWarning);
@@ -112,14 +112,14 @@ namespace CYRORIO.Agent.Commands
                 }
                 else
                 {
-                    logger.Warning(Api.Sep_15.ProcessApplicationHangUp, dbLog: false, initiator: Api.Sep_15.ProcessShell);
+                    logger.Warning(Api.Sep_15.ProcessApplicationHangUp);
                 }
 
-                logger.Information(Api.Sep_15.ProcessShellEnd, dbLog: false, initiator: Api.Sep_15.ProcessShell);
+                logger.Information(Api.Sep_15.ProcessShellEnd);
             }
             catch (Exception e)
             {
-                logger.Error(e, dbLog: true, initiator: Api.Sep_15.ProcessShell);
+                logger.Error(e);
 
                 result.SetData((int)CommandResult.Error, e.GetMessage());
             }

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using CYRORIO.Agent.Helpers;
 using CYRORIO.Agent.Services.Checkers;
 using CYRORIO.Agent.Services.Factory;
 using CYRORIO.Utils;
@@ -45,7 +46,7 @@ public static class CommandRegenerateClientHID
                 catch (Exception ex)
                 {
                     // An unreadable timestamp is logged and ignored, so regeneration goes ahead.
-                    logger.Error(ex, "[HID-Regen] FromBinary failed for timestamp", autoContext: true);
+                    logger.Error(ex, "[HID-Regen] FromBinary failed for timestamp", includeCallerInfo: true);
                 }
 
                 // A second request within 60 seconds, for example 12s after the last, is skipped.
@@ -79,7 +80,7 @@ public static class CommandRegenerateClientHID
                 {
                     // A failed backup is logged only; the new HID is already saved and the restart
                     // still runs.
-                    logger.Error(ex, "[HID-Regen] Unix HID save failed", autoContext: true);
+                    logger.Error(ex, "[HID-Regen] Unix HID save failed", includeCallerInfo: true);
                 }
             }
             CommandRestart.RunTask(taskDataFactory, checkHidService, 100);

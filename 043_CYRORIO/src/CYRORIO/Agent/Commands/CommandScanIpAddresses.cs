@@ -102,7 +102,7 @@ namespace CYRORIO.Agent.Commands
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(ex, log: true);
+                    logger.Error(ex);
 
                     // Errors go back on the same channel and prefix as results, as an
                     // ErrorResponseData body.

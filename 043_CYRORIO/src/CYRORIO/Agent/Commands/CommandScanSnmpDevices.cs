@@ -13,7 +13,6 @@ using CYRORIO.Utils.Constants;
 using CYRORIO.Utils.Helpers;
 using CYRORIO.Utils.Network;
 using CYRORIO.Utils.Network.Models;
-using CYRORIO.Utils.Security;
 
 namespace CYRORIO.Agent.Commands;
 

@@ -1,4 +1,3 @@
-using MessagePack.Annotations;
 using CYRORIO.Agent.Common.Models;
 using CYRORIO.Agent.Feedback.Services;
 

@@ -23,7 +23,7 @@ public class CyrorioDataWritter
     private const string DATATYPE_VALUE = "{dataType}";
     private const string MBSSTAGEKEY_VALUE = "{sellarioStageKey}";
     private static readonly string _statFileUrl = AppUrlHelper.STAT_ADDDATA_DONE_URL;
-    private static readonly string _licenseUrl = "{serverEndpoint}/api/v{SellarioStageKey}/computerservice/{ownerId}/{hid}/license?appName={appName}&version={version}";    
+    private static readonly string _licenseUrl = "{serverEndpoint}/api/v{sellarioStageKey}/computerservice/{ownerId}/{hid}/license?appName={appName}&version={version}";    
     private static readonly MemoryCache _memoryCache = new MemoryCache("StatZipEntry");
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ILogger _logger;
@@ -161,7 +161,9 @@ public class CyrorioDataWritter
             .Replace(SERVER_ENDPOINT_VALUE, serverEndpoint)
             .Replace(OWNERID_VALUE, ownerId.ToString(AddDataCons.DEF_GUID_FORMAT).ToUpper())
             .Replace(HID_VALUE, hid)
-            .Replace(MBSSTAGEKEY_VALUE, sellarioStageKey);
+            .Replace(MBSSTAGEKEY_VALUE, sellarioStageKey)
+            .Replace("{appName}", CYRORIO.Agent.Constants.AgentConstants.GetCyrorioAgentProductName())
+            .Replace("{version}", AppHelper.GetCyrorioAgentAssemblyVersion()?.ToString());
 
         logger.Debug($"CheckComputerLicense()- To [{serverEndpoint}] with token [{sellarioStageKey}");
         bool isValid = true;
@@ -175,7 +177,7 @@ public class CyrorioDataWritter
         }
         catch (Exception ex)
         {
-            logger.Error($"CheckComputerLicense() failed: {ex.Message}", show: true);
+            logger.Error($"CheckComputerLicense() failed: {ex.Message}");
         }
         return isValid;
     }
@@ -207,7 +209,7 @@ public class CyrorioDataWritter
 
         if (!await CheckComputerLicenseCachedAsync(client, serverEndpoint, ownerId, hid, sellarioStageKey, logger))
         {
-            logger.Error($"WriteZipToServerAsync() failed: The agent is not licensed", show: true);
+            logger.Error($"WriteZipToServerAsync() failed: The agent is not licensed");
             return null;
         }
 
@@ -215,7 +217,7 @@ public class CyrorioDataWritter
 
         if (zipBytes.Length >= MAX_FILE_SIZE)
         {
-            logger.Error($"WriteZipToServerAsync() failed: Too large raw data file {zipBytes.Length}", show: true);
+            logger.Error($"WriteZipToServerAsync() failed: Too large raw data file {zipBytes.Length}");
             return null;
         }
 
@@ -231,7 +233,9 @@ public class CyrorioDataWritter
                   .Replace(MBSSTAGEKEY_VALUE, sellarioStageKey);
 
             logger.Debug($"WriteZipToServerAsync() - To [{serverEndpoint}] with token [{sellarioStageKey}");
-            AddDataResponseData? statDataResponse = await client.PostAsync<AddDataResponseData>(url, zipBytes, default);
+            using var response = await client.PostAsync(url, stat);
+            await response.RethrowExceptionAsync();
+            AddDataResponseData? statDataResponse = JsonConvert.DeserializeObject<AddDataResponseData>(await response.Content.ReadAsStringAsync());
             if (statDataResponse == null)
             {
                 logger.Warning($"WriteZipToServerAsync() return [Null] response, {dataTypes} not updated");

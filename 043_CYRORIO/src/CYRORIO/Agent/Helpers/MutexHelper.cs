@@ -33,6 +33,9 @@ namespace CYRORIO.Agent.Helpers
             return GetMutex(path, false, out created);
         }
 
+        /// <param name="timeout">Not used: the retries of the 3-argument form bound the wait.</param>
+        public Mutex GetMutex(string path, bool initiallyOwned, out bool created, int timeout) => GetMutex(path, initiallyOwned, out created);
+
         public Mutex GetMutex(string path, bool initiallyOwned, out bool created)
         {
             lock (_sync)
@@ -70,7 +73,7 @@ namespace CYRORIO.Agent.Helpers
             }
         }
 
-        public void AquireMutex(string mutexName)
+        public void AcquireMutex(string mutexName)
         {
 
             try
@@ -84,7 +87,7 @@ namespace CYRORIO.Agent.Helpers
 
         }
 
-        public void AquireMutex(Mutex mutex)
+        public void AcquireMutex(Mutex mutex)
         {
             try
             {
@@ -96,7 +99,7 @@ namespace CYRORIO.Agent.Helpers
             }
         }
 
-        public bool AquireMutex(Mutex mutex, int timeout)
+        public bool AcquireMutex(Mutex mutex, int timeout)
         {
 
 
@@ -131,7 +134,7 @@ namespace CYRORIO.Agent.Helpers
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, Api.Sep_15.GettingCachedMutexInformationError, dbLog: true);
+                _logger.Error(exception, Api.Sep_15.GettingCachedMutexInformationError);
                 throw;
             }
         }

@@ -243,7 +243,7 @@ public class NetworkHelper
             if (logger != null)
                 logger.Debug(
                     $"{kw.pu.gh()}{kw.pu.gI()}{checkResult.Network}",
-                    methodName: kw.pu.gh());
+                    memberName: kw.pu.gh());
 
             return false;
         }
@@ -263,7 +263,7 @@ public class NetworkHelper
             if (logger != null)
                 logger.Debug(
                     $"{kw.pu.gh()}{kw.pu.gi()}{urlCheckResult}",
-                    methodName: kw.pu.gh());
+                    memberName: kw.pu.gh());
 
             return false;
         }
@@ -275,7 +275,7 @@ public class NetworkHelper
                 if (logger != null)
                     logger.Debug(
                         $"{kw.pu.gh()}{kw.pu.gi()}{urlCheckResult}",
-                        methodName: kw.pu.gh());
+                        memberName: kw.pu.gh());
 
                 return false;
             }

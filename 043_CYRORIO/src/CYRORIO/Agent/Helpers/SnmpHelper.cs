@@ -14,6 +14,9 @@ namespace CYRORIO.Agent.Helpers
 {
     public static class SnmpHelper
     {
+        /// <summary>JSON key of the SNMP version in a device's SnmpAuthData (036 SnmpAuthDataBase.Version).</summary>
+        public const string VERSION_PROPERTY_NAME = "Version";
+
         /// <summary>
         /// Requests each OID separately, so one missing OID yields its own failure instead of
         /// hiding the values of the others.
@@ -285,7 +288,7 @@ namespace CYRORIO.Agent.Helpers
         public static bool IsV3(string jsonVersion)
         {
             var isInt = int.TryParse(jsonVersion, out int v);
-            var isText = Enum.TryParse<VersionCode>(jsonVersion, true, out var enumVersion);
+            var isText = System.Enum.TryParse<VersionCode>(jsonVersion, true, out var enumVersion);
 
             return (isInt && v == 3) || (isText && enumVersion == VersionCode.V3);
         }

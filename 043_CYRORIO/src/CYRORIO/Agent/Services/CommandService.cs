@@ -12,7 +12,6 @@ using CYRORIO.Agent.Models.Commands;
 using CYRORIO.Agent.Models.Commands.Snmp;
 using CYRORIO.Agent.SIO.Client.Interfaces;
 using CYRORIO.Agent.Services.Checkers;
-using CYRORIO.Agent.Services.Check;
 using CYRORIO.Agent.Services.Factory;
 using CYRORIO.Agent.Services.Settings;
 using CYRORIO.Agent.Services.Support;
@@ -72,7 +71,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -92,7 +91,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -111,7 +110,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -130,7 +129,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -149,7 +148,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -168,7 +167,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -187,7 +186,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
             }
@@ -205,7 +204,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -223,7 +222,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -240,7 +239,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -259,7 +258,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -276,7 +275,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -310,7 +309,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -327,7 +326,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -343,7 +342,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -360,7 +359,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -377,7 +376,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -395,7 +394,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -412,7 +411,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
 
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
@@ -430,7 +429,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -447,7 +446,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 throw;
             }
         }
@@ -462,7 +461,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -479,7 +478,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                 throw;
@@ -496,7 +495,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 if (value)
                 {
@@ -520,7 +519,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_DebugModeOffError);
             }
@@ -536,7 +535,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_GetTasksError);
                 throw;
@@ -553,7 +552,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_CancelTaskError);
                 throw;
@@ -570,7 +569,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_NetworkAgentModeOnError);
                 throw;
@@ -587,7 +586,7 @@ namespace CYRORIO.Agent.Services
             }
             catch (Exception exception)
             {
-                _logger.Error(exception, logState: true);
+                _logger.Error(exception);
                 Configure();
                 _notificationService.Warning(Resources.Warning_NetworkAgentModeOffError);
                 throw;
@@ -706,7 +705,7 @@ namespace CYRORIO.Agent.Services
                     }
                     catch (Exception exception)
                     {
-                        _logger.Error(exception, Resources.Error_Invoke_Command + commandName, logState: true);
+                        _logger.Error(exception, Resources.Error_Invoke_Command + commandName);
                         Configure();
                         _notificationService.Warning(Resources.Warning_OperationNotSuccessful);
                         throw;

@@ -229,7 +229,7 @@ public sealed class CheckUpdateService : UpdateServiceBase, ICheckUpdateService
 		}
 		catch (Exception ex)
 		{
-			_logger.Error(ex, logCaller: true);
+			_logger.Error(ex, includeCallerInfo: true);
 
 			_notifyService.Warning("NoConnectToUpdateService");
 
@@ -286,7 +286,7 @@ public sealed class CheckUpdateService : UpdateServiceBase, ICheckUpdateService
 		catch (Exception ex)
 		{
 			OnError?.Invoke(this, ex);
-			_logger.Error(ex, logCaller: true);
+			_logger.Error(ex, includeCallerInfo: true);
 			// Rethrown after raising OnError, so the caller's catch logs it again and sends the
 			// connection warning.
 			throw;

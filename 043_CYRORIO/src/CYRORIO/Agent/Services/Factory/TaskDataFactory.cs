@@ -10,6 +10,8 @@ using CYRORIO.Stat.Models.Data;
 using CYRORIO.Stat.Models.Raw;
 using CYRORIO.Utils;
 using CYRORIO.Utils.Helpers;
+using CYRORIO.Agent.Common.Helpers;
+using PluginData = CYRORIO.Plugin.Base.Models.PluginData;
 
 namespace CYRORIO.Agent.Services.Factory;
 

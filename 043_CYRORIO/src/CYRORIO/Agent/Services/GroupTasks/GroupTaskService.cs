@@ -14,6 +14,7 @@ using CYRORIO.Agent.Services.Support;
 using CYRORIO.Agent.Settings;
 using CYRORIO.Agent.Settings.Services;
 using CYRORIO.Control.Models;
+using Task = System.Threading.Tasks.Task;
 using CYRORIO.Control.Models.Enums;
 using CYRORIO.Plugin.Base.Interfaces;
 using CYRORIO.Plugin.Manager.Services;
@@ -234,7 +235,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
             // Only policy-script tasks with a PolicyId are published to the plugin settings, keyed
             // "PolicyId|GroupTaskGuid". A duplicate key makes ToDictionary throw, which abandons
             // the whole update and is logged below.
-            var dataToStore = data.Where(x => x.Descriptor.Type == GroupTaskType.RunPolicyScripts
+            var dataToStore = data.Where(x => x.Descriptor.Type == GroupTaskType.Policy
                                            && !string.IsNullOrWhiteSpace(x.Descriptor.PolicyId))
                                   .OrderBy(x => x.Descriptor.PolicyId)
                                   .ToDictionary(x => $"{x.Descriptor.PolicyId}|{x.Descriptor.GroupTaskGuid}",
@@ -288,7 +289,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
                 {
                     bool isForced = groupTaskGuidForceMode.HasValue && newData.Descriptor.GroupTaskGuid == groupTaskGuidForceMode.Value;
 
-                    bool isScheduledRunType = newData.Descriptor.RunType == RunType.Sheduled;
+                    bool isScheduledRunType = newData.Descriptor.RunType == RunType.Schedule;
                     var isScheduleDataChanged = isScheduledRunType
                                              && (item.Value.Descriptor.ScheduleType != newData.Descriptor.ScheduleType
                                               || JsonConvert.SerializeObject(item.Value.Descriptor.GetSchedule())
@@ -500,7 +501,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
                 Monitor.Enter(_groupTasksData);
             }
 
-            _ = _storageManager.SetData(storageId, GroupTasksStoreKey, JsonConvert.SerializeObject(_groupTasksData.Values), true);
+            _storageManager.SetData(storageId, GroupTasksStoreKey, JsonConvert.SerializeObject(_groupTasksData.Values), true);
         }
         catch (Exception ex)
         {
@@ -523,7 +524,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
     {
         TaskHandlerBase handler;
 
-        if (descriptor.Type == GroupTaskType.ExecutePluginCommand)
+        if (descriptor.Type == GroupTaskType.PluginCommand)
         {
             handler = new PluginCommandTaskHandler(descriptor, _scheduler,
                                                false,
@@ -561,7 +562,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
                                                 _httpClientFactory,
                                                 _logger);
         }
-        else if (descriptor.Type == GroupTaskType.RunPolicyScripts)
+        else if (descriptor.Type == GroupTaskType.Policy)
         {
             handler = new PluginCommandTaskHandler(descriptor, _scheduler,
                                                true,
@@ -627,7 +628,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
 
         try
         {
-            if (groupTask.RunType == RunType.Sheduled && groupTask.ScheduleType == ScheduleType.OneTime)
+            if (groupTask.RunType == RunType.Schedule && groupTask.ScheduleType == ScheduleType.OneTime)
             {
                 var schedule = (ScheduleOneTimeData)groupTask.GetSchedule();
 
@@ -651,7 +652,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
 
                 _scheduler.AddJobAsync(jobKey, scheduleToAdd, Callback).Wait();
             }
-            else if (groupTask.RunType == RunType.Sheduled && groupTask.ScheduleType != default(ScheduleType))
+            else if (groupTask.RunType == RunType.Schedule && groupTask.ScheduleType != default(ScheduleType))
             {
                 var schedule = (ScheduleCronBase)groupTask.GetSchedule();
 
@@ -675,9 +676,9 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
 
                 _scheduler.AddJobAsync(jobKey, schedule, Callback).Wait();
             }
-            else if (groupTask.RunType == RunType.OnEvent)
+            else if (groupTask.RunType == RunType.Event)
             {
-                if (groupTask.EventType == EventType.OnStartUp)
+                if (groupTask.EventType == EventType.CyrorioAgentStarted)
                 {
                     // Start-up tasks only get a job when the worker is not yet running, that is,
                     // during the initial load. Tasks assigned later wait for the next start.
@@ -701,7 +702,7 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
                     }
                 }
             }
-            else if (groupTask.RunType == RunType.Manually)
+            else if (groupTask.RunType == RunType.Immediately)
             {
                 // A manual task runs once and only while it is not Completed. A forced one is run
                 // directly by Force instead.
@@ -856,9 +857,9 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
 
                 Stopwatch? sw = null;
 
-                if (groupTaskWrapper.Descriptor.Type == GroupTaskType.ExecutePluginCommand
+                if (groupTaskWrapper.Descriptor.Type == GroupTaskType.PluginCommand
                     && !string.IsNullOrWhiteSpace(groupTaskWrapper.Descriptor.PluginCommandId)
-                    || groupTaskWrapper.Descriptor.Type == GroupTaskType.RunPolicyScripts
+                    || groupTaskWrapper.Descriptor.Type == GroupTaskType.Policy
                     && !string.IsNullOrWhiteSpace(groupTaskWrapper.Descriptor.PolicyId))
                 {
                     string guid = groupTaskWrapper.Descriptor.PluginCommandId + "|" + groupTaskWrapper.Descriptor.PolicyId;

@@ -19,6 +19,8 @@ namespace CYRORIO.Agent.Services.Settings
 	{
 		private const string SettingsStorageKey = "CyrorioAlertSettingsStorageKey";
 		private const string CompanyIdStorageKey = "CompanyIdStorageKey";
+		/// <summary>Named HTTP client of the settings service.</summary>
+		private const string Source = "SettingsService";
 
 		/// <summary>
 		/// Odczytuje i aplikuje nowe ustawienia.

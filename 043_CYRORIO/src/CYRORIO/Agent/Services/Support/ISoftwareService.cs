@@ -30,6 +30,11 @@ namespace CYRORIO.Agent.Services.Support
         /// <returns>true - контрольные суммы совпадают, false - не совпадают</returns>
         Task<bool> CheckSoftwareHash(string hash);
 
+        /// <summary>Downloads to the temporary folder (defaultPath) or the agent's Downloads folder, in an optional sub-folder, under the URL's file name.</summary>
+        Task<DownloadResult> Download(string path, CancellationToken cancellationToken = default, string subFolder = null, bool checkFileHash = false, bool defaultPath = true) =>
+            Download(path, Path.Combine(defaultPath ? Path.GetTempPath() : Common.Helpers.AppHelper.CombineAppDataPath("Downloads"), subFolder ?? string.Empty, Path.GetFileName(new Uri(path).LocalPath)),
+                true, checkFileHash, cancellationToken);
+
 
     }
 }

@@ -361,7 +361,7 @@ public sealed class NetworkService: IDisposable, INetworkService
 			var response = await HttpHelper.PostAsync<UpdateNetworkData, ErrorResponseData>(client, endpoint, data);
 
 			if(response?.Error == true)
-				throw new ProblemException(response.ErrorCode, response.ErrorText, AppHelper.GetComputerName());
+				throw new ProblemException(response.ErrorCode, response.ErrorText, AppHelper.GetComputerName(), ProblemPriority.Low);
 		}
 		catch(Exception exception)
 		{

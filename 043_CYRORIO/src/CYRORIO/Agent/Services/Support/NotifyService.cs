@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text;
-using SELLARIO.Helpers;
 using Microsoft.Extensions.Logging;
 using CYRORIO.Agent.Constants;
 using CYRORIO.Agent.Models.Commands;

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net.Sockets;
-using SELLARIO.Helpers;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Polly;
@@ -18,14 +17,12 @@ public sealed class PollyService : IPollyService
 {
     private readonly PollyOptions _pollyOptions;
     private readonly ILogger<PollyService>? _log;
-    private readonly Executor _exec;
     private readonly ConcurrentDictionary<string, IAsyncPolicy> _policyCache = new();
 
     public PollyService(IOptions<PollyOptions> pollyOptions, ILoggerFactory? loggerFactory)
     {
         this._pollyOptions = pollyOptions.Value;
         this._log = loggerFactory?.CreateLogger<PollyService>();
-        this._exec = new Executor(this._log) { ExecutionTraceLevel = LogLevel.Trace, WarnExecutePeriod = TimeSpan.FromSeconds(10) };
     }
 
     public static void ConfigureHttpClient(IHttpClientBuilder builder, PollyOptions options)
@@ -74,6 +71,14 @@ public sealed class PollyService : IPollyService
             this._policyCache.GetOrAdd(policyKey, _ =>
                 CreateCommonPolicy(useRetry, retryCount, useCircuitBreaker: true));
         await policy.ExecuteAsync(action);
+    }
+
+    /// <summary>As DoActionAsync; a failure handled by the policy gives default.</summary>
+    public async Task<T> DoFuncAsync<T>(string policyKey, Func<Task<T>> action, bool useRetry = false, int? retryCount = null)
+    {
+        T result = default;
+        await DoActionAsync(policyKey, async () => result = await action(), useRetry, retryCount);
+        return result;
     }
 
     private static IAsyncPolicy<HttpResponseMessage> CreateHttpCircuitBreaker(PollyOptions options)

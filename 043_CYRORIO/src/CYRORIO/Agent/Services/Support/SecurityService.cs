@@ -6,15 +6,10 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 
 using CYRORIO.Agent.Constants;
-using CYRORIO.Agent.Models.Commands.Control;
-using CYRORIO.Agent.Models.Requests;
-using CYRORIO.Agent.Models.Commands.Services;
 using CYRORIO.Control.Models;
 using CYRORIO.Utils.Schedule;
-using CYRORIO.Utils.Database;
 using CYRORIO.Utils.Helpers;
 using CYRORIO.Utils.Schedule.Enums;
-using CYRORIO.Utils.Settings;
 using Microsoft.Extensions.Logging;
 
 namespace CYRORIO.Agent.Services.Support;

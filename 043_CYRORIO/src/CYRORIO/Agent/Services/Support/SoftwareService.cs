@@ -178,7 +178,7 @@ namespace CYRORIO.Agent.Services.Support
                 // unapproved hash.
                 if (responseData?.Error == true)
                 {
-                    throw new ProblemException(responseData.ErrorCode, responseData.ErrorText, AppHelper.GetComputerName());
+                    throw new ProblemException(responseData.ErrorCode, responseData.ErrorText, AppHelper.GetComputerName(), ProblemPriority.Low);
                 }
 
                 // A null response without an error flag reaches here and throws when Valid is

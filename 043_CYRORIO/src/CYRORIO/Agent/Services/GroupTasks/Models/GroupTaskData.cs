@@ -59,8 +59,8 @@ public class GroupTaskData
     {
         // Takes the newest report whose actions are not None, so an empty report never clears
         // actions set earlier; no such report gives None.
-        var actions = Reports.LastOrDefault(b => b.Actions != TaskActions.None);
-        return actions?.Actions ?? TaskActions.None;
+        var actions = Reports.LastOrDefault(b => b.Actions != TaskActions.Nope);
+        return actions?.Actions ?? TaskActions.Nope;
     }
 
     public bool IsCompleted()
@@ -83,7 +83,7 @@ public class GroupTaskData
             Message = errorText,
             Error = errorText,
             Progress = lastReport?.Progress ?? 0,
-            State = TaskState.Failed,
+            State = TaskState.Failure,
             Actions = actions,
             
             Completed = true

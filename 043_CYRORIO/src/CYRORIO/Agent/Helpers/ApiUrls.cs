@@ -1,0 +1,23 @@
+namespace CYRORIO.Agent.Helpers
+{
+    /// <summary>Paths of the agent API calls that the code names but does not spell (see stubs/LegacyServer/api.js).</summary>
+    public static class ApiUrls
+    {
+        public const string Register = "/api/agent/register";
+        public const string Settings = "/api/agent/settings";
+        public const string Message = "/api/agent/message";
+    }
+
+    public static class AppUrlHelper
+    {
+        public const string STAT_ADDDATA_DONE_URL = "{serverEndpoint}/api/v{sellarioStageKey}/stat/{ownerId}/{hid}/{dataType}";
+    }
+}
+
+namespace CYRORIO.Agent
+{
+    public static class ApiClientUrl
+    {
+        public const string UPDATE_NETWORK = "/api/agent/updatenetwork";
+    }
+}

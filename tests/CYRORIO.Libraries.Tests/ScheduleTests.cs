@@ -63,6 +63,28 @@ public class ScheduleTests
     }
 
     [Fact]
+    public async Task EveryCronKindGetsAFutureRunFromQuartz()
+    {
+        var scheduler = await StartScheduler();
+        var kinds = new ScheduleCronBase[]
+        {
+            new ScheduleDailyOneTimeData { DayInterval = 2, TimeStart = new TimeSpan(6, 15, 0) },
+            new ScheduleDailyEveryTimeData { DayInterval = 1, TimeInterval = 30, TimeUnit = ScheduleTimeUnit.Seconds },
+            new ScheduleMonthlyOneTimeData { Day = 28, TimeStart = TimeSpan.FromHours(3) },
+            new ScheduleMonthlySpecificDayData { DayOfWeek = DayOfWeek.Monday, DayOfMonth = ScheduleDayOfMonth.Second },
+            new ScheduleWeeklyEveryTimeData { TimeInterval = 10, TimeUnit = ScheduleTimeUnit.Minutes, DaysOfWeek = new[] { DayOfWeek.Sunday, DayOfWeek.Saturday } },
+        };
+        foreach (var kind in kinds)
+        {
+            kind.DateStart = DateTime.Today;
+            kind.MisfireHandling = ScheduleMisfireHandling.DoNothing;
+            await scheduler.AddJobAsync(kind.GetType().Name, kind, (_, _) => { });
+            Assert.True((await scheduler.GetNextRunAsync(kind.GetType().Name)) > DateTimeOffset.Now, kind.GetCronExpression());
+        }
+        await scheduler.Stop();
+    }
+
+    [Fact]
     public void CronKindsBuildExpressionsAndDescriptions()
     {
         var start = new DateTime(2026, 3, 2);

@@ -6,13 +6,14 @@
 //   GET  /api/v{stage}/computerservice/{owner}/{hid}/license -> {Valid:false}: the licence is always refused
 //   POST /api/v{stage}/stat/{owner}/{hid}/{dataType}  zip -> ServerResponseData
 //   POST /api/agent/updatenetwork       UpdateNetworkData -> ErrorResponseData
+//   POST /api/agent/message             MessageRequestData (agent -> server channel) -> ErrorResponseData
 //   POST /api/agent/reportissue         multipart requestData (JSON) + fileData (zip) -> ErrorResponseData
 //   GET  /api/custom/public/{product}/{key}/data?ownerId&hid&sellarioStageKey -> SettingsData
 //   GET  /api/public/alertsettings/profile?ownerId&hid&sellarioStageKey    -> HeaderAlertProfile
 // Control (for a user or a test): GET /control/state (what was received), POST /control/settings (merge
 // into the settings answer).
 const state = {
-  registrations: [], settingsRequests: [], licenceChecks: [], uploads: [], reports: [], networks: [],
+  registrations: [], settingsRequests: [], licenceChecks: [], uploads: [], reports: [], networks: [], messages: [],
   settings: { ReadOnly: false, AllowPowerShell: true, HideTrayIcon: false, ComputerSettings: [], ValidComputerSettings: true,
     GroupTasks: [], ValidGroupTasks: false, SnmpSettings: null, ValidSnmpSettings: false, CompanyId: null, ValidCompanyId: false },
   customSettings: { enabled: false, protectuninstall: null },
@@ -64,6 +65,12 @@ const routes = {
     state.networks.push(json(req));
     return ok();
   },
+  'POST /api/agent/message': (req) => {
+    const b = json(req);
+    state.messages.push({ MessageId: b.MessageId, Message: b.Message, Data: b.Data });
+    console.log(`message: channel=${b.MessageId} ${b.Message}`);
+    return ok();
+  },
   'POST /api/agent/reportissue': (req) => {
     const parts = multipart(req.raw, req.headers['content-type'] || '');
     const data = JSON.parse(parts.requestData.data.toString());
@@ -92,7 +99,7 @@ const patterns = [
   }],
   [/^GET \/api\/public\/alertsettings\/profile$/, (req) => {
     console.log(`alert profile: hid=${req.query.get('hid')}`);
-    return { SettingsMetaData: { Md5: null, LastModified: new Date(0).toISOString(), Path: null }, PostActions: [], Notifications: [], LastModified: new Date(0).toISOString() };
+    return { SettingsMetaData: { Md5: null, LastModified: new Date(0).toISOString(), Path: null }, PostActions: null, Notifications: null, LastModified: new Date(0).toISOString() };
   }],
 ];
 

@@ -51,7 +51,6 @@ namespace CYRORIO.Agent
                 host.SetServiceName(AgentConstants.GetCyrorioAgentServiceName());
                 host.SetDisplayName(AgentConstants.GetCyrorioAgentServiceDisplayName());
                 host.SetDescription(AgentConstants.GetCyrorioAgentProductName());
-                host.RunAsLocalSystem();
                 host.StartAutomatically();
             });
             Log.CloseAndFlush();

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using CYRORIO.Stat.Models.Entities;
 using System.Management;
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 using WMIHelper;
 
 namespace CYRORIO.Plugins.Shared.Printer

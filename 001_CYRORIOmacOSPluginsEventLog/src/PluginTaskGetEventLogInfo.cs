@@ -42,7 +42,7 @@ namespace CYRORIO.macOS.Plugins.EventLog
 
         public static void Load(CancellationToken cancellationToken)
         {
-            DataProvider = new(Common.CreateNew(StringTable.GetFirstLabel(), cancellationToken, context), false);
+            DataProvider = new(Root.Common.CreateNew(StringTable.GetFirstLabel(), cancellationToken, context), false);
         }
 
 

@@ -45,13 +45,13 @@ namespace CYRORIO.macOS.Plugin.Service
 
         public static void Load(CancellationToken cancellationToken)
         {
-            DataProvider = new CYRORIO.macOS.Plugins.Shared.Services(Common.CreateNew(ServiceConstants.PLUGIN_NAME, cancellationToken, _pluginTaskContextWrapper), false);
+            DataProvider = new CYRORIO.macOS.Plugins.Shared.Services(Root.Common.CreateNew(ServiceConstants.PLUGIN_NAME, cancellationToken, _pluginTaskContextWrapper), false);
         }
 
         public override async Task<PluginTaskResult> Processing(string[] args = null, CancellationToken cancellationToken = default)
         {
             // Yields a null result when Load has not run, since DataProvider is then null.
-            return DataProvider?.Processing(this, cancellationToken, args: args, pluginTaskContextWrapper: _pluginTaskContextWrapper);
+            return DataProvider?.Processing(this, cancellationToken, args, _pluginTaskContextWrapper);
         }
 
         public static void Unload()

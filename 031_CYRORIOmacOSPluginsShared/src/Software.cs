@@ -1,5 +1,6 @@
 using CYRORIO.macOS.Common;
 using CYRORIO.Plugin.Commands.Model;
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 using CYRORIO.Stat.Models.Entities;
 using System;
 using System.Linq;
@@ -187,7 +188,7 @@ namespace CYRORIO.macOS.Plugins.Shared
                 // quotes; for example a path containing it's yields 'it'\''s'.
                 var quotedPath = path?.Replace("'", "'\\''");
 
-                sb.AppendLine(@"!/bin/bash")
+                sb.AppendLine(@"#!/bin/bash")
                   .Append($@"rm -rf '{quotedPath}'");
 
                 var scriptLauncher = new CYRORIO.Plugins.Extensions.ScriptLauncher.ScriptLauncher(this);

@@ -33,7 +33,7 @@ namespace CYRORIO.macOS.Plugins.Shared
         /// the returned object do so outside this lock.
         /// </summary>
         private object _UpdateStatusLocker = new object();
-        private CYRORIO.Plugins.Extensions.UpdatesExplorer.UpdatesExplorer.UpdateStatus _UpdateStatus;
+        private CYRORIO.Plugins.Extensions.UpdatesExplorer.UpdatesExplorer.UpdateStatus _UpdateStatus = new();
         public UpdateStatus UpdateStatus
         {
             get { lock(_UpdateStatusLocker) { return _UpdateStatus; } }

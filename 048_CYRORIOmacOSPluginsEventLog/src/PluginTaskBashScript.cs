@@ -41,7 +41,7 @@ public class PluginTaskBashScript : PluginTaskCommon
     public override async Task<PluginTaskResult> Processing(string[] args = null, CancellationToken cancellationToken = default) =>
                                                       DataProvider?.Processing(this, cancellationToken,
                                                                                args,
-                                                                               context: _context);
+                                                                               _context);
     #endregion
 
     #region Interface of Plugin common
@@ -83,7 +83,7 @@ public class PluginTaskBashScript : PluginTaskCommon
     {
         // The provider's Common captures the wrapper current at load time, so SetContext must run
         // before Load for the provider and Processing to share the same context.
-        DataProvider = new BashScript(Common.CreateNew(StringTable.GetFirstEntry(), cancellationToken, context: _context), false);
+        DataProvider = new BashScript(Root.Common.CreateNew(StringTable.GetFirstEntry(), cancellationToken, _context), false);
     }
 
     /// <summary>

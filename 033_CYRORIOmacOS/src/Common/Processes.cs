@@ -22,7 +22,7 @@ namespace CYRORIO.macOS.Common
         {
         }
         /// <summary>
-        /// Parses ps aux output. The header line is kept only if it splits into 11 or more fields.
+        /// Parses ps aux output; the header line (PID column "PID") is skipped.
         /// </summary>
         public ProcessDescriptor[] Read()
         {
@@ -41,7 +41,7 @@ namespace CYRORIO.macOS.Common
                         // Columns are USER PID %CPU %MEM ... with the command at index 10. Command
                         // arguments after the first space are dropped.
                         string[] dt = strdata.Split(" ");
-                        if (dt != null && dt.Length >= 11)
+                        if (dt != null && dt.Length >= 11 && dt[1] != "PID")
                         {
                             try
                             {

@@ -143,7 +143,7 @@ namespace Cyrorio.macOS.SystemProfiler
                             // the middle of a line becomes a space.
                             ud.Name = str.Replace('*', ' ').Trim();
                             Regex regexPattern2 = new Regex(@"Label:");
-                            ud.Name = regexPattern2.Replace(ud.Name, "");
+                            ud.Name = regexPattern2.Replace(ud.Name, "").Trim();
                             results.Add(ud);
                         }
                     }

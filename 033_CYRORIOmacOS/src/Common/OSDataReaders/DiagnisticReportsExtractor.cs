@@ -305,14 +305,14 @@ namespace CYRORIO.macOS.Common.OSDataReaders
         public DiagnosticReportsReader() { }
 
         /// <summary>
-        /// Lists only the crash reports folder and adds to ResultFiles without clearing it, so an
-        /// entry already present for a time makes the add fail.
+        /// Lists only the crash reports folder; ResultFiles is rebuilt from it on every call.
         /// </summary>
         public void ScanOnlyCrashReportsDir()
         {
             try
             {
                 ScanFiles.Clear();
+                ResultFiles.Clear();
                 try
                 {
                     ScanFiles.AddRange(Directory.GetFiles(Plugins.CommonDefines.CommonPaths.CrashReportsDir, "*.ips"));
@@ -436,9 +436,6 @@ namespace CYRORIO.macOS.Common.OSDataReaders
                     }
                     catch (Exception ex) { Error(ex); }
                 }
-                // Runs after ResultFiles was just filled from the same folder, so every file is
-                // added a second time under an existing key and each of those adds is reported as
-                // an error.
                 ScanOnlyCrashReportsDir();
             }
             catch (Exception ex) { Error(ex); }

@@ -41,7 +41,7 @@ namespace CYRORIO.macOS.Plugin.Update
         {
             // Load captures whatever _context holds at this moment, so SetContext must run first
             // for the provider to receive the supplied context.
-            DataProvider = new(Common.CreateNew(StringTable.GetStringSlot0(), cancellationToken, _context), false);
+            DataProvider = new(Root.Common.CreateNew(StringTable.GetStringSlot0(), cancellationToken, _context), false);
         }
 
         public override async Task<PluginTaskResult> Processing(

@@ -1,0 +1,29 @@
+using CYRORIO.Plugin.Commands;
+
+namespace CYRORIO.macOS.Plugins.Shared
+{
+    /// <summary>
+    /// Data provider for bash scripts: the "Script" command runs the SCRIPT parameter with bash and
+    /// answers with its output; stderr makes it an error.
+    /// </summary>
+    public class BashScript : CYRORIO.DataProvider.DataProvider
+    {
+        public BashScript(CYRORIO.Root.Common common, bool localProvider) : base(common, localProvider) { }
+
+        public override void Initialization() { }
+
+        public override void Terminate() { }
+
+        public override void RegisterHandlers()
+        {
+            RegisterHandler(ScriptLauncherCommandID.Script, (command, response) =>
+            {
+                var launcher = new CYRORIO.Plugins.Extensions.ScriptLauncher.ScriptLauncher(this);
+                launcher.Run(command.Find("SCRIPT").Value, command);
+                if (!string.IsNullOrEmpty(launcher.stdErr))
+                    throw new InvalidOperationException(launcher.stdErr);
+                return response.SetData(launcher.stdOut);
+            });
+        }
+    }
+}

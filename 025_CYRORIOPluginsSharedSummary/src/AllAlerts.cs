@@ -1,4 +1,3 @@
-using CYRORIO.Plugins.AlertCommon.Alerts;
 using CYRORIO.Plugins.Shared.Summary.Alerts;
 using CYRORIO.Root;
 
@@ -22,7 +21,7 @@ namespace CYRORIO.Plugins.Shared.Summary
             TemperatureAlert = new TemperatureAlert(this);
             HardwareAlert = new HardwareAlert(this);
             SoftwareAlert = new SoftwareAlert(this);
-            ServiceAlert = new ServiceAlert(this);
+            ServiceAlert = new CYRORIO.Plugins.AlertCommon.Alerts.ServiceAlert(this);
         }
 
         public AntivirusAlert AntivirusAlert { get; set; }
@@ -35,7 +34,7 @@ namespace CYRORIO.Plugins.Shared.Summary
         public TemperatureAlert TemperatureAlert { get; set; }
         public HardwareAlert HardwareAlert { get; set; }
         public SoftwareAlert SoftwareAlert { get; set; }
-        public ServiceAlert ServiceAlert { get; set; }
+        public CYRORIO.Plugins.AlertCommon.Alerts.ServiceAlert ServiceAlert { get; set; }
 
         /// <summary>
         /// All saves run inside one try block, so an exception from one alert skips the saves of

@@ -1,4 +1,4 @@
-using CYRORIO.Alert.Models.Data.AlertServiceState.DetailData;
+using CYRORIO.Plugins.AlertCommon.Alerts;
 using CYRORIO.Plugins.CommonDefines;
 using CYRORIO.Plugins.Extensions.PostAction;
 using CYRORIO.Plugins.Shared.Summary.Collectors;
@@ -167,10 +167,10 @@ namespace CYRORIO.Plugins.Shared.Summary
             {
                 // Each service is mapped to name, display name and state before the alert compares
                 // it.
-                var services = Collectors.ServicesCollector.GetServices().Select(s => new ServiceStateInfo{Name = s.Name, FullName = s.DisplayName, Action = s.State}).ToArray();
+                var services = Collectors.ServicesCollector.GetServices().Select(s => new ServiceStateInfoExtended{Name = s.Name, FullName = s.DisplayName, Action = s.State}).ToArray();
                 if (!onlyRefresh)
                 {
-                    var serviceAlert = Alerts.ServiceAlert.ProcessingAndGetResult(services, onlyRefresh);
+                    var serviceAlert = Alerts.ServiceAlert.ProcessingAndGetResult(services, DateTime.UtcNow - TimeSpan.FromMilliseconds(Environment.TickCount64), onlyRefresh);
                     if (serviceAlert != null) alerts.Add(serviceAlert);
                 }
             }

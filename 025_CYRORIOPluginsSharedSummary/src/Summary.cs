@@ -19,6 +19,7 @@ namespace CYRORIO.Plugins.Shared.Summary
     using static CYRORIO.Plugin.Commands.SummaryCommandID;
     using static CYRORIO.Plugins.CommonDefines.CommonPaths;
     using static CYRORIO.Plugins.CommonDefines.SettingsAlerts;
+    using Command = CYRORIO.Plugin.Commands.Model.Command;
 
     /// <summary>
     /// Data provider that answers the summary, lock, restart and performance commands. Its
@@ -78,7 +79,7 @@ namespace CYRORIO.Plugins.Shared.Summary
                                                   return response;
                                               });
 
-            RegisterHandler(Lock,
+            RegisterHandler(SummaryCommandID.Lock,
                             (command, response) =>
                             {
                                 // The batch file is written only when missing. An existing file is
@@ -91,10 +92,10 @@ namespace CYRORIO.Plugins.Shared.Summary
                                 return response;
                             });
 
-            RegisterHandler(Restart,
+            RegisterHandler(SummaryCommandID.Restart,
                             (command, response) =>
                             {
-                                var ForceAppClosed = command.Find("FORCEAPPCLOSED");
+                                var ForceAppClosed = command.FindWithoutException("FORCEAPPCLOSED");
                                 var bForceAppClosed = false;
                                 if (ForceAppClosed?.Value?.ToLower() == "true") bForceAppClosed = true;
 

@@ -7,6 +7,7 @@ namespace CYRORIO.Plugins.Shared.Summary
     using CYRORIO.Plugin.Commands.Model;
     using CYRORIO.Root;
     using CYRORIO.Stat.Models.Entities;
+    using Command = CYRORIO.Plugin.Commands.Model.Command;
 
     /// <summary>
     /// Pushes summary results to a listener once a GetInfo has opened the channel. It sends only

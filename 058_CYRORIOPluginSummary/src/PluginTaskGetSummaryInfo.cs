@@ -20,7 +20,7 @@ namespace CYRORIO.Plugin.Summary
     {
         private readonly PluginData pluginData = new PluginData(new(GUID_STRING), NAME,
             VersionHelper.GetAssemblyFileVersionOfType<PluginTaskGetSummaryInfo>(),
-            AUTHOR, Timeout: 0);
+            AUTHOR, logCut: 0);
 
         public override PluginData PluginData => pluginData;
 
@@ -71,7 +71,7 @@ namespace CYRORIO.Plugin.Summary
                 {
                     // Logging is wrapped in its own try so a failing logger can't escape and skip
                     // the reset below.
-                    try { if (contextWrapper != null) new LoggerWrapper(contextWrapper.GetLogger())?.LogError(ex?.Message, ex); } catch { }
+                    try { if (contextWrapper != null) new LoggerWrapper(contextWrapper.GetLogger())?.LogError(ex, ex?.Message); } catch { }
                     // On any error the alert is dropped anyway, so it is not kept around
                     // indefinitely.
                     AntivirusLogCollector.LastAlert = null;

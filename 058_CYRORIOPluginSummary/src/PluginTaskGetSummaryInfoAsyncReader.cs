@@ -23,7 +23,7 @@ namespace CYRORIO.Plugin.Summary
         /// </summary>
         private readonly PluginData pluginData = new PluginData(new(GUID_STRING_ASYNC_READER), NAME_ASYNC_READER,
             VersionHelper.GetAssemblyFileVersionOfType<PluginTaskGetSummaryInfoAsyncReader>(),
-            AUTHOR_ASYNC_READER, Timeout: 3000);
+            AUTHOR_ASYNC_READER, logCut: 3000);
 
         public override PluginData PluginData => pluginData;
 

@@ -36,7 +36,7 @@ public class AntivirusAlert : Alert<string>
         // result keeps is set here.
         AlertNoAntivirus alert = new AlertNoAntivirus();
         alert.AlertId = this.Descriptor.AlertId;
-        alert.Type = AlertType.noAntivirus.ToString();
+        alert.Type = AlertType.NoAntivirus.ToString();
         alert.State = CYRORIO.Alert.Models.AlertState.Problem;
         alert.Title = $"Antivirus not found or not running";
         alert.Message = $"Antivirus not found or not running";

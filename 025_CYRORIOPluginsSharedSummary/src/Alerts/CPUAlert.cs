@@ -114,7 +114,7 @@ public class CPUAlert : Alert<double>
     {
         AlertHighCpuUsage info = new AlertHighCpuUsage();
         info.AlertId = this.Descriptor.AlertId;
-        info.Type = AlertType.highCpuUsage.ToString();
+        info.Type = AlertType.HighCpuUsage.ToString();
         info.State = CYRORIO.Alert.Models.AlertState.Problem;
         info.Title = $"CPU Usage > {Settings.HighCpuUsage.AlertPercent}% for {Settings.HighCpuUsage.Duration.TotalMinutes} minutes";
         info.Message = $"CPU Usage > {Settings.HighCpuUsage.AlertPercent} % for    {Settings.HighCpuUsage.Duration.TotalMinutes} minutes";

@@ -65,7 +65,7 @@ public class HDDAlert : Alert<double>
     {
         AlertLowDiskSpace info = new AlertLowDiskSpace();
         info.AlertId = this.Descriptor.AlertId;
-        info.Type = AlertType.lowDiskSpace.ToString();
+        info.Type = AlertType.LowDiskSpace.ToString();
         info.State = AlertState.Problem;
         info.Title = $"Used disk space > {Settings.LowDiskSpace.AlertPercent}%";
         info.Message = $"Used disk space > {Settings.LowDiskSpace.AlertPercent}%";

@@ -149,7 +149,7 @@ public class HardwareAlert : Common
         if (!isNew & (info.Detail.HardwareChangesInfos.Count > 0))
         {
             info.BeginUtcTime = DateTime.UtcNow;
-            info.Type = AlertType.hardwareChanges.ToString();
+            info.Type = AlertType.HardwareChanges.ToString();
             info.AlertId = Guid.NewGuid().ToString();
             info.State = AlertState.Warning;
             info.Title = $"Hardware changes";

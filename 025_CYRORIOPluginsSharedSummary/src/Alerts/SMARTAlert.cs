@@ -11,6 +11,7 @@ using CYRORIO.Plugins.Shared.Hdd;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Stat.Models.Entities.Alerts;
+using HddInfo = CYRORIO.Stat.Models.Entities.HddInfo;
 
 namespace CYRORIO.Plugins.Shared.Summary.Alerts
 {
@@ -35,7 +36,7 @@ namespace CYRORIO.Plugins.Shared.Summary.Alerts
 			AlertSmartNotHealthy alert = new AlertSmartNotHealthy
 			{
 				AlertId = Descriptor.AlertId,
-				Type = AlertType.SMARTNotHealthy.ToString(),
+				Type = AlertType.SmartNotHealthy.ToString(),
 				State = AlertState.Problem,
 				Title = "SMART not healthy",
 				Message = "SMART not healthy",

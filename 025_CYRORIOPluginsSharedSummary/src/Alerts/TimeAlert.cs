@@ -2,7 +2,7 @@ using AlertCommon;
 using CYRORIO.Alert.Models;
 using CYRORIO.Alert.Models.Base;
 using CYRORIO.Alert.Models.Data;
-using CYRORIO.Plugins.CommonDefines.SettingsAlerts;
+using static CYRORIO.Plugins.CommonDefines.SettingsAlerts;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Stat.Models.Entities.Alerts;
@@ -70,7 +70,7 @@ public class TimeAlert : Alert<TimeSpan>
     {
         var summaryAlert = new AlertWrongSystemTime { AlertId = Descriptor.AlertId };
 
-        summaryAlert.Type = AlertType.AlertWrongSystemTime.ToString();
+        summaryAlert.Type = AlertType.WrongSystemTime.ToString();
         summaryAlert.State = AlertState.Problem;
         summaryAlert.Title = "Incorrect System Time";
         summaryAlert.Message = "Incorrect System Time";

@@ -2,7 +2,7 @@ using AlertCommon;
 using CYRORIO.Alert.Models;
 using CYRORIO.Alert.Models.Base;
 using CYRORIO.Alert.Models.Data;
-using CYRORIO.Plugins.CommonDefines.SettingsAlerts;
+using static CYRORIO.Plugins.CommonDefines.SettingsAlerts;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Stat.Models.Entities.Alerts;
@@ -30,7 +30,7 @@ public class UpdateAlert : Alert<string>
     {
         var summaryAlert = new AlertNotUpdated { AlertId = Descriptor.AlertId };
 
-        summaryAlert.Type = AlertType.AlertNotUpdated.ToString();
+        summaryAlert.Type = AlertType.NotUpdated.ToString();
         summaryAlert.State = AlertState.Problem;
         summaryAlert.Title = "Windows update service is disabled";
         summaryAlert.Message = "Windows update service is disabled";

@@ -225,14 +225,14 @@ public class AntivirusLogCollector : Common
             // At most the first 10 events are attached.
             if (Events.Count > 10)
             {
-                Events.RemoveRange(10, Events.Count - 10);
                 A.Message = $@"{10} of {Events.Count} events attached";
+                Events.RemoveRange(10, Events.Count - 10);
             }
 
             A.Detail.Events = Events.ToArray();
 
             A.Detail.DataThreshold = new AlertAntivirusActivity.DetailData.ThresholdData { MinDuration = new TimeSpan(0, 0, 0) };
-            A.Detail.UpdateData();
+            A.UpdateData();
 
             x1.CopyFrom(A);
 

@@ -3,7 +3,6 @@ using CYRORIO.Plugins.CommonDefines;
 using CYRORIO.Plugins.Extensions.ServicesExp;
 using CYRORIO.Plugins.Shared.EventLogNS;
 using CYRORIO.Root;
-using CYRORIO.Root.DataProvider;
 using CYRORIO.Stat.Models.Entities;
 using System;
 using System.Collections.Generic;

@@ -75,9 +75,7 @@ namespace CYRORIO.Plugins.Shared.Summary.Collectors
 
                 if (_LastAlarmState)
                 {
-                    // The lower release threshold is taken from the CPU settings, not the memory
-                    // settings.
-                    if (LastTotalRAMUsagePercent > SettingsAlerts.Settings.HighCpuUsage.AlertPercentMin)
+                    if (LastTotalRAMUsagePercent > SettingsAlerts.Settings.HighMemoryUsage.AlertPercentMin)
                     {
                         result.State = SummaryState.Alarm;
                         result.Description = "Alarm";

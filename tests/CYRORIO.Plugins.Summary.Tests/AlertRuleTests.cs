@@ -55,6 +55,32 @@ public class AlertRuleTests
     }
 
     [Fact]
+    public void Disk_alert_is_held_for_one_reading_above_the_lower_bound()
+    {
+        Settings.LowDiskSpace.AlertPercent = 90;
+        Settings.LowDiskSpace.Duration = TimeSpan.Zero;
+        var alert = new HDDAlert(Root);
+        alert.Processing(95);
+        Assert.Equal(AlertStage.Progress, alert.Descriptor.Stage);
+        alert.Processing(88);
+        Assert.Equal(AlertStage.Progress, alert.Descriptor.Stage);
+        alert.Processing(88);
+        Assert.Equal(AlertStage.Closed, alert.Descriptor.Stage);
+    }
+
+    [Fact]
+    public void Software_alert_lists_installed_and_removed_products()
+    {
+        var alert = new SoftwareAlert(Root);
+        SoftwareInfo a = new() { Name = "alpha", Version = "1" }, b = new() { Name = "beta", Version = "2" };
+        alert.ProcessingAndGetResult([a]);
+        Assert.Contains("Installed", alert.ProcessingAndGetResult([a, b]).Data);
+        var removed = alert.ProcessingAndGetResult([b]).Data;
+        Assert.Contains("Deleted", removed);
+        Assert.Contains("alpha", removed);
+    }
+
+    [Fact]
     public void Time_alert_reports_the_drift_in_whole_seconds_and_counts_down_only_once_raised()
     {
         Settings.WrongSystemTime.AlertWrongSystemTimeDifference = TimeSpan.FromMinutes(5);

@@ -101,7 +101,11 @@ namespace Topshelf
                 e.Cancel = true;
                 host.Stop();
             };
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => host.Stop();
+            using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, c =>
+            {
+                c.Cancel = true;
+                host.Stop();
+            });
             if (!service.Start(host))
             {
                 return TopshelfExitCode.AbnormalExit;

@@ -61,6 +61,14 @@ public class SummaryJobTests(SummaryHost host)
     }
 
     [Fact]
+    public async Task Refreshed_info_answers_and_lock_needs_a_user_session()
+    {
+        Assert.Contains("HDD usage percentage:", (await Invoke("GetRefreshedInfo")).Result);
+        var locked = await Invoke("Lock");
+        Assert.Contains("Starting a process in the user's session needs Windows", locked.Result + locked.Exception);
+    }
+
+    [Fact]
     public async Task Restart_answers_with_and_without_forced_close_and_the_shutdown_is_refused_here()
     {
         Assert.False((await Invoke("Restart")).Error);

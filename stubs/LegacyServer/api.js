@@ -106,6 +106,8 @@ const patterns = [
 function find(method, path) {
   const key = `${method} ${path}`;
   if (routes[key]) return (req) => routes[key](req);
+  const job = require('./jobs').find(key);
+  if (job) return job;
   for (const [re, fn] of patterns) {
     const m = re.exec(key);
     if (m) return (req) => fn(req, m);

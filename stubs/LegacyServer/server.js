@@ -23,8 +23,9 @@ const server = http.createServer((req, res) => {
       req.raw = Buffer.concat(chunks);
       req.query = url.searchParams;
       const result = await route(req);
-      res.writeHead(200, { 'Content-Type': 'application/json' });
-      res.end(JSON.stringify(result));
+      const raw = Buffer.isBuffer(result);
+      res.writeHead(200, { 'Content-Type': raw ? 'application/octet-stream' : 'application/json' });
+      res.end(raw ? result : JSON.stringify(result));
     } catch (e) {
       res.writeHead(502, { 'Content-Type': 'application/json' });
       res.end(JSON.stringify({ Error: true, ErrorText: e.message }));

@@ -1,0 +1,58 @@
+// Stand-in for the cloud API calls of the legacy agent's group tasks, software downloads and SNMP registration
+// (CYRORIO.Agent ApiUrls). Answers come from what a user or test put in with the control routes:
+//   POST /api/agent/grouptask/privatedata  GetGroupTaskPrivateDataRequestData -> private data of a group-task command
+//   POST /api/agent/script/body            GetScriptBodyDataRequestData{VersionGuid} -> {Type, Body} of that script
+//   POST /api/agent/software/sourcepath    GetSoftwareSourcePathDataRequestData{SourceGuid} -> {Path, FileName, Command, Arguments, Verified}
+//   POST /api/agent/snmp/register          RegisterSnmpData{search_guid, Devices} -> ErrorResponseData
+//   GET  /files/{name}                     the bytes of a file put in with /control/files
+// Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
+// Verified}, POST /control/files {name, text}.
+const state = { privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {} };
+
+const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
+const fail = (text) => ({ Error: true, ErrorCode: 404, ErrorText: text });
+const json = (req) => JSON.parse(req.raw.toString() || '{}');
+const hid = (b) => b.Computer && b.Computer.HID;
+
+const routes = {
+  'POST /api/agent/grouptask/privatedata': (req) => {
+    const b = json(req);
+    state.privateDataRequests.push({ GroupTaskGuid: b.GroupTaskGuid, HID: hid(b) });
+    console.log(`group task private data: ${b.GroupTaskGuid} hid=${hid(b)}`);
+    return ok({ HidAccess: true, PrivateData: { Scopes: [], Roles: [], ReadOnly: false, ActiveCommand: true, PSCommand: false, GroupTaskCommand: true, RmAccess: true } });
+  },
+  'POST /api/agent/script/body': (req) => {
+    const b = json(req);
+    state.scriptRequests.push({ VersionGuid: b.VersionGuid, HID: hid(b) });
+    const script = state.scripts[String(b.VersionGuid).toLowerCase()];
+    console.log(`script body: ${b.VersionGuid} -> ${script ? script.Body.length + ' chars' : 'unknown'}`);
+    return script ? ok(script) : fail(`unknown script ${b.VersionGuid}`);
+  },
+  'POST /api/agent/software/sourcepath': (req) => {
+    const b = json(req);
+    state.sourceRequests.push({ SourceGuid: b.SourceGuid, HID: hid(b) });
+    const source = state.software[String(b.SourceGuid).toLowerCase()];
+    console.log(`software source: ${b.SourceGuid} -> ${source ? source.Path : 'unknown'}`);
+    return source ? ok(source) : fail(`unknown software source ${b.SourceGuid}`);
+  },
+  'POST /api/agent/snmp/register': (req) => {
+    const b = json(req);
+    const devices = JSON.parse(b.Devices || '[]');
+    state.snmpRegistrations.push({ SearchGuid: b.search_guid, HID: hid(b), Devices: devices });
+    console.log(`snmp register: search=${b.search_guid} ${devices.length} devices`);
+    return ok();
+  },
+  'POST /control/scripts': (req) => { const b = json(req); state.scripts[b.guid.toLowerCase()] = { Type: b.Type || 0, Body: b.Body }; return ok(); },
+  'POST /control/software': (req) => { const b = json(req); state.software[b.guid.toLowerCase()] = b; return ok(); },
+  'POST /control/files': (req) => { const b = json(req); state.files[b.name] = Buffer.from(b.text); return ok(); },
+  'GET /control/jobs': () => state,
+};
+
+function find(key) {
+  if (routes[key]) return routes[key];
+  const file = /^GET \/files\/([^/]+)$/.exec(key);
+  if (file) return () => { if (!state.files[file[1]]) throw new Error('no such file'); return state.files[file[1]]; };
+  return null;
+}
+
+module.exports = { find, state };

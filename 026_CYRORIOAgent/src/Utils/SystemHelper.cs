@@ -3,16 +3,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
-namespace Hardware.Info
-{
-    /// <summary>Stands in for the Hardware.Info package's CPU type (not served): the two members read here.</summary>
-    public class CPU
-    {
-        public string Name { get; set; }
-        public uint NumberOfCores { get; set; }
-    }
-}
-
 namespace CYRORIO.Utils
 {
     public class MemoryStatus

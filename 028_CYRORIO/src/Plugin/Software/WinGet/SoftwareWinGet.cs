@@ -332,6 +332,8 @@ namespace CYRORIO.Plugin.Software.WinGet
             error += readErrT.Result;
           }
 
+          // The streams can close just before the process is reaped; ExitCode throws until then.
+          pProcess.WaitForExit(WaitForExitMs);
           exitCode = pProcess.ExitCode;
 
           if (exitCode != 0)

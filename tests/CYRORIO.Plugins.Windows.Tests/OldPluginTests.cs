@@ -1,0 +1,46 @@
+using Xunit;
+
+namespace CYRORIO.Plugins.Windows.Tests;
+
+/// <summary>
+/// Service, event log and printer tasks: their Windows facilities throw on Linux, and that error reaches the host.
+/// </summary>
+[Collection("windows plugins")]
+public class OldPluginTests
+{
+    private static readonly string[] Others = { "CYRORIOSoftware", "__Plugin.PluginName", "Concat.PluginName" };
+    private readonly WindowsPluginHost _host;
+
+    public OldPluginTests(WindowsPluginHost host) => _host = host;
+
+    [Fact]
+    public async Task Service_list_scheduled_and_control_command()
+    {
+        // 017 logs the failed WMI query and returns an empty list.
+        var run = _host.Scheduled(name => !Others.Contains(name));
+        Assert.Equal("[]", Newtonsoft.Json.JsonConvert.SerializeObject(run.Result.Data));
+        var stop = await _host.Invoke("ServiceCmd", "Stop", ("SERVICENAME", "Spooler"));
+        Assert.Contains("\"Status\":\"Error\"", stop.Result);
+        Assert.Contains("ServiceController enables manipulating and accessing Windows services", stop.Result);
+    }
+
+    [Fact]
+    public async Task Event_log_scheduled_and_command()
+    {
+        var run = _host.Scheduled(name => name == "__Plugin.PluginName");
+        Assert.Equal("EventLog access is not supported on this platform.", ((Plugin.Commands.Model.Response)run.Result.Data).Data);
+        var info = await _host.Invoke("EventLogCmd", "GetInfo");
+        Assert.Contains("\"Status\":\"Error\"", info.Result);
+    }
+
+    [Fact]
+    public async Task Printer_scheduled_and_command()
+    {
+        // The provider registers only its two hidden-table ids (here "an" and "aO"), no ScheduledCall.
+        var run = _host.Scheduled(name => name == "Concat.PluginName");
+        Assert.IsType<Plugin.Commands.CommandIDNotRegisteredException>(run.Exception.InnerException);
+        // The WMI query fails inside the provider, which logs it and answers an empty list.
+        var info = await _host.Invoke("PrinterCmd", "an");
+        Assert.Contains("\"Data\":[]", info.Result);
+    }
+}

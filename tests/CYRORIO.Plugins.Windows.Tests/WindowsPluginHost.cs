@@ -9,6 +9,7 @@ using CYRORIO.Plugin.Manager.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Xunit;
+using MemoryStorage = CYRORIO.Plugin.Tests.MemoryStorage;
 
 namespace CYRORIO.Plugins.Windows.Tests;
 
@@ -92,20 +93,6 @@ public sealed class WindowsPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
     public bool IsEnabled(LogLevel logLevel) => true;
     public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) =>
         Lines.Enqueue($"{logLevel} {formatter(state, exception)} {exception?.Message}");
-}
-
-public sealed class MemoryStorage : IStorageManager
-{
-    private readonly ConcurrentDictionary<(Guid, string), string> _data = new();
-    private readonly Guid _default = Guid.NewGuid();
-
-    public Guid CreateStorage(string storageKey) => _default;
-    public bool TryGetStorage(string storageKey, out Guid dataValue) { dataValue = _default; return true; }
-    public Guid GetDefaultStorageId() => _default;
-    public bool DeleteStorage(Guid storageId) => true;
-    public void SetData(Guid storageId, string dataKey, string data, bool temporary = true) => _data[(storageId, dataKey)] = data;
-    public bool TryGetData(Guid storageId, string dataKey, out string value) => _data.TryGetValue((storageId, dataKey), out value);
-    public bool DeleteData(Guid storageId, string dataKey) => _data.TryRemove((storageId, dataKey), out _);
 }
 
 [CollectionDefinition("windows plugins")]

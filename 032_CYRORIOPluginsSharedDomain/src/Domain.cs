@@ -69,7 +69,7 @@ namespace CYRORIO.Plugins.Shared.Domain
             return false;
         }
 
-        public DomainInfo CreateDomainInfo(System.DirectoryServices.ActiveDirectory.Domain domain)
+        public DomainInfo CreateDomainInfo(System.DirectoryServices.ActiveDirectory.Domain domain, bool withParent = true, bool withChildren = true)
         {
             if (domain == null)
                 return null;
@@ -77,7 +77,8 @@ namespace CYRORIO.Plugins.Shared.Domain
             DomainInfo domainInfo = new DomainInfo
             {
                 Name = domain.Name,
-                Parent = CreateDomainInfo(domain.Parent),
+                // The parent is walked upwards only and each child downwards only, so the walk ends.
+                Parent = withParent ? CreateDomainInfo(domain.Parent, withChildren: false) : null,
                 RidRoleOwner = CreateDomainControllerInfo(domain.RidRoleOwner),
                 InfrastructureRoleOwner = CreateDomainControllerInfo(domain.InfrastructureRoleOwner),
                 DomainModeLevel = domain.DomainModeLevel
@@ -87,11 +88,11 @@ namespace CYRORIO.Plugins.Shared.Domain
             // gives null here.
             domainInfo.DomainMode = Enum.GetName(typeof(DomainMode), domain.DomainMode);
 
-            foreach (System.DirectoryServices.ActiveDirectory.Domain childDomain in domain.Children)
+            foreach (System.DirectoryServices.ActiveDirectory.Domain childDomain in withChildren ? domain.Children : (System.Collections.IEnumerable)Array.Empty<object>())
             {
                 // Each child is built recursively, including its own controllers and role owners,
                 // so each child domain adds its own directory queries.
-                domainInfo.Childrens.Add(CreateDomainInfo(childDomain));
+                domainInfo.Childrens.Add(CreateDomainInfo(childDomain, withParent: false));
             }
 
             domainInfo.PdcRoleOwner = CreateDomainControllerInfo(domain.PdcRoleOwner);

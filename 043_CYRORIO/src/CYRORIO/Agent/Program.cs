@@ -114,6 +114,7 @@ namespace CYRORIO.Agent
             services.Configure<AppOptions>(configuration.GetSection("App"));
             services.Configure<BufferOptions>(configuration.GetSection("Buffer"));
             services.Configure<GroupTasksOptions>(configuration.GetSection("GroupTasks"));
+            services.Configure<SnmpScannerOptions>(configuration.GetSection("SnmpScanner"));
             services.Configure<NotifyOptions>(configuration.GetSection("Notify"));
             services.Configure<PollyOptions>(configuration.GetSection("Polly"));
             services.Configure<FeedbackOptions>(configuration.GetSection("Feedback"));
@@ -141,6 +142,7 @@ namespace CYRORIO.Agent
             services.AddSingleton<IBufferService, BufferService>();
             services.AddSingleton<IBufferHandeService, BufferHandeService>();
             services.AddSingleton<IGroupTaskService, GroupTaskService>();
+            services.AddSingleton<ISnmpScannerService, SnmpScannerService>();
             services.AddSingleton<ICheckHidService, CheckHidService>();
             services.AddSingleton<ICheckMemoryService, CheckMemoryService>();
             services.AddSingleton<ICheckUpdateService, CheckUpdateService>();

@@ -6,6 +6,10 @@ namespace CYRORIO.Agent.Helpers
         public const string Register = "/api/agent/register";
         public const string Settings = "/api/agent/settings";
         public const string Message = "/api/agent/message";
+        public const string GroupTaskPrivateData = "/api/agent/grouptask/privatedata";
+        public const string ScriptBody = "/api/agent/script/body";
+        public const string SoftwareSourcePath = "/api/agent/software/sourcepath";
+        public const string SnmpRegister = "/api/agent/snmp/register";
     }
 
     public static class AppUrlHelper

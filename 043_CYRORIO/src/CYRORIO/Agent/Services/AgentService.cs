@@ -97,6 +97,7 @@ namespace CYRORIO.Agent.Services
             _pluginTaskService.StartAsync().Wait(token);
 
             Run<IGroupTaskService>(s => { s.Init(); s.Start(); });
+            Run<ISnmpScannerService>(s => { s.Init(); s.Start(); });
             Run<ICheckHidService>(s => s.Start());
             Run<ICheckMemoryService>(s => s.Start());
             Run<ICheckUpdateService>(s => s.Start());
@@ -185,6 +186,7 @@ namespace CYRORIO.Agent.Services
             _updateAlertSettingsService.Stop();
             _updateCommonSettingsService.Stop();
             Run<IGroupTaskService>(s => s.Stop());
+            Run<ISnmpScannerService>(s => s.Stop());
             Run<ICheckHidService>(s => s.Stop());
             Run<ICheckMemoryService>(s => s.Stop());
             Run<ICheckUpdateService>(s => s.Stop());

@@ -118,8 +118,8 @@ namespace CYRORIO.Agent.Detectors.Snmp
             // ToLower uses the current culture, which can change how some names match.
             switch (v.Expression.ToLower())
             {
-                case "exists": return string.IsNullOrEmpty(variable.Data);
-                case "missing": return !string.IsNullOrEmpty(variable.Data);
+                case "exists": return !string.IsNullOrEmpty(variable.Data);
+                case "missing": return string.IsNullOrEmpty(variable.Data);
                 case "contains": return !string.IsNullOrEmpty(variable.Data) && variable.Data.ContainsIgnoreCase(v.Value);
                 case "equals": return !string.IsNullOrEmpty(variable.Data) && variable.Data.EqualsIgnoreCase(v.Value);
                 case "startswith": return !string.IsNullOrEmpty(variable.Data) && variable.Data.StartsWithIgnoreCase(v.Value);

@@ -48,7 +48,7 @@ const routes = {
     const b = json(req);
     state.registrations.push(b);
     console.log(`register: ${who(b)} version=${b.Agent && b.Agent.Version}`);
-    return ok({ ServerUtcTime: new Date().toISOString(), UrlWhiteList: [], MaxUploadFileSize: 1000000, StorageData: {} });
+    return ok({ ServerUtcTime: new Date().toISOString(), UrlWhiteList: require('./jobs').state.urlWhiteList, MaxUploadFileSize: 1000000, StorageData: {} });
   },
   'POST /api/agent/settings': (req) => {
     const b = json(req);
@@ -91,7 +91,7 @@ const patterns = [
   [/^POST \/api\/v([^/]*)\/stat\/([^/]+)\/([^/]+)\/(\d+)$/, (req, m) => {
     state.uploads.push({ stage: m[1], owner: m[2], hid: m[3], dataType: Number(m[4]), bytes: req.raw.length });
     console.log(`stat upload: hid=${m[3]} dataType=${m[4]} ${req.raw.length} bytes`);
-    return ok({ ServerUtcTime: new Date().toISOString(), UrlWhiteList: [], MaxUploadFileSize: 1000000 });
+    return ok({ ServerUtcTime: new Date().toISOString(), UrlWhiteList: require('./jobs').state.urlWhiteList, MaxUploadFileSize: 1000000 });
   }],
   [/^GET \/api\/custom\/public\/([^/]+)\/([^/]+)\/data$/, (req, m) => {
     console.log(`custom settings: ${m[1]}/${m[2]} hid=${req.query.get('hid')}`);

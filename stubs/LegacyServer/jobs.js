@@ -5,9 +5,10 @@
 //   POST /api/agent/software/sourcepath    GetSoftwareSourcePathDataRequestData{SourceGuid} -> {Path, FileName, Command, Arguments, Verified}
 //   POST /api/agent/snmp/register          RegisterSnmpData{search_guid, Devices} -> ErrorResponseData
 //   GET  /files/{name}                     the bytes of a file put in with /control/files
+// The URL white list of the register and upload answers holds this server's /files/ route.
 // Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
 // Verified}, POST /control/files {name, text}.
-const state = { privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {} };
+const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {} };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
 const fail = (text) => ({ Error: true, ErrorCode: 404, ErrorText: text });

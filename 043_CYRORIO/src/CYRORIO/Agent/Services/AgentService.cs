@@ -80,6 +80,9 @@ namespace CYRORIO.Agent.Services
             // Settings first, so the plugins' first runs already see ReadOnly/AllowPowerShell.
             _updateSettingsService.SettingsChanged += OnSettingsChanged;
             _updateAlertSettingsService.AlertSettingsChanged += OnAlertSettingsChanged;
+            // The group tasks and SNMP devices of the first settings need their services initialised (scheduler, stored data).
+            Run<IGroupTaskService>(s => s.Init());
+            Run<ISnmpScannerService>(s => s.Init());
             _updateSettingsService.TryUpdateSettingsAsync().Wait();
             _updateSettingsService.Start();
             _updateAlertSettingsService.Start();
@@ -96,8 +99,8 @@ namespace CYRORIO.Agent.Services
             _pluginTaskService.LoadPlugins(_settingsService.GetSELLARIOStageKey(), pluginDirectory, pluginFilterName, cancellationToken: token);
             _pluginTaskService.StartAsync().Wait(token);
 
-            Run<IGroupTaskService>(s => { s.Init(); s.Start(); });
-            Run<ISnmpScannerService>(s => { s.Init(); s.Start(); });
+            Run<IGroupTaskService>(s => s.Start());
+            Run<ISnmpScannerService>(s => s.Start());
             Run<ICheckHidService>(s => s.Start());
             Run<ICheckMemoryService>(s => s.Start());
             Run<ICheckUpdateService>(s => s.Start());

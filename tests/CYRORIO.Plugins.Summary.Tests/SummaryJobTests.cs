@@ -9,8 +9,12 @@ public class SummaryJobTests(SummaryHost host)
 {
     private const string ActivePrivateData = "{\"Roles\":[\"provider\"],\"Scopes\":[],\"ActiveCommand\":true}";
 
-    private Task<InvokeCommandResult> Invoke(string id, string parameters = "[]", string name = "SummaryCmd") =>
-        host.Service.InvokeCommandAsync(new InvokeCommandData(null, name, [$"{{\"Id\":\"{id}\",\"Parameters\":{parameters}}}", ActivePrivateData]));
+    /// <summary>Commands are sent once the first scheduled run shows the provider initialised.</summary>
+    private Task<InvokeCommandResult> Invoke(string id, string parameters = "[]", string name = "SummaryCmd")
+    {
+        ScheduledResult();
+        return host.Service.InvokeCommandAsync(new InvokeCommandData(null, name, [$"{{\"Id\":\"{id}\",\"Parameters\":{parameters}}}", ActivePrivateData]));
+    }
 
     private SummaryInfo ScheduledResult()
     {
@@ -42,13 +46,29 @@ public class SummaryJobTests(SummaryHost host)
     [Fact]
     public async Task Async_reader_answers_with_the_last_result_and_pushes_the_next_one_to_its_channel()
     {
-        ScheduledResult();
         var opened = await Invoke("GetInfo", name: "SummaryAsyncReaderCmd");
         Assert.False(opened.Error);
         Assert.Contains("HDD usage percentage:", opened.Result);
 
         host.Service.Force("summary");
         SummaryHost.WaitFor(() => host.Reports.Any(r => r.ChannelData?.Contains("HDD usage percentage:") == true));
+    }
+
+    [Fact]
+    public async Task New_alert_settings_raise_the_system_time_alert_in_the_summary()
+    {
+        CYRORIO.Utils.Helpers.TimeHelper.SetServerUtcTime(DateTime.UtcNow.AddHours(1));
+        host.Service.SetSettingValue("AlertSettings", "{\"WrongSystemTime\":{\"Enabled\":true,\"AlertWrongSystemTimeDifference\":\"00:05:00\",\"Duration\":\"00:00:00\"}}");
+        host.Service.SetSettingValue("AlertSettingsLastModifiedUtcTime", DateTime.UtcNow.ToString("O"));
+        try
+        {
+            var result = await Invoke("GetInfo");
+            Assert.Contains("\"Type\":\"WrongSystemTime\"", result.Result);
+        }
+        finally
+        {
+            CYRORIO.Utils.Helpers.TimeHelper.SetServerUtcTime(DateTime.UtcNow);
+        }
     }
 
     [Fact]

@@ -15,7 +15,10 @@ namespace CYRORIO.Plugins.Shared.Host
         /// </summary>
         public string GoogleVMRequestInstanceId { get; set; } = "http://metadata.google.internal/computeMetadata/v1/instance/id -H Metadata-Flavor:Google";
 
-        public string CurrentAmazonIPAddress { get; set; } = "169.254.169.254";
+        /// <summary>
+        /// The environment setting CYRORIO_CLOUD_METADATA_HOST replaces the fixed metadata address (127.0.0.1 in tests and CI).
+        /// </summary>
+        public string CurrentAmazonIPAddress { get; set; } = Environment.GetEnvironmentVariable("CYRORIO_CLOUD_METADATA_HOST") ?? "169.254.169.254";
 
         /// <summary>
         /// Built on each read, so changing CurrentAmazonIPAddress changes the address that

@@ -18,7 +18,7 @@ public class SummaryJobTests(SummaryHost host)
 
     private SummaryInfo ScheduledResult()
     {
-        SummaryHost.WaitFor(() => host.Completed.Any(e => e.PluginData.Name == "summary"), 90);
+        CYRORIO.Plugin.Tests.PluginHost.WaitFor(() => host.Completed.Any(e => e.PluginData.Name == "summary"), 90);
         var run = host.Completed.First(e => e.PluginData.Name == "summary");
         Assert.False(run.Error);
         return Assert.Single((SummaryInfo[])run.Result.Data);
@@ -51,7 +51,7 @@ public class SummaryJobTests(SummaryHost host)
         Assert.Contains("HDD usage percentage:", opened.Result);
 
         host.Service.Force("summary");
-        SummaryHost.WaitFor(() => host.Reports.Any(r => r.ChannelData?.Contains("HDD usage percentage:") == true));
+        CYRORIO.Plugin.Tests.PluginHost.WaitFor(() => host.Reports.Any(r => r.ChannelData?.Contains("HDD usage percentage:") == true));
     }
 
     [Fact]
@@ -93,6 +93,6 @@ public class SummaryJobTests(SummaryHost host)
     {
         Assert.False((await Invoke("Restart")).Error);
         Assert.False((await Invoke("Restart", "[{\"Name\":\"FORCEAPPCLOSED\",\"Value\":\"true\"}]")).Error);
-        SummaryHost.WaitFor(() => host.Lines.Count(l => l.Contains("Restarting the machine is done on Windows only")) >= 2, 10);
+        CYRORIO.Plugin.Tests.PluginHost.WaitFor(() => host.Lines.Count(l => l.Contains("Restarting the machine is done on Windows only")) >= 2, 10);
     }
 }

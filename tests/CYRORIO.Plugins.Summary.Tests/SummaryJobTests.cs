@@ -86,6 +86,8 @@ public class SummaryJobTests(SummaryHost host)
         Assert.Contains("HDD usage percentage:", (await Invoke("GetRefreshedInfo")).Result);
         var locked = await Invoke("Lock");
         Assert.Contains("Starting a process in the user's session needs Windows", locked.Result + locked.Exception);
+        // The handler leaves its lock.bat in the common application data folder.
+        File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "lock.bat"));
     }
 
     [Fact]

@@ -2,7 +2,7 @@
 // code builds them (CYRORIO.Agent ApiUrls / CyrorioDataWritter / FeedbackService, 040 SettingsServiceClient):
 //   POST /api/agent/register            RegisterRequestData -> RegisterResponseData
 //   POST /api/agent/settings            SettingsRequestData -> SettingsResponseData (from state.settings)
-//   POST /check                         CheckUpdateRequestData -> CheckUpdateResponseData (no update)
+//   POST /check                         CheckUpdateRequestData -> CheckUpdateResponseData (jobs.js checkUpdate)
 //   GET  /api/v{stage}/computerservice/{owner}/{hid}/license -> {Valid:false}: the licence is always refused
 //   POST /api/v{stage}/stat/{owner}/{hid}/{dataType}  zip -> ServerResponseData
 //   POST /api/agent/updatenetwork       UpdateNetworkData -> ErrorResponseData
@@ -59,7 +59,7 @@ const routes = {
   'POST /check': (req) => {
     const b = json(req);
     console.log(`check update: ${who(b)}`);
-    return ok({ NeedToUpdate: false, BuildUrl: null, CurrentBuildNumber: b.Agent && b.Agent.Version });
+    return ok(require('./jobs').checkUpdate(b));
   },
   'POST /api/agent/updatenetwork': (req) => {
     state.networks.push(json(req));

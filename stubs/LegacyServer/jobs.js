@@ -6,9 +6,11 @@
 //   POST /api/agent/snmp/register          RegisterSnmpData{search_guid, Devices} -> ErrorResponseData
 //   GET  /files/{name}                     the bytes of a file put in with /control/files
 // The URL white list of the register and upload answers holds this server's /files/ route.
+// POST /check (api.js) answers with checkUpdate: an update when the build put in with /control/build {Version, Url} is newer
+// than the agent's version.
 // Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
 // Verified}, POST /control/files {name, text}.
-const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {} };
+const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
 const fail = (text) => ({ Error: true, ErrorCode: 404, ErrorText: text });
@@ -46,8 +48,21 @@ const routes = {
   'POST /control/scripts': (req) => { const b = json(req); state.scripts[b.guid.toLowerCase()] = { Type: b.Type || 0, Body: b.Body }; return ok(); },
   'POST /control/software': (req) => { const b = json(req); state.software[b.guid.toLowerCase()] = b; return ok(); },
   'POST /control/files': (req) => { const b = json(req); state.files[b.name] = Buffer.from(b.text); return ok(); },
+  'POST /control/build': (req) => { state.build = json(req); return ok(); },
   'GET /control/jobs': () => state,
 };
+
+const newer = (a, b) => { const x = a.split('.').map(Number), y = b.split('.').map(Number);
+  for (let i = 0; i < Math.max(x.length, y.length); i++) if ((x[i] || 0) !== (y[i] || 0)) return (x[i] || 0) > (y[i] || 0);
+  return false; };
+
+function checkUpdate(b) {
+  const version = (b.Agent && b.Agent.Version) || '0';
+  const update = state.build && newer(state.build.Version, version);
+  console.log(`check update: agent ${version} -> ${update ? state.build.Url : 'no update'}`);
+  return update ? { NeedToUpdate: true, BuildUrl: state.build.Url, CurrentBuildNumber: state.build.Version }
+    : { NeedToUpdate: false, BuildUrl: null, CurrentBuildNumber: version };
+}
 
 function find(key) {
   if (routes[key]) return routes[key];
@@ -56,4 +71,4 @@ function find(key) {
   return null;
 }
 
-module.exports = { find, state };
+module.exports = { find, state, checkUpdate };

@@ -9,7 +9,7 @@ using UpdatesExplorer;
 
 namespace CYRORIO.Plugins.Shared.WU
 {
-    public class Update : DataProvider
+    public class Update : DataProvider.DataProvider
     {
         public UpdatesExplorer.UpdatesExplorer UpdatesExplorer { get; set; }
 

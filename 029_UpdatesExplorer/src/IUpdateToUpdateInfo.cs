@@ -1,5 +1,6 @@
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Plugins.Models.Policy;
+using UpdatesPolicy = CYRORIO.Plugins.Models.Policy.UpdatesPolicy;
 using System;
 using System.Collections.Generic;
 using System.Linq;

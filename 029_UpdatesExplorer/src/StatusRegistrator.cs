@@ -6,6 +6,7 @@ using System;
 using System.Diagnostics;
 using System.Text;
 
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 namespace UpdatesExplorer
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using CYRORIO.Plugins.Commands;
 using System.Collections.Generic;
 namespace UpdatesExplorer
 {

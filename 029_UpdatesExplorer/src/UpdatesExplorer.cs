@@ -21,6 +21,7 @@ using UpdatesExplorer.Policy;
 using UpdatesExplorer.Tools;
 
 
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 namespace UpdatesExplorer
 {
     public class UpdatesExplorer : CYRORIO.Root.Common

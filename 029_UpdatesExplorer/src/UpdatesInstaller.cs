@@ -41,16 +41,14 @@ namespace UpdatesExplorer
                 {
                     UpdateStatus.InstallationStatus = Status.Completed;
                     UpdateStatus.InstallationError = IInstallationResultToString.Extract(InstallationResult, SelectedUpdates);
-                    // Reports the installer's RebootRequiredBeforeInstallation flag, not the
-                    // result's RebootRequired.
-                    UpdateStatus.RebootRequired = UpdateInstaller.RebootRequiredBeforeInstallation;
+                    UpdateStatus.RebootRequired = InstallationResult.RebootRequired;
                     OnJobEnd(UpdateStatus);
                 }
                 else
                 {
                     UpdateStatus.InstallationStatus = Status.CompletedError;
                     UpdateStatus.InstallationError = IInstallationResultToString.Extract(InstallationResult, SelectedUpdates);
-                    UpdateStatus.RebootRequired = UpdateInstaller.RebootRequiredBeforeInstallation;
+                    UpdateStatus.RebootRequired = InstallationResult.RebootRequired;
                     OnJobEnd(UpdateStatus);
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WUApiLib;
+using CYRORIO.Root;
 
 namespace UpdatesExplorer
 {

@@ -1,7 +1,5 @@
 using System.Text.Json;
-using CYRORIO.Plugins.Interfaces.Root;
 using CYRORIO.Plugins.Models;
-using CYRORIO.Plugins.Models.Applications;
 using CYRORIO.Root;
 using UpdatesExplorer.Interfaces;
 
@@ -27,7 +25,7 @@ namespace UpdatesExplorer.Models
         public bool IsUninstall => _state == 30;
         public bool IsDownladOrInstallOrUninstall => _state == 40;
 
-        public ActionState(IRoot parent) : base(parent)
+        public ActionState(Common parent) : base(parent)
         {
            
         }

@@ -16,7 +16,6 @@ namespace CYRORIO.macOS.Plugins.Shared
 
         public override void Initialization()
         {
-            Directory.CreateDirectory(global::CYRORIO.Plugins.CommonDefines.CommonPaths.CrashReportsDir);
             Reports = new DiagnosticReportsReader { ErrorEvent = Error };
         }
 

@@ -74,6 +74,8 @@ namespace CYRORIO.macOS.Common
                 Process.BeginErrorReadLine();
                 Information($"WaitForExit({WaitForExitMs})  {Command} {Arguments} Process.Start() result == {res} ");
                 var wfe = Process.WaitForExit(WaitForExitMs);
+                // The timed wait doesn't wait for the output readers; the untimed one, after exit, does.
+                if (wfe) Process.WaitForExit();
                 Information($"Exit {Command} {Arguments} thread with STDOUT length {StdOut.Length} and STDERR length {StdErr.Length}  Process.WaitForExit(WaitForExitMs) == {wfe}");
             }
             catch (Exception ex)

@@ -67,24 +67,24 @@ namespace CYRORIO.Agent.Commands
 
                     SystemHelper.WriteLog($"{AgentConstants.GetApplicationLogSource()}: Restart {appName}.exe Windows", AgentConstants.GetApplicationLogSource());
 
-                    // The stop and start are passed as one argument string joined by &&, so start
-                    // follows only a successful stop.
-                    AppHelper.Run("sc", $"stop {appName} && sc start {appName}", "", ProcessWindowStyle.Normal);
+                    // The stop and start are one command line joined by &&, so start follows only a
+                    // successful stop.
+                    AppHelper.Run("cmd", $"/c sc stop {appName} && sc start {appName}", "", ProcessWindowStyle.Normal);
                 }
                 else if (OperatingSystem.IsMacOS())
                 {
                     var cyrorioFolder = "/Applications/cyrorio.app";
                     // Two launchctl commands are chained with a semicolon: unload the plist, then
                     // load it again.
-                    var args = $"unload {cyrorioFolder}/Contents/Resources/gui.plist;" + $"launchctl load {cyrorioFolder}/Contents/Resources/gui.plist";
+                    var args = $"-c \"launchctl unload {cyrorioFolder}/Contents/Resources/gui.plist;" + $"launchctl load {cyrorioFolder}/Contents/Resources/gui.plist\"";
 
-                    AppHelper.Run("launchctl", args, cyrorioFolder, ProcessWindowStyle.Normal);
+                    AppHelper.Run(AgentConstants.MACOS_SHELL_BASH, args, cyrorioFolder, ProcessWindowStyle.Normal);
                 }
                 else if (OperatingSystem.IsLinux())
                 {
                     if (AppHelper.IsDebian() || AppHelper.IsRpm())
                     {
-                        var args = $"systemctl restart cyrorio.service";
+                        var args = $"-c \"systemctl restart cyrorio.service\"";
 
                         AppHelper.Run("bash", args, "", ProcessWindowStyle.Normal);
                     }

@@ -48,14 +48,16 @@ public static class CommandWakeOnLan
                         }
 
                         break;
-                    case var ip when ip.Equals("255.255.255.255"):
+                    // Every IPv4 interface is in the all-hosts group; its packet goes to the broadcast
+                    // address.
+                    case "224.0.0.1":
                         var broadcastAddress = properties.UnicastAddresses.FirstOrDefault(
                             ip => ip.Address.AddressFamily is AddressFamily.InterNetwork
                                   && !properties.GetIPv4Properties().IsAutomaticPrivateAddressingActive);
 
                         if (broadcastAddress is not null)
                         {
-                            await PerformPlatformWakeOnLan(broadcastAddress.Address, multicastAddress, magicPacket);
+                            await PerformPlatformWakeOnLan(broadcastAddress.Address, IPAddress.Broadcast, magicPacket);
                         }
 
                         break;
@@ -89,7 +91,7 @@ public static class CommandWakeOnLan
         IPAddress gateway, byte[] magicPacket)
     {
         // Port 0 lets the system pick the local port while pinning the source interface.
-        using var sender = new UdpClient(new IPEndPoint(address, 0));
+        using var sender = new UdpClient(new IPEndPoint(address, 0)) { EnableBroadcast = true };
         // Sent to UDP port 9.
         await sender.SendAsync(magicPacket, magicPacket.Length, new IPEndPoint(gateway, 9));
     }

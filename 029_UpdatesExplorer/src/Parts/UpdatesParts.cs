@@ -4,7 +4,6 @@ using CYRORIO.Plugins.Models.Policy.UpdatesPolicy;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using Microsoft.Win32;
-using Newtonsoft.Json;
 using WUApiLib;
 using Command = CYRORIO.Plugin.Commands.Model.Command;
 
@@ -54,7 +53,7 @@ namespace UpdatesExplorer
             UpdateStatus = status;
             Write(CommonPaths.UpdatesStatusFile, status);
             if (done)
-                Information($"{source}: {JsonConvert.SerializeObject(status)}");
+                Information($"{source}: {Serialize(status)}");
         }
 
         public void RefreshInstalled()
@@ -80,12 +79,12 @@ namespace UpdatesExplorer
         private static List<UpdateInfo> Convert(UpdateCollection updates, Dictionary<string, DateTime> dates) =>
             updates.Cast<IUpdate2>().Select(u => IUpdateToUpdateInfo.Convert(u, dates)).Where(u => u != null).ToList();
 
-        private static T Read<T>(string file) where T : class => File.Exists(file) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(file)) : null;
+        private T Read<T>(string file) where T : class => File.Exists(file) ? Deserialize<T>(File.ReadAllText(file)) : null;
 
-        private static void Write(string file, object data)
+        private void Write(string file, object data)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, JsonConvert.SerializeObject(data));
+            File.WriteAllText(file, Serialize(data));
         }
     }
 
@@ -131,14 +130,14 @@ namespace UpdatesExplorer.Policy
         public PolicyExplorer(Common common) : base(common)
         {
             if (File.Exists(CommonPaths.UpdatesPolicyFile))
-                Policy = JsonConvert.DeserializeObject<UpdatesPolicy>(File.ReadAllText(CommonPaths.UpdatesPolicyFile));
+                Policy = Deserialize<UpdatesPolicy>(File.ReadAllText(CommonPaths.UpdatesPolicyFile));
         }
 
         public void NewPolicyIncoming(UpdatesPolicy policy, Command command)
         {
             Policy = policy;
             Directory.CreateDirectory(Path.GetDirectoryName(CommonPaths.UpdatesPolicyFile));
-            File.WriteAllText(CommonPaths.UpdatesPolicyFile, JsonConvert.SerializeObject(policy));
+            File.WriteAllText(CommonPaths.UpdatesPolicyFile, Serialize(policy));
             Information($"New updates policy from command {command?.Id}");
         }
 

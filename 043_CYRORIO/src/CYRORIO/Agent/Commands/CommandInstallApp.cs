@@ -49,10 +49,8 @@ public static class CommandInstallApp
 
         securityService.CheckUrlInWhiteList(installAppInfo.LinkToSetup, true);
 
-        // The installation runs on a separate task; the awaited outer task finishes when
-        // InstallAsync's first await yields, so the caller gets the empty result before the
-        // download ends, and errors or exit codes set later never reach resultData here.
-        await Task.Factory.StartNew(async () =>
+        // The installation runs on a separate task; its result (errors, exit code) is the command's.
+        resultData = await Task.Factory.StartNew(async () =>
         {
             return await InstallAsync
             (
@@ -63,7 +61,7 @@ public static class CommandInstallApp
                 , cancellationToken
             );
 
-        });
+        }).Unwrap();
 
         return resultData;
     }

@@ -397,7 +397,7 @@ public sealed class CheckUpdateService : UpdateServiceBase, ICheckUpdateService
 			_logger.Warning($"The server agent's build version is lower then the client's one! Agent's current version: {agentCurrent}. But, the agent server's one is: {agentServer}");
 			return false;
 		}
-		throw new Exception($"The server agent's build version is wrong! ({agentServer})");
+		throw new Exception($"The server agent's build version is wrong! ({serverVersion})");
 	}
 
 	/// <summary>

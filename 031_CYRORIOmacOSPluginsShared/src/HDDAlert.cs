@@ -101,9 +101,9 @@ namespace CYRORIO.macOS.Plugins.Shared
             result.CopyFrom(alert);
         }
 
-        public HddInfo? GetAdditionalInfo()
+        public CYRORIO.Alert.Models.Data.HddInfo? GetAdditionalInfo()
         {
-            var hddInfo = (HddInfo?)null;
+            var hddInfo = (CYRORIO.Alert.Models.Data.HddInfo?)null;
             return hddInfo;
         }
     }

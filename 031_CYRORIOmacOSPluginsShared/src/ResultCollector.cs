@@ -159,13 +159,13 @@ namespace CYRORIO.macOS.Plugins.Shared
         }
 
         /// <summary>
-        /// The request path builds a result with alerts and post-actions, then makes sure
+        /// Builds a result with alerts (and post-actions unless onlyRefresh), then makes sure
         /// background polling is running.
         /// </summary>
         public SummaryInfo GetResult(bool onlyRefresh)
         {
             CheckAndInitialization();
-            SummaryInfo result = _Refresh(false);
+            SummaryInfo result = _Refresh(onlyRefresh);
             CheckAndPolling();
             return result;
         }
@@ -330,13 +330,13 @@ namespace CYRORIO.macOS.Plugins.Shared
         {
             try
             {
-                CYRORIO.Alert.Models.Data.AlertServiceState.DetailData.ServiceStateInfo[] servicesArray = Collectors.ServicesCollector.GetServices().Select(s => new CYRORIO.Alert.Models.Data.AlertServiceState.DetailData.ServiceStateInfo() { Name = s.Name, FullName = s.DisplayName, Action = s.State }).ToArray();
+                var servicesArray = Collectors.ServicesCollector.GetServices().Select(s => new CYRORIO.Plugins.AlertCommon.Alerts.ServiceStateInfoExtended() { Name = s.Name, FullName = s.DisplayName, Action = s.State }).ToArray();
 
                 // Service alerts are evaluated only on the request path. Background passes still
                 // query the services but discard them.
                 if (!onlyRefresh)
                 {
-                    SummaryAlertInfo alert = Alerts.ServiceAlert.ProcessingAndGetResult(servicesArray, onlyRefresh);
+                    SummaryAlertInfo alert = Alerts.ServiceAlert.ProcessingAndGetResult(servicesArray, null, onlyRefresh);
                     if (alert != null) alerts.Add(alert);
                 }
             }

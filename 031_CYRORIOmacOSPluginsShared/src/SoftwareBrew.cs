@@ -231,7 +231,7 @@ echo $USERINST", ct, EBrewStrings.SS_EMPTY_STRING.AsString(), HourInMilliseconds
                 output = shellResult.output;
             }
             
-            output.Replace(EBrewCmds.EBC_OK.AsString(), EBrewStrings.SS_EMPTY_STRING.AsString());
+            output = output.Replace(EBrewCmds.EBC_OK.AsString(), EBrewStrings.SS_EMPTY_STRING.AsString());
             output = output.Trim();
             return output;
         }

@@ -4,6 +4,7 @@ using WD = WatchdogClient;
 using CYRORIO.macOS.Common;
 using CYRORIO.Plugin.Commands;
 using CYRORIO.Plugin.Commands.Model;
+using Command = CYRORIO.Plugin.Commands.Model.Command;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using CYRORIO.Alert.Models.NotificationSettings;

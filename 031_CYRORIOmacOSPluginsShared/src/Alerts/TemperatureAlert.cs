@@ -13,7 +13,7 @@ namespace CYRORIO.macOS.Plugins.Shared.Alerts
     /// <summary>
     /// Raises an alert when the temperature pressure stays at Critical for the configured duration.
     /// </summary>
-    public class TemperatureAlert : Alert<TemperaturePressureLevel>
+    public class TemperatureAlert : global::AlertCommon.Alert<TemperaturePressureLevel>
     {
         public TemperatureAlert(Root.Common common) : base(TemperaturePressureLevel.Critical, SettingsAlerts.Settings.HighTemperature.Duration, common)
         {

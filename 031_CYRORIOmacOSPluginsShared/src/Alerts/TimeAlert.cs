@@ -2,6 +2,7 @@ using System;
 using Root = CYRORIO.Root;
 using CYRORIO.Plugins.CommonDefines;
 using CYRORIO.Plugins.AlertCommon;
+using AlertCommon;
 
 
 namespace CYRORIO.macOS.Plugins.Shared.Alerts
@@ -13,7 +14,7 @@ namespace CYRORIO.macOS.Plugins.Shared.Alerts
     /// Raises an alert when the clock drift stays at or above the configured difference for the
     /// configured duration.
     /// </summary>
-    public class TimeAlert : CYRORIO.Plugins.AlertCommon.Alert<TimeSpan>
+    public class TimeAlert : global::AlertCommon.Alert<TimeSpan>
     {
         private TimeSpan _Difference = new TimeSpan(0,0,0);
         public TimeAlert(Root.Common common) : base(SettingsAlerts.Settings.WrongSystemTime.AlertWrongSystemTimeDifference, SettingsAlerts.Settings.WrongSystemTime.Duration, common)

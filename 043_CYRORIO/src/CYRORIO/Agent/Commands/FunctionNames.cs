@@ -14,6 +14,8 @@ namespace CYRORIO.Agent.Commands
         public const string NotifyMessage = nameof(NotifyMessage);
         public const string GetServiceInfo = nameof(GetServiceInfo);
         public const string WakeOnLan = nameof(WakeOnLan);
+        public const string NetworkAgentOn = nameof(NetworkAgentOn);
+        public const string NetworkAgentOff = nameof(NetworkAgentOff);
         public const string ForceGroupTask = nameof(ForceGroupTask);
         public const string ForceScheduleTasks = nameof(ForceScheduleTasks);
         public const string GetAgentTasks = nameof(GetAgentTasks);

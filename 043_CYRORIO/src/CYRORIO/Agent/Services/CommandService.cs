@@ -647,6 +647,12 @@ namespace CYRORIO.Agent.Services
                 case FunctionNames.WakeOnLan:
                     WakeOnLan(arguments[0]);
                     break;
+                case FunctionNames.NetworkAgentOn:
+                    NetworkAgentOn();
+                    break;
+                case FunctionNames.NetworkAgentOff:
+                    NetworkAgentOff();
+                    break;
                 case FunctionNames.ForceGroupTask:
                     ForceGroupTask(Guid.Parse(arguments[0]));
                     break;

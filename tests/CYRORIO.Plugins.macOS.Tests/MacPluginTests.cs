@@ -91,4 +91,23 @@ public class MacPluginTests
         Assert.Contains("Error", failed.Result);
         Assert.Contains("broken", failed.Result);
     }
+
+    [Fact]
+    public void Summary_provider_builds_its_info_and_counters_from_the_macOS_tools()
+    {
+        using var cts = new CancellationTokenSource();
+        var summary = new CYRORIO.macOS.Plugins.Shared.Summary(CYRORIO.Root.Common.CreateNew("macOSSummary", cts.Token, null), true);
+        try
+        {
+            var info = summary.ResultCollector.GetResult(true);
+            Assert.True(double.Parse(info.HDD.Value) > 0);
+            Assert.Equal(SummaryState.OK, info.SMART.State);
+            Assert.Contains(info.Temperature.Value, new[] { "Nominal", "Fair", "Serious", "Critical" });
+            Assert.Contains(summary.ResultCollector.GetPerformanceInfo().Counters, c => c.Name == "TotalRAM" && c.Value > 0);
+        }
+        finally
+        {
+            cts.Cancel();
+        }
+    }
 }

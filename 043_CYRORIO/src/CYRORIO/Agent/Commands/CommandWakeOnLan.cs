@@ -24,8 +24,7 @@ public static class CommandWakeOnLan
         foreach (var networkInterface in broadcastIpAddress)
         {
             var properties = networkInterface.GetIPProperties();
-            // Only interfaces whose multicast list holds one of the two matched addresses get a
-            // packet; interfaces without them send nothing.
+            // IPv6 goes only from interfaces whose multicast list holds the matched address.
             using var multicastAddressInformation = properties.MulticastAddresses.GetEnumerator();
 
             while (multicastAddressInformation.MoveNext())
@@ -48,20 +47,17 @@ public static class CommandWakeOnLan
                         }
 
                         break;
-                    // Every IPv4 interface is in the all-hosts group; its packet goes to the broadcast
-                    // address.
-                    case "224.0.0.1":
-                        var broadcastAddress = properties.UnicastAddresses.FirstOrDefault(
-                            ip => ip.Address.AddressFamily is AddressFamily.InterNetwork
-                                  && !properties.GetIPv4Properties().IsAutomaticPrivateAddressingActive);
-
-                        if (broadcastAddress is not null)
-                        {
-                            await PerformPlatformWakeOnLan(broadcastAddress.Address, IPAddress.Broadcast, magicPacket);
-                        }
-
-                        break;
                 }
+            }
+
+            // IPv4 (whose multicast list Linux does not give): from the first address that is not
+            // self-assigned (169.254/16), to the broadcast address.
+            var broadcastAddress = properties.UnicastAddresses.FirstOrDefault(
+                ip => ip.Address.AddressFamily is AddressFamily.InterNetwork && !ip.Address.ToString().StartsWith("169.254."));
+
+            if (broadcastAddress is not null)
+            {
+                await PerformPlatformWakeOnLan(broadcastAddress.Address, IPAddress.Broadcast, magicPacket);
             }
         }
     }

@@ -9,7 +9,8 @@
 // POST /check (api.js) answers with checkUpdate: an update when the build put in with /control/build {Version, Url} is newer
 // than the agent's version.
 // Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
-// Verified}, POST /control/files {name, text}.
+// Verified}, POST /control/files {name, text}, POST /control/custom (merged into the common settings, e.g.
+// {enabled, protectuninstall}).
 const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
@@ -49,6 +50,7 @@ const routes = {
   'POST /control/software': (req) => { const b = json(req); state.software[b.guid.toLowerCase()] = b; return ok(); },
   'POST /control/files': (req) => { const b = json(req); state.files[b.name] = Buffer.from(b.text); return ok(); },
   'POST /control/build': (req) => { state.build = json(req); return ok(); },
+  'POST /control/custom': (req) => { Object.assign(require('./api').state.customSettings, json(req)); return ok(); },
   'GET /control/jobs': () => state,
 };
 

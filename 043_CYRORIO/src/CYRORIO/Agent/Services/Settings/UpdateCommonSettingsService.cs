@@ -94,6 +94,7 @@ namespace CYRORIO.Agent.Services.Settings
                 string path = AppHelper.CombineAppDataPath(Constants.UNINSTALL_FILE, Constants.Files.UNINSTALL_FILE);
                 if (settings.Enabled && !string.IsNullOrEmpty(settings.PasswordSha))
                 {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
                     System.IO.File.WriteAllText(path, settings.PasswordSha);
                 }
                 else if (System.IO.File.Exists(path))

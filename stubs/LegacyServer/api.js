@@ -99,7 +99,8 @@ const patterns = [
   }],
   [/^GET \/api\/public\/alertsettings\/profile$/, (req) => {
     console.log(`alert profile: hid=${req.query.get('hid')}`);
-    return { SettingsMetaData: { Md5: null, LastModified: new Date(0).toISOString(), Path: null }, PostActions: null, Notifications: null, LastModified: new Date(0).toISOString() };
+    const alerts = require('./jobs').state.alertProfile;
+    return { SettingsMetaData: { Md5: alerts.Md5, LastModified: new Date(0).toISOString(), Path: null }, PostActions: alerts.PostActions, Notifications: alerts.Notifications, LastModified: new Date(0).toISOString() };
   }],
 ];
 

@@ -10,8 +10,9 @@
 // than the agent's version.
 // Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
 // Verified}, POST /control/files {name, text}, POST /control/custom (merged into the common settings, e.g.
-// {enabled, protectuninstall}).
-const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null };
+// {enabled, protectuninstall}), POST /control/alerts {Md5, Notifications, PostActions} (the alert profile api.js answers).
+const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null,
+  alertProfile: { Md5: null, Notifications: null, PostActions: null } };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
 const fail = (text) => ({ Error: true, ErrorCode: 404, ErrorText: text });
@@ -51,6 +52,7 @@ const routes = {
   'POST /control/files': (req) => { const b = json(req); state.files[b.name] = Buffer.from(b.text); return ok(); },
   'POST /control/build': (req) => { state.build = json(req); return ok(); },
   'POST /control/custom': (req) => { Object.assign(require('./api').state.customSettings, json(req)); return ok(); },
+  'POST /control/alerts': (req) => { Object.assign(state.alertProfile, json(req)); return ok(); },
   'GET /control/jobs': () => state,
 };
 

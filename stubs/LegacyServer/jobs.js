@@ -11,7 +11,7 @@
 // Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
 // Verified}, POST /control/files {name, text}, POST /control/custom (merged into the common settings, e.g.
 // {enabled, protectuninstall}), POST /control/alerts {Md5, Notifications, PostActions} (the alert profile api.js answers).
-const state = { urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null,
+const state = { downloads: [], urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null,
   alertProfile: { Md5: null, Notifications: null, PostActions: null } };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
@@ -71,7 +71,7 @@ function checkUpdate(b) {
 function find(key) {
   if (routes[key]) return routes[key];
   const file = /^GET \/files\/([^/]+)$/.exec(key);
-  if (file) return () => { if (!state.files[file[1]]) throw new Error('no such file'); return state.files[file[1]]; };
+  if (file) return () => { state.downloads.push(file[1]); if (!state.files[file[1]]) throw new Error('no such file'); return state.files[file[1]]; };
   return null;
 }
 

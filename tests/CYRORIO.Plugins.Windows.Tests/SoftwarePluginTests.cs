@@ -90,6 +90,19 @@ public class SoftwarePluginTests
         Assert.IsType<System.ComponentModel.Win32Exception>(run.Exception.InnerException);
     }
 
+    [Fact]
+    public async Task Async_install_answers_at_once_and_publishes_its_result_on_the_channel()
+    {
+        var answer = await _host.Invoke("SoftwareCmd", "InstallSoftwareUsingWinget", "winget-1", ("COMMANDDATA", "Notepad++.Notepad++"));
+        Assert.Contains("AsyncID = winget-1", answer.Result);
+        var end = DateTime.UtcNow.AddSeconds(30);
+        while (!_host.Reports.Any(r => r.ChannelId == "winget-1" && r.ChannelData?.Contains("\"isCompletedSuccessfully\": true") == true))
+        {
+            Assert.True(DateTime.UtcNow < end);
+            Thread.Sleep(100);
+        }
+    }
+
     private static int FreePort()
     {
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

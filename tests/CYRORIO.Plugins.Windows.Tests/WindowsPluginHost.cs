@@ -22,6 +22,7 @@ public sealed class WindowsPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
     public const string ActivePrivateData = "{\"Roles\":[\"provider\"],\"Scopes\":[],\"ActiveCommand\":true}";
     public readonly ConcurrentQueue<string> Lines = new();
     public readonly ConcurrentQueue<PluginTaskCompletedEventArgs> Completed = new();
+    public readonly ConcurrentQueue<ReportChannelMessage> Reports = new();
     public PluginTaskService Service;
     public string Catalogue;
     private readonly CancellationTokenSource _cts = new();
@@ -55,6 +56,7 @@ public sealed class WindowsPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
         var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
         Service = new PluginTaskService(new MemoryStorage(), http, this);
         Service.TaskCompleted += (_, e) => Completed.Enqueue(e);
+        Service.ReportMessage += (_, e) => Reports.Enqueue(e.Message);
         Service.LoadPlugins("stage", Path.Combine(_dir, "plugins"), null, null, _cts.Token);
         await Service.StartAsync();
         Service.SetSettingValue("ReadOnly", "False");
@@ -67,10 +69,12 @@ public sealed class WindowsPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
         Directory.Delete(_dir, true);
     }
 
-    public Task<InvokeCommandResult> Invoke(string task, string id, params (string Name, string Value)[] parameters) =>
+    public Task<InvokeCommandResult> Invoke(string task, string id, params (string Name, string Value)[] parameters) => Invoke(task, id, null, parameters);
+
+    public Task<InvokeCommandResult> Invoke(string task, string id, string asyncId, params (string Name, string Value)[] parameters) =>
         Service.InvokeCommandAsync(new InvokeCommandData(null, task, new[]
         {
-            System.Text.Json.JsonSerializer.Serialize(new { Id = id, Parameters = parameters.Select(p => new { p.Name, p.Value }) }),
+            System.Text.Json.JsonSerializer.Serialize(new { Id = id, AsyncID = asyncId, Parameters = parameters.Select(p => new { p.Name, p.Value }) }),
             ActivePrivateData
         }));
 

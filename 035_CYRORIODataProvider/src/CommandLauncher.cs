@@ -67,13 +67,15 @@ namespace CYRORIO.DataProvider
             if (result != null) 
                 return result;
 
-            // A LaunchType outside these four cases leaves taskResult null and runs nothing.
+            // A LaunchType outside these cases leaves taskResult null and runs nothing. A Local command is
+            // answered at once from the provider's own state, as SyncSelfProcessing is.
             switch (command.LaunchType)
             {
                 case LaunchType.Sync:
                     taskResult = RunSync(command);
                     break;
                 case LaunchType.SyncSelfProcessing:
+                case LaunchType.Local:
                     taskResult = RunSyncWithOutQueue(command);
                     break;
                 case LaunchType.Async: 

@@ -36,6 +36,7 @@ public class MacPluginTests
     [InlineData("MemoryCmd", "GetInfo", "\"HardwareVirtualMemorySize\":")]
     [InlineData("SoftwareCmd", "GetInfo", "Text Edit Plus")]
     [InlineData("UpdateCmd", "GetInfo", "Tools Update 3\\.1")]
+    [InlineData("UpdateCmd", "GetUpdateStatus", "")]
     public async Task Info_command_answers_with_the_plugins_data(string name, string id, string expected)
     {
         var result = await _host.Invoke(name, id);

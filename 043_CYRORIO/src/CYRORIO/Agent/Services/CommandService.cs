@@ -197,6 +197,7 @@ namespace CYRORIO.Agent.Services
             _logger.Information(Resources.Info_Command_exec);
             try
             {
+                Configure();
                 var data1 = data;
                 TrimDataIfNeed(ref data1, out _);
                 var command = new CommandDownload(_softwareService, _logger);

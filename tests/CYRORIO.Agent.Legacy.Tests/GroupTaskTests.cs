@@ -28,7 +28,7 @@ public sealed class Issue9Agent : IDisposable
         Post("/control/software", new { guid = "22222222-0000-4000-8000-000000000002", Path = Server.Url + "/files/setup.sh", FileName = "setup.sh", Command = "/bin/bash", Arguments = "%FILE% silent" });
         object Task(string guid, string type, int run, object extra) => new Dictionary<string, object?>(
             JsonSerializer.SerializeToElement(extra).EnumerateObject().Select(p => KeyValuePair.Create(p.Name, (object?)p.Value)))
-            { ["GroupTaskGuid"] = guid, ["Type"] = type, ["RunType"] = run, ["EnableOffline"] = true, ["Name"] = type };
+            { ["GroupTaskGuid"] = guid, ["Type"] = type, ["RunType"] = run, ["EnableOffline"] = guid != OneTime, ["Name"] = type }; // the one-time task checks the server first
         var now = DateTime.Now;
         Post("/control/settings", new
         {

@@ -24,7 +24,7 @@ namespace CYRORIO.Agent.Services.Support
         /// <param name="forceCheck">Принудительная проверка с учетом доступности узла</param>
         /// <param name="logDetail">Логировать детали</param>
         /// <param name="dataType">Тип данных из AgentDataType</param>
-        /// <returns>True - ожидание продолжается</returns>
+        /// <returns>True - сервер доступен</returns>
         Task<bool> CheckApiClient(bool forceCheck, bool logDetail, AgentDataType dataType = AgentDataType.StatData);
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace CYRORIO.Agent.Services.Support
         /// </summary> 
         /// <param name="forceCheck">Принудительная проверка с учетом доступности узла</param>
         /// <param name="logDetail">Логировать детали</param>
-        /// <returns>True - ожидание продолжается</returns>
+        /// <returns>True - сервер доступен</returns>
         Task<bool> CheckSellario(bool forceCheck, bool logDetail);
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace CYRORIO.Agent.Services.Support
         /// </summary> 
         /// <param name="forceCheck">Принудительная проверка с учетом доступности узла</param>
         /// <param name="logDetail">Логировать детали</param>
-        /// <returns>True - ожидание продолжается</returns>
+        /// <returns>True - сервер доступен</returns>
         Task<bool> CheckNode(bool forceCheck, bool logDetail);
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace CYRORIO.Agent.Services.Support
         /// </summary> 
         /// <param name="forceCheck">Принудительная проверка с учетом доступности узла</param>
         /// <param name="logDetail">Логировать детали</param>
-        /// <returns>True - ожидание продолжается</returns>
+        /// <returns>True - сервер доступен</returns>
         Task<bool> CheckSettingsService(bool forceCheck, bool logDetail);
 
         /// <summary>

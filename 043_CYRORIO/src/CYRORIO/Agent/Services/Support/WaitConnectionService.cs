@@ -79,13 +79,13 @@ namespace CYRORIO.Agent.Services.Support
 
         public void Dispose() => _cts.Cancel();
 
-        /// <returns>True while the endpoint is still waited for.</returns>
+        /// <returns>True when the endpoint is reachable (as the callers read it); false while it is waited for.</returns>
         private async Task<bool> Check(CheckTypeEnum checkType, bool forceCheck, bool logDetail)
         {
-            if (IsWaitigFor(checkType)) return true;
-            if (!forceCheck || await Reachable(checkType, logDetail)) return false;
+            if (IsWaitigFor(checkType)) return false;
+            if (!forceCheck || await Reachable(checkType, logDetail)) return true;
             Start(checkType);
-            return true;
+            return false;
         }
 
         private async Task<bool> Reachable(CheckTypeEnum checkType, bool logDetail)

@@ -42,7 +42,14 @@ namespace CYRORIO.Utils.Schedule
 
         public async Task RemoveJobAsync(string jobKey)
         {
-            await _scheduler.DeleteJob(new JobKey(jobKey));
+            try
+            {
+                await _scheduler.DeleteJob(new JobKey(jobKey));
+            }
+            catch (SchedulerException) when (!_scheduler.CheckExists(new JobKey(jobKey)).Result)
+            {
+                // A job whose last run just ended removes itself while it is being deleted.
+            }
             SchedulerJob.UnregisterJob(jobKey);
         }
 

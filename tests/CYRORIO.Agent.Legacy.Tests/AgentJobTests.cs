@@ -51,9 +51,14 @@ public sealed class AgentFixture : IDisposable
     public JsonElement State() => new HttpClient().GetFromJsonAsync<JsonElement>(Server.Url + "/control/state").Result;
 
     /// <summary>rm-invoke over Socket.IO; the agent's InvokeCommandResultData.</summary>
-    public JsonElement Invoke(string method, params string[] args)
+    public JsonElement Invoke(string method, params string[] args) => InvokeWhenConnected(() => Post("/rm-invoke", new { method, args }));
+
+    /// <summary>Posts until the agent's Socket.IO connection is up (the stand-in answers "agent not connected" before).</summary>
+    public static JsonElement InvokeWhenConnected(Func<JsonElement> post)
     {
-        var response = Post("/rm-invoke", new { method, args });
+        var response = post();
+        for (var i = 0; i < 60 && response.TryGetProperty("ErrorText", out var e) && e.GetString() == "agent not connected"; i++, Thread.Sleep(500))
+            response = post();
         return JsonDocument.Parse(response.GetProperty("result").GetString()!).RootElement;
     }
 

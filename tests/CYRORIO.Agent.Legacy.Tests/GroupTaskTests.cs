@@ -67,7 +67,7 @@ public sealed class Issue9Agent : IDisposable
 
     /// <summary>rm-invoke over Socket.IO on the given channel; the agent's InvokeCommandResultData.</summary>
     public JsonElement Invoke(string method, params string[] args) =>
-        JsonDocument.Parse(Post("/rm-invoke", new { method, args, channel = method }).GetProperty("result").GetString()!).RootElement;
+        AgentFixture.InvokeWhenConnected(() => Post("/rm-invoke", new { method, args, channel = method }));
 
     /// <summary>The Data of the first message the agent posted to a channel, waiting for it.</summary>
     public string Message(string channel)

@@ -1,10 +1,11 @@
 using CYRORIO.Plugin.Commands;
+using CYRORIO.Plugin.Commands.Model;
 
 namespace CYRORIO.macOS.Plugins.Shared
 {
     /// <summary>
     /// Data provider for bash scripts: the "Script" command runs the SCRIPT parameter with bash and
-    /// answers with its output; stderr makes it an error.
+    /// answers with its output; stderr makes it an error. An async run ends with the output as its final result.
     /// </summary>
     public class BashScript : CYRORIO.DataProvider.DataProvider
     {
@@ -22,7 +23,10 @@ namespace CYRORIO.macOS.Plugins.Shared
                 launcher.Run(command.Find("SCRIPT").Value, command);
                 if (!string.IsNullOrEmpty(launcher.stdErr))
                     throw new InvalidOperationException(launcher.stdErr);
-                return response.SetData(launcher.stdOut);
+                response.SetData(launcher.stdOut);
+                if (command.LaunchType == LaunchType.Async)
+                    OnJobEnd(launcher.stdOut, launcher.stdOut, command);
+                return response;
             });
         }
     }

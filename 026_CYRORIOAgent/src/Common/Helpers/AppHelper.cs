@@ -26,7 +26,12 @@ namespace CYRORIO.Agent.Common.Helpers
 
         public static string CombineAppDataPath(params string[] parts) => Path.Combine(new[] { AppDataPath }.Concat(parts).ToArray());
 
-        public static string GetLockFilePath(string name) => CombineAppDataPath(name + ".lock");
+        /// <summary>The instance lock file, where the tray launcher (024) polls it: CommonApplicationData/&lt;product&gt;/Agent/&lt;name&gt;.lock.</summary>
+        public static string GetLockFilePath(string name) =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), AgentConstants.GetCyrorioAgentProductName(), "Agent", name + ".lock");
+
+        /// <summary>While this file exists the tray hides its icon; the agent writes it from the server's HideTrayIcon.</summary>
+        public static string TraySettingsHidePath => CombineAppDataPath("traysettings.hide");
 
         public static string GetComputerName() => Environment.MachineName;
 

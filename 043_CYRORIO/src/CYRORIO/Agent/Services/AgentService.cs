@@ -2,6 +2,8 @@ using CYRORIO.Agent.Common.Helpers;
 using CYRORIO.Agent.Common.Models;
 using CYRORIO.Agent.Extensions;
 using CYRORIO.Agent.Models;
+using CYRORIO.Agent.Models.Commands;
+using CYRORIO.Agent.Models.Commands.Enums;
 using CYRORIO.Agent.Services.Buffer;
 using CYRORIO.Agent.Services.Checkers;
 using CYRORIO.Agent.Services.Factory;
@@ -96,6 +98,7 @@ namespace CYRORIO.Agent.Services
 
             var pluginDirectory = _configuration["Settings:PluginsDirectory"] ?? Path.Combine(AppHelper.GetAppDirectoryName(), "Plugins");
             _pluginTaskService.TaskCompleted += OnTaskCompleted;
+            _pluginTaskService.ReportMessage += OnReportMessage;
             _pluginTaskService.LoadPlugins(_settingsService.GetSELLARIOStageKey(), pluginDirectory, pluginFilterName, cancellationToken: token);
             _pluginTaskService.StartAsync().Wait(token);
 
@@ -146,6 +149,16 @@ namespace CYRORIO.Agent.Services
             {
                 Run<ISnmpScannerService>(s => s.UpdateData(e.Data.SnmpSettings));
             }
+            if (e.Data.HideTrayIcon != File.Exists(AppHelper.TraySettingsHidePath))
+            {
+                Run<INotifyService>(s =>
+                {
+                    if (e.Data.HideTrayIcon) File.WriteAllText(AppHelper.TraySettingsHidePath, string.Empty);
+                    else File.Delete(AppHelper.TraySettingsHidePath);
+                    // The tray rechecks its icon's visibility on this notice.
+                    s.Notify(new NotifyMessageData { Type = NotifyType.Info, Title = "checkhidetray", Detail = string.Empty }, true);
+                });
+            }
         }
 
         private void OnAlertSettingsChanged(object sender, AlertSettingsChangedEventArgs e)
@@ -169,6 +182,16 @@ namespace CYRORIO.Agent.Services
             {
                 _bufferService.UpdateData(taskData);
             }
+        }
+
+        /// <summary>A plugin's message for a server channel (async progress, data and final results) is posted as the agent's own channel messages are.</summary>
+        private void OnReportMessage(object sender, ReportMessageEventArgs e)
+        {
+            var message = e.Message;
+            _logger.Debug($"Task {message.TaskGuid}: {message.Message} ({message.Progress}%), channel {message.ChannelId}");
+            if (string.IsNullOrEmpty(message.ChannelId)) return;
+            SendAsync(message.ChannelId, message.ChannelMessage, message.ChannelData)
+                .ContinueWith(t => _logger.Error(t.Exception, $"Channel message of task {message.TaskGuid} not sent"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void OnDataWritten(object sender, TaskData[] data)

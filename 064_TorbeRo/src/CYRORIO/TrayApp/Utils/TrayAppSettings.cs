@@ -13,7 +13,7 @@ namespace CYRORIO.TrayApp.Utils
             AgentConstants.GetCyrorioAgentProductName(), "TrayApp.settings.json");
 
         /// <summary>While this file exists the tray icon is hidden (re-checked on the agent's "checkhidetray" notice).</summary>
-        public static string LocalTraySettingsHide => AppHelper.CombineAppDataPath("traysettings.hide");
+        public static string LocalTraySettingsHide => AppHelper.TraySettingsHidePath;
 
         /// <summary>The tray's log file, beside the agent's logs (config: TrayLogger).</summary>
         public static string LogPath => AppHelper.CombineAppDataPath("logs", "TrayApp.log");

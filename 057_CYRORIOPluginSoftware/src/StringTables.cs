@@ -1,12 +1,13 @@
 // Stands in for the product's hidden string holder v.af: it is not decoded; each value is the member's own name,
-// as in 043's StringTables.cs, and the two plugin ids are GUIDs made for this tree.
+// as in 043's StringTables.cs, except the plugin name, the stat type of its result (the agent pools the report under
+// it), and the two plugin ids, GUIDs made for this tree.
 namespace v
 {
     internal static class af
     {
         internal static string Plugin_SoftwareInventory_Services => "42a5c3eb-64ae-4bc8-8f5b-432b7e427baf";
         internal static string Plugin_SoftwareInventory_ServicesEx => "d358676b-3bb8-45fa-83f1-9b84a12f100c";
-        internal static string CYRORIOSoftware => nameof(CYRORIOSoftware);
+        internal static string CYRORIOSoftware => CYRORIO.Stat.Models.StatTypes.Software;
         internal static string PluginGetSoftwareInfoSeveralProduct => nameof(PluginGetSoftwareInfoSeveralProduct);
         internal static string SeveralProductExcludedPackagesLiteral => nameof(SeveralProductExcludedPackagesLiteral);
         internal static string GetInstalledSoftwareList => nameof(GetInstalledSoftwareList);

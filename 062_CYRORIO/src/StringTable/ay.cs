@@ -1,5 +1,6 @@
 // Stands in for the product's hidden string class ax.ay that Printer.cs reads (98 accessors): it is not decoded,
-// and StringTable/_SR.Generated.cs is not mapped onto it; each value is the accessor's own name, as in 043's StringTables.cs.
+// and StringTable/_SR.Generated.cs is not mapped onto it; each value is the accessor's own name, as in 043's StringTables.cs,
+// but aO, the command id the printer handler is registered under, which is the scheduled run's id that the host sends.
 namespace ax
 {
     internal static class ay
@@ -46,7 +47,7 @@ namespace ax
         internal static string aL() => nameof(aL);
         internal static string aM() => nameof(aM);
         internal static string aN() => nameof(aN);
-        internal static string aO() => nameof(aO);
+        internal static string aO() => CYRORIO.Plugin.Commands.CommonCommandID.ScheduledCall;
         internal static string aP() => nameof(aP);
         internal static string aQ() => nameof(aQ);
         internal static string aR() => nameof(aR);

@@ -1,6 +1,6 @@
 // Stands in for the product's hidden string tables (kw.pu, Token, Constant, Api.Sep_15, the hidden Resources entries):
 // they are not decoded; each value is the accessor's own name, as in 065's Constants. The readable Resources entries
-// (named after their text) carry that text.
+// carry their name's own words (and the spaces or format items where their callers join or format them).
 namespace kw
 {
     internal static class pu
@@ -69,7 +69,8 @@ namespace CYRORIO.Agent
         internal static string aAQ0tY => nameof(aAQ0tY);
         internal static string cU2iXV => nameof(cU2iXV);
         internal static string dnyvar => nameof(dnyvar);
-        internal static string nyqc4e => nameof(nyqc4e);
+        // The store's file search pattern: it matches the suffix its files are written with (cU2iXV).
+        internal static string nyqc4e => "*" + cU2iXV;
         internal static string pOW4tm => nameof(pOW4tm);
         internal static string wiVo0n => nameof(wiVo0n);
         internal static string xYQ3XH => nameof(xYQ3XH);
@@ -117,10 +118,10 @@ namespace CYRORIO.Agent
 
     internal static class Resources
     {
-        internal static string Error_Cant_create_folder => "Cannot create folder ";
-        internal static string Error_Command_exec => "Command execution failed:";
-        internal static string Error_Decrypt => "The command arguments could not be decrypted";
-        internal static string Error_Invoke_Command => "Invoking the command failed: ";
+        internal static string Error_Cant_create_folder => "Error cant create folder ";
+        internal static string Error_Command_exec => "Error command exec";
+        internal static string Error_Decrypt => "Error decrypt";
+        internal static string Error_Invoke_Command => "Error invoke command ";
         internal static string GknPz5 => nameof(GknPz5);
         internal static string GknPzX => nameof(GknPzX);
         internal static string GknQCx => nameof(GknQCx);
@@ -128,16 +129,16 @@ namespace CYRORIO.Agent
         internal static string Gkt3X7 => nameof(Gkt3X7);
         internal static string Gkt6oJ => nameof(Gkt6oJ);
         internal static string Gkt6wN(params object[] args) => nameof(Gkt6wN);
-        internal static string Info_Command_exec => "Executing command";
-        internal static string Info_Command_exec_2_args => "Executing command {0} with {1} argument(s)";
+        internal static string Info_Command_exec => "Info command exec";
+        internal static string Info_Command_exec_2_args => "Info command exec 2 args {0} {1}";
         internal static string URL_check_for_the => "URL check for the ";
-        internal static string Warning_CancelTaskError => "The task could not be cancelled";
-        internal static string Warning_DebugModeOffError => "Debug mode could not be turned off";
-        internal static string Warning_DebugModeOnError => "Debug mode could not be turned on";
-        internal static string Warning_GetTasksError => "The agent tasks could not be read";
-        internal static string Warning_NetworkAgentModeOffError => "Network agent mode could not be turned off";
-        internal static string Warning_NetworkAgentModeOnError => "Network agent mode could not be turned on";
-        internal static string Warning_OperationNotSuccessful => "The operation was not successful";
+        internal static string Warning_CancelTaskError => "Warning cancel task error";
+        internal static string Warning_DebugModeOffError => "Warning debug mode off error";
+        internal static string Warning_DebugModeOnError => "Warning debug mode on error";
+        internal static string Warning_GetTasksError => "Warning get tasks error";
+        internal static string Warning_NetworkAgentModeOffError => "Warning network agent mode off error";
+        internal static string Warning_NetworkAgentModeOnError => "Warning network agent mode on error";
+        internal static string Warning_OperationNotSuccessful => "Warning operation not successful";
         internal static string is_forbidden => " is forbidden";
     }
 }

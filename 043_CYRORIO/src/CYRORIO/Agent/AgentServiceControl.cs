@@ -1,5 +1,6 @@
 using CYRORIO.Agent.Common.Helpers;
 using CYRORIO.Agent.Common.Models;
+using CYRORIO.Agent.Helpers;
 using CYRORIO.Agent.Services;
 using System;
 using System.Threading.Tasks;
@@ -7,6 +8,9 @@ using Topshelf;
 
 namespace CYRORIO.Agent {
     public class AgentServiceControl : ServiceControl {
+        /// <summary>The instance whose lock file the tray launcher watches.</summary>
+        private const string InstanceName = "default";
+
         private readonly IServiceProvider _serviceProvider;
 
         private readonly ProxyConfig _proxyConfig;
@@ -22,10 +26,14 @@ namespace CYRORIO.Agent {
         }
 
         /// <summary>
-        /// Returns once the service is resolved; the agent itself starts on a background task.
+        /// Returns once the service is resolved; the agent itself starts on a background task. Another agent holding
+        /// the instance lock fails the start.
         /// </summary>
         public bool Start(HostControl hostControl) {
             Serilog.Log.Information($"Agent version: {AppHelper.GetCyrorioAgentAssemblyVersion()}");
+            if (!GlobalLocker.Lock(InstanceName, Serilog.Log.Logger)) {
+                return false;
+            }
             if (!string.IsNullOrEmpty(_pluginFilterName)) {
                 Serilog.Log.Information("Plugin filter configured: " + _pluginFilterName);
             }
@@ -67,6 +75,7 @@ namespace CYRORIO.Agent {
                 Serilog.Log.Error(ex, "OnStop:");
             }
             finally {
+                GlobalLocker.UnLock(InstanceName);
                 Serilog.Log.Information("Service stopped");
             }
 

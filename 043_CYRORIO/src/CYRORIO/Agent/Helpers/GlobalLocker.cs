@@ -36,8 +36,9 @@ namespace CYRORIO.Agent.Helpers
 
                     if (File.Exists(lockFilePath))
                     {
-                        // Deleting fails while another process holds the file, which sends this
-                        // call to the catch and returns false.
+                        // Opening, then deleting, fails while another process holds the file (on Unix
+                        // only the open does), which sends this call to the catch and returns false.
+                        File.Open(lockFilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                         File.Delete(lockFilePath);
                     }
 

@@ -1,7 +1,9 @@
 // Stand-in for the Topshelf package (not runnable on .NET 10): the types the legacy agent's start uses.
 // HostFactory.Run reads the verb from the command line: run (default) runs the service in the console until
-// Ctrl+C / SIGTERM or HostControl.Stop; install, uninstall, start, stop drive the Windows service manager (sc.exe).
+// Ctrl+C / SIGTERM or HostControl.Stop, or, started by the Windows service manager (not interactive), hands the
+// service to it; install, uninstall, start, stop drive the Windows service manager (sc.exe).
 using System.Diagnostics;
+using System.ServiceProcess;
 
 namespace Topshelf
 {
@@ -69,6 +71,12 @@ namespace Topshelf
             var verb = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault(a => !a.StartsWith('-')) ?? "run";
             if (verb == "run")
             {
+                if (OperatingSystem.IsWindows() && !Environment.UserInteractive)
+                {
+                    var windowsService = new WindowsService(configurator.Factory(settings)) { ServiceName = settings.ServiceName };
+                    ServiceBase.Run(windowsService);
+                    return windowsService.ExitCode == 0 ? TopshelfExitCode.Ok : TopshelfExitCode.AbnormalExit;
+                }
                 return RunConsole(configurator.Factory(settings));
             }
             if (!OperatingSystem.IsWindows())
@@ -76,9 +84,13 @@ namespace Topshelf
                 Console.Error.WriteLine($"'{verb}' controls a Windows service; on this system run the program (verb run) under the system's service manager.");
                 return TopshelfExitCode.NotRunningOnWindows;
             }
+            // Started as "dotnet CYRORIO.Agent.dll", the service runs dotnet with the program's assembly.
+            var binPath = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet"
+                ? $"\\\"{Environment.ProcessPath}\\\" \\\"{System.Reflection.Assembly.GetEntryAssembly()!.Location}\\\""
+                : $"\\\"{Environment.ProcessPath}\\\"";
             var arguments = verb switch
             {
-                "install" => $"create \"{settings.ServiceName}\" binPath= \"{Environment.ProcessPath}\" start= {(configurator.AutoStart ? "auto" : "demand")} DisplayName= \"{settings.DisplayName}\"",
+                "install" => $"create \"{settings.ServiceName}\" binPath= \"{binPath}\" start= {(configurator.AutoStart ? "auto" : "demand")} DisplayName= \"{settings.DisplayName}\"",
                 "uninstall" => $"delete \"{settings.ServiceName}\"",
                 "start" or "stop" => $"{verb} \"{settings.ServiceName}\"",
                 _ => null,
@@ -91,6 +103,28 @@ namespace Topshelf
             using var sc = Process.Start(new ProcessStartInfo("sc.exe", arguments) { UseShellExecute = false });
             sc.WaitForExit();
             return sc.ExitCode == 0 ? TopshelfExitCode.Ok : TopshelfExitCode.ServiceControlRequestFailed;
+        }
+
+        /// <summary>The service as the Windows service manager runs it: its start and stop requests go to the service.</summary>
+        private sealed class WindowsService(ServiceControl service) : ServiceBase, HostControl
+        {
+            protected override void OnStart(string[] args)
+            {
+                if (!service.Start(this))
+                {
+                    ExitCode = (int)TopshelfExitCode.AbnormalExit;
+                    throw new InvalidOperationException($"{ServiceName} did not start");
+                }
+            }
+
+            protected override void OnStop() => service.Stop(this);
+
+            // RequestAdditionalTime(TimeSpan) and Stop() are ServiceBase's own.
+            public void Stop(TopshelfExitCode exitCode)
+            {
+                ExitCode = (int)exitCode;
+                base.Stop();
+            }
         }
 
         private static TopshelfExitCode RunConsole(ServiceControl service)

@@ -1,0 +1,7 @@
+namespace CYRORIO.Agent
+{
+    public static class ConstantSers
+    {
+        public const string NAME = "CYRORIO Agent";
+    }
+}

@@ -1,0 +1,7 @@
+namespace CYRORIO.Agent
+{
+    public static class PipePrefixes
+    {
+        public const string IPSCANRESULT = "IPSCANRESULT|";
+    }
+}

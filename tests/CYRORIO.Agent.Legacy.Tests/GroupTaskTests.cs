@@ -7,18 +7,19 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CYRORIO.Agent.Legacy.Tests;
 
-/// <summary>The legacy agent as its Main wires it, against stubs/LegacyServer, with short group-task and SNMP cadences
-/// and the group tasks of the settings put in before it starts (a start-up task runs only from the first load).</summary>
-public sealed class Issue9Agent : IDisposable
+/// <summary>The legacy agent as its Main wires it, against stubs/LegacyServer, with the macOS plugins, short group-task and
+/// SNMP cadences and the group tasks of the settings put in before it starts (a start-up task runs only from the first
+/// load); its log (Debug) goes to agent.log.</summary>
+public sealed class GroupTaskAgent : IDisposable
 {
     public const string Script = "11111111-0000-4000-8000-000000000001", OneTime = "aaaaaaaa-0000-4000-8000-000000000001", BadScript = "aaaaaaaa-0000-4000-8000-000000000006";
     public LegacyServerFixture Server { get; } = new();
     public ServiceProvider Services { get; }
-    public string DataPath { get; } = Directory.CreateTempSubdirectory("cyrorio-agent9").FullName;
+    public string DataPath { get; } = Directory.CreateTempSubdirectory("cyrorio-group-task-agent").FullName;
     public string Out(string name) => Path.Combine(DataPath, name);
     private readonly AgentServiceControl _control;
 
-    public Issue9Agent()
+    public GroupTaskAgent()
     {
         var root = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(root, "stubs", "macos-tools"))) root = Path.GetDirectoryName(root)!;
@@ -50,9 +51,9 @@ public sealed class Issue9Agent : IDisposable
             ["GroupTasks:InitialDelayInSeconds"] = "1", ["SnmpScanner:InitialDelayInSeconds"] = "1", ["SnmpScanner:DelayInSeconds"] = "2", ["App:AutoUpdate"] = "true",
         }).Build();
         Common.Helpers.AppHelper.AppDataPath = DataPath;
-        Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Sink(new LogFile(Out("agent.log"))).CreateLogger();
+        Serilog.Log.Logger = new Serilog.LoggerConfiguration().MinimumLevel.Debug().WriteTo.Sink(new LogFile(Out("agent.log"))).CreateLogger();
         Services = Program.BuildServices(configuration);
-        _control = new AgentServiceControl(Services, null, "macOS.Plugin.Runtime");
+        _control = new AgentServiceControl(Services, null, "CYRORIO.macOS");
         Assert.True(_control.Start(null!));
         ((AgentService)Services.GetRequiredService<IAgentService>()).Started.Wait(TimeSpan.FromSeconds(60));
     }
@@ -103,11 +104,11 @@ public sealed class LogFile(string path) : Serilog.Core.ILogEventSink
     }
 }
 
-[CollectionDefinition(nameof(Issue9Agent))]
-public class Issue9Collection : ICollectionFixture<Issue9Agent>;
+[CollectionDefinition(nameof(GroupTaskAgent))]
+public class GroupTaskAgentCollection : ICollectionFixture<GroupTaskAgent>;
 
-[Collection(nameof(Issue9Agent))]
-public class GroupTaskTests(Issue9Agent agent)
+[Collection(nameof(GroupTaskAgent))]
+public class GroupTaskTests(GroupTaskAgent agent)
 {
     private string Lines(string name) => File.Exists(agent.Out(name)) ? File.ReadAllText(agent.Out(name)) : "";
 
@@ -115,15 +116,15 @@ public class GroupTaskTests(Issue9Agent agent)
     public void GroupTasksRunOnTheirSchedulesThroughEachHandlerAndByCommand()
     {
         // start-up plugin command (with its private data), every-minute and one-time scripts, manual software install
-        Issue9Agent.WaitFor(() => Lines("script.out").Contains("onetime") && Lines("script.out").Contains("cron") && Lines("install.out") == "silent\n");
+        GroupTaskAgent.WaitFor(() => Lines("script.out").Contains("onetime") && Lines("script.out").Contains("cron") && Lines("install.out") == "silent\n");
         var jobs = agent.Get("/control/jobs");
         Assert.Contains(jobs.GetProperty("privateDataRequests").EnumerateArray(), x => x.GetProperty("GroupTaskGuid").GetString() == "aaaaaaaa-0000-4000-8000-000000000004");
         Assert.Contains("setup.sh", jobs.GetProperty("downloads").EnumerateArray().Select(x => x.GetString()));
 
-        agent.Invoke("ForceGroupTask", Issue9Agent.OneTime);
+        agent.Invoke("ForceGroupTask", GroupTaskAgent.OneTime);
         Assert.Equal(2, Lines("script.out").Split('\n').Count(x => x == "onetime"));
         // the runs' reports go to the upload, which the licence check refuses
-        Issue9Agent.WaitFor(() => agent.Get("/control/state").GetProperty("licenceChecks").GetArrayLength() > 0);
+        GroupTaskAgent.WaitFor(() => agent.Get("/control/state").GetProperty("licenceChecks").GetArrayLength() > 0);
     }
 
     [Fact]
@@ -131,10 +132,10 @@ public class GroupTaskTests(Issue9Agent agent)
     {
         var storage = agent.Services.GetRequiredService<IStorageManager>();
         JsonElement Runs() => storage.TryGetData(storage.GetDefaultStorageId(), "GroupTasks", out string data)
-            ? JsonDocument.Parse(data).RootElement.EnumerateArray().Single(x => x.GetProperty("Descriptor").GetProperty("GroupTaskGuid").GetString() == Issue9Agent.BadScript)
+            ? JsonDocument.Parse(data).RootElement.EnumerateArray().Single(x => x.GetProperty("Descriptor").GetProperty("GroupTaskGuid").GetString() == GroupTaskAgent.BadScript)
                 .GetProperty("GroupTaskDataCollection")
             : default;
-        Issue9Agent.WaitFor(() => Runs().ValueKind == JsonValueKind.Object && Runs().EnumerateObject().Any(r => r.Value.GetProperty("DateEnd").ValueKind != JsonValueKind.Null));
+        GroupTaskAgent.WaitFor(() => Runs().ValueKind == JsonValueKind.Object && Runs().EnumerateObject().Any(r => r.Value.GetProperty("DateEnd").ValueKind != JsonValueKind.Null));
         var last = Runs().EnumerateObject().First().Value.GetProperty("Reports").EnumerateArray().Last();
         Assert.Equal(3, last.GetProperty("State").GetInt32()); // TaskState.Failure
         Assert.Contains("unknown script", last.GetProperty("Error").GetString());

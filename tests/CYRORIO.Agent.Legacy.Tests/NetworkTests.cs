@@ -11,8 +11,8 @@ namespace CYRORIO.Agent.Legacy.Tests;
 
 /// <summary>LAN discovery on loopback: the test is the peer agent whose ping answer reaches the agent's UDP port.
 /// (Two agents in network namespaces and Wake-on-LAN broadcasts were run by hand: they leave loopback.)</summary>
-[Collection(nameof(Issue9Agent))]
-public class NetworkTests(Issue9Agent agent)
+[Collection(nameof(GroupTaskAgent))]
+public class NetworkTests(GroupTaskAgent agent)
 {
     [Fact]
     public void APeersPingAnswerIsSentToTheServerAMinuteAfterTheLastOne()
@@ -23,7 +23,7 @@ public class NetworkTests(Issue9Agent agent)
         var packet = CryptoHelper.SimpleEncrypt(JsonConvert.SerializeObject(answer, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All }), Services.Constants.NET_KEY);
         using (var udp = new UdpClient()) udp.Send(Encoding.UTF8.GetBytes(packet), new IPEndPoint(IPAddress.Loopback, 48678));
 
-        Issue9Agent.WaitFor(() => agent.Get("/control/state").GetProperty("networks").GetArrayLength() > 0, 90);
+        GroupTaskAgent.WaitFor(() => agent.Get("/control/state").GetProperty("networks").GetArrayLength() > 0, 90);
         var peer = agent.Get("/control/state").GetProperty("networks")[0].GetProperty("Agents")[0];
         Assert.Equal(("peer-0000-4000-8000-000000000009", "0A0B0C0D0E0F"), (peer.GetProperty("HID").GetString(), peer.GetProperty("MacAddress").GetString()));
     }

@@ -5,8 +5,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYRORIO.Agent.Legacy.Tests;
 
 /// <summary>Alert settings and common settings (uninstall protection) fetched, cached and applied.</summary>
-[Collection(nameof(Issue9Agent))]
-public class SettingsTests(Issue9Agent agent)
+[Collection(nameof(GroupTaskAgent))]
+public class SettingsTests(GroupTaskAgent agent)
 {
     [Fact]
     public void AlertAndUninstallProtectionSettingsAreApplied()
@@ -17,11 +17,11 @@ public class SettingsTests(Issue9Agent agent)
         agent.Invoke("UpdateSettings", "{\"type\":\"All\"}");
         var plugins = agent.Services.GetRequiredService<IPluginTaskService>();
         bool CpuAlert() => plugins.GetSettingValue("AlertSettings") is { } v && v != "null" && JsonDocument.Parse(v).RootElement.GetProperty("HighCpuUsage").GetProperty("Enabled").GetBoolean();
-        Issue9Agent.WaitFor(() => CpuAlert() && File.Exists(protection), 60);
+        GroupTaskAgent.WaitFor(() => CpuAlert() && File.Exists(protection), 60);
         Assert.Equal("5e884898da28047151d0e56f8dc6292773603d0d", File.ReadAllText(protection));
 
         agent.Post("/control/custom", new { enabled = false });
         agent.Invoke("UpdateSettings", "{\"type\":\"Core\"}");
-        Issue9Agent.WaitFor(() => !File.Exists(protection), 60);
+        GroupTaskAgent.WaitFor(() => !File.Exists(protection), 60);
     }
 }

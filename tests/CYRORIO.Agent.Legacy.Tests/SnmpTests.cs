@@ -11,8 +11,8 @@ using Newtonsoft.Json.Linq;
 namespace CYRORIO.Agent.Legacy.Tests;
 
 /// <summary>Against Debian snmpd on 127.0.0.1:16161, community cyrorio-test (tests/CYRORIO.Network.Tests/snmpd.conf; CI starts it).</summary>
-[Collection(nameof(Issue9Agent))]
-public class SnmpTests(Issue9Agent agent)
+[Collection(nameof(GroupTaskAgent))]
+public class SnmpTests(GroupTaskAgent agent)
 {
     private const string Device = "cccccccc-0000-4000-8000-000000000001";
     private static readonly object Auth = new { Version = "V2", Community = "cyrorio-test" };
@@ -55,9 +55,9 @@ public class SnmpTests(Issue9Agent agent)
         agent.Invoke("UpdateSettings", "{\"type\":\"All\"}");
         var scanner = (SnmpScannerService)agent.Services.GetRequiredService<ISnmpScannerService>();
         LiveAlertData[] first = [];
-        Issue9Agent.WaitFor(() => (first = scanner.LastAlerts).Any(x => x.Type == "online"), 30);
+        GroupTaskAgent.WaitFor(() => (first = scanner.LastAlerts).Any(x => x.Type == "online"), 30);
         Assert.Equal(["online", "named"], first.Select(x => x.Type));
-        Issue9Agent.WaitFor(() => scanner.LastAlerts.Select(x => x.Type).SequenceEqual(["named"]), 30);
+        GroupTaskAgent.WaitFor(() => scanner.LastAlerts.Select(x => x.Type).SequenceEqual(["named"]), 30);
     }
 
     [Theory]

@@ -4,8 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CYRORIO.Agent.Legacy.Tests;
 
-[Collection(nameof(Issue9Agent))]
-public class SoftwareTests(Issue9Agent agent)
+[Collection(nameof(GroupTaskAgent))]
+public class SoftwareTests(GroupTaskAgent agent)
 {
     private int Downloads(string name) => agent.Get("/control/jobs").GetProperty("downloads").EnumerateArray().Count(x => x.GetString() == name);
 

@@ -8,7 +8,7 @@ namespace CYRORIO.Plugins.Windows.Tests;
 [Collection("windows plugins")]
 public class OldPluginTests
 {
-    private static readonly string[] Others = { "CYRORIOSoftware", "__Plugin.PluginName", "Concat.PluginName" };
+    private static readonly string[] Others = { "software", "eventtotal", "printer" };
     private readonly WindowsPluginHost _host;
 
     public OldPluginTests(WindowsPluginHost host) => _host = host;
@@ -27,7 +27,7 @@ public class OldPluginTests
     [Fact]
     public async Task Event_log_scheduled_and_command()
     {
-        var run = _host.Scheduled(name => name == "__Plugin.PluginName");
+        var run = _host.Scheduled(name => name == "eventtotal");
         Assert.Equal("EventLog access is not supported on this platform.", ((Plugin.Commands.Model.Response)run.Result.Data).Data);
         var info = await _host.Invoke("EventLogCmd", "GetInfo");
         Assert.Contains("\"Status\":\"Error\"", info.Result);
@@ -36,10 +36,10 @@ public class OldPluginTests
     [Fact]
     public async Task Printer_scheduled_and_command()
     {
-        // The provider registers only its two hidden-table ids (here "an" and "aO"), no ScheduledCall.
-        var run = _host.Scheduled(name => name == "Concat.PluginName");
-        Assert.IsType<Plugin.Commands.CommandIDNotRegisteredException>(run.Exception.InnerException);
-        // The WMI query fails inside the provider, which logs it and answers an empty list.
+        // The scheduled run reaches the printer handler (registered under the host's ScheduledCall id); the WMI query
+        // fails inside the provider, which logs it and answers an empty list.
+        var run = _host.Scheduled(name => name == "printer");
+        Assert.Empty((List<Stat.Models.Entities.PrinterInfo>)run.Result.Data);
         var info = await _host.Invoke("PrinterCmd", "an");
         Assert.Contains("\"Data\":[]", info.Result);
     }

@@ -13,7 +13,7 @@ public class SoftwarePluginTests
     public void Scheduled_inventory_reads_the_registry_and_reports_its_error()
     {
         // On Linux the registry keys open as null: the inventory ends in a NullReferenceException.
-        var run = _host.Scheduled(name => name == "CYRORIOSoftware");
+        var run = _host.Scheduled(name => name == "software");
         Assert.True(run.Error);
         Assert.IsType<NullReferenceException>(run.Exception.InnerException);
         Assert.Contains("GetInstalledSoftwareList.Execute", run.Exception.InnerException.StackTrace);

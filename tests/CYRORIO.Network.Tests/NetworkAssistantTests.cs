@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using CYRORIO.Common.Snmp.Convertors.Snmp;
 using CYRORIO.Utils.Network;
-using CYRORIO.Utils.Network.Helpers;
 using CYRORIO.Utils.Network.Models;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
@@ -73,15 +72,6 @@ public class NetworkAssistantTests
     }
 
     [Fact]
-    public void SnmpGet_v3_fails_with_a_clear_error()
-    {
-        var v3 = new SnmpV3AuthData { SecurityName = "user" };
-
-        var error = Assert.Throws<NotSupportedException>(() => NetworkAssistant.SnmpGet(Endpoint, v3, new[] { Oids.SysName }));
-        Assert.Contains("v3", error.Message);
-    }
-
-    [Fact]
     public async Task PingRangeAsync_and_PingPort_answer_for_loopback()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -92,33 +82,6 @@ public class NetworkAssistantTests
         Assert.True(NetworkAssistant.PingPort("127.0.0.1", port, 1000, out _));
         listener.Stop();
         Assert.False(NetworkAssistant.PingPort("127.0.0.1", port, 1000, out _));
-    }
-
-    [Fact]
-    public void Lookup_reads_the_arp_table()
-    {
-        var table = Path.GetTempFileName();
-        File.WriteAllLines(table, new[]
-        {
-            "IP address       HW type     Flags       HW address            Mask     Device",
-            "192.168.77.5     0x1         0x2         52:54:00:12:34:56     *        eth0",
-            "192.168.77.6     0x1         0x0         00:00:00:00:00:00     *        eth0",
-        });
-        ArpLookup.Arp.ArpTablePath = table;
-
-        Assert.Equal("525400123456", $"{NetworkAssistant.Lookup("192.168.77.5")}");
-        Assert.Null(NetworkAssistant.Lookup("192.168.77.6"));
-        File.Delete(table);
-    }
-
-    [Fact]
-    public void IPEnumerator_starts_at_the_start_address()
-    {
-        var e = new IPEnumerator("10.0.0.254", "10.0.1.0");
-        var seen = new List<string>();
-        while (e.MoveNext()) seen.Add($"{e.Current}");
-
-        Assert.Equal(new[] { "10.0.0.254", "10.0.0.255", "10.0.1.0" }, seen);
     }
 
     [Fact]

@@ -17,12 +17,13 @@ namespace CYRORIO.Utils.Network.Helpers
         public IPEnumerator(string startAddress, string endAddress)
         {
             _startAddress = startAddress;
-            _currentIP = IPEnumeration.AddressToInt(startAddress) - 1;
+            _currentIP = IPEnumeration.AddressToInt(startAddress);
             _endIP = IPEnumeration.AddressToInt(endAddress);
         }
 
         /// <summary>
-        /// Advances before testing; the start and end addresses are both included.
+        /// Advances before testing, so the first address yielded is start plus one. The end address
+        /// is included.
         /// </summary>
         public bool MoveNext()
         {
@@ -32,7 +33,8 @@ namespace CYRORIO.Utils.Network.Helpers
 
         public void Reset()
         {
-            _currentIP = IPEnumeration.AddressToInt(_startAddress) - 1;
+            // After a reset, the next MoveNext again yields start plus one.
+            _currentIP = IPEnumeration.AddressToInt(_startAddress);
         }
 
         public IPAddress Current

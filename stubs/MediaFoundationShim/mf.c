@@ -2,6 +2,8 @@
  * calls: media types, samples, memory buffers and an MP4 sink writer, as COM objects with the
  * same vtable slots. The sink writer encodes H.264 with the ffmpeg program; RGB32 rows are
  * top-down for a positive MF_MT_DEFAULT_STRIDE, bottom-up otherwise, as in Media Foundation.
+ * ffmpeg takes frames at the input's constant rate, so each sample's frame is held until the next
+ * sample's time (the last one for its duration): the clip keeps the times the samples carry.
  * Built as libmfplat.dll.so and libmfreadwrite.dll.so beside the exe, where Mono looks for them. */
 #include <stdint.h>
 #include <stdio.h>
@@ -23,9 +25,9 @@ typedef struct Object {
     /* buffer */
     uint8_t *data; uint32_t length, capacity;
     /* sample */
-    struct Object *buffer;
+    struct Object *buffer; int64_t time, duration;
     /* sink writer */
-    char *path; struct Object *input; uint32_t outputBitrate; FILE *encoder;
+    char *path; struct Object *input; uint32_t outputBitrate; FILE *encoder; struct Object *held; int64_t written;
 } Object;
 
 /* Attribute keys in the byte order of .NET's Guid(string) layout. */
@@ -40,6 +42,7 @@ static uint32_t Release(Object *self) {
     if (--self->references) return self->references;
     if (self->buffer) Release(self->buffer);
     if (self->input) Release(self->input);
+    if (self->held) Release(self->held);
     if (self->encoder) pclose(self->encoder);
     free(self->data); free(self->path); free(self);
     return 0;
@@ -106,8 +109,9 @@ HRESULT MFCreateMemoryBuffer(uint32_t size, Object **buffer) {
     return S_OK;
 }
 
-/* IMFSample: SetSampleTime 36, SetSampleDuration 38, AddBuffer 42. */
-static HRESULT SetTime(Object *self, int64_t value) { return S_OK; }
+/* IMFSample: SetSampleTime 36, SetSampleDuration 38, AddBuffer 42 (times in 100 ns). */
+static HRESULT SetTime(Object *self, int64_t value) { self->time = value; return S_OK; }
+static HRESULT SetDuration(Object *self, int64_t value) { self->duration = value; return S_OK; }
 static HRESULT AddBuffer(Object *self, Object *buffer) {
     if (self->buffer) return E_NOTIMPL;
     AddRef(buffer); self->buffer = buffer;
@@ -117,7 +121,7 @@ static void *sampleTable[50];
 
 HRESULT MFCreateSample(Object **sample) {
     Fill(sampleTable, 50);
-    sampleTable[36] = (void *)SetTime; sampleTable[38] = (void *)SetTime; sampleTable[42] = (void *)AddBuffer;
+    sampleTable[36] = (void *)SetTime; sampleTable[38] = (void *)SetDuration; sampleTable[42] = (void *)AddBuffer;
     *sample = Create(sampleTable);
     return S_OK;
 }
@@ -143,22 +147,38 @@ static HRESULT BeginWriting(Object *self) {
         (unsigned)in->frameRate ? (unsigned)in->frameRate : 1, self->outputBitrate, self->path);
     return (self->encoder = popen(command, "w")) ? S_OK : E_FAIL;
 }
-static HRESULT WriteSample(Object *self, uint32_t stream, Object *sample) {
-    Object *buffer = sample->buffer;
+/* Writes the held frame until the output reaches time (at least once), then lets it go. */
+static HRESULT WriteHeld(Object *self, int64_t time) {
+    Object *buffer = self->held->buffer;
     uint32_t width = (uint32_t)(self->input->frameSize >> 32), row = width * 4;
     uint32_t height = (uint32_t)self->input->frameSize;
-    if (!self->encoder || stream || !buffer || buffer->length < row * height) return E_FAIL;
-    for (uint32_t y = 0; y < height; y++) {
-        uint32_t source = self->input->stride > 0 ? y : height - 1 - y;
-        if (fwrite(buffer->data + (size_t)source * row, 1, row, self->encoder) != row) return E_FAIL;
-    }
-    return S_OK;
+    uint64_t rate = self->input->frameRate, per = (uint32_t)rate ? (uint32_t)rate : 1;
+    int64_t until = (time * (int64_t)(rate >> 32) + (int64_t)per * 5000000) / ((int64_t)per * 10000000);
+    HRESULT result = S_OK;
+    do {
+        for (uint32_t y = 0; y < height && result == S_OK; y++) {
+            uint32_t source = self->input->stride > 0 ? y : height - 1 - y;
+            if (fwrite(buffer->data + (size_t)source * row, 1, row, self->encoder) != row) result = E_FAIL;
+        }
+    } while (result == S_OK && ++self->written < until);
+    Release(self->held);
+    self->held = NULL;
+    return result;
+}
+static HRESULT WriteSample(Object *self, uint32_t stream, Object *sample) {
+    Object *buffer = sample->buffer;
+    uint32_t size = (uint32_t)(self->input->frameSize >> 32) * 4 * (uint32_t)self->input->frameSize;
+    if (!self->encoder || stream || !buffer || buffer->length < size) return E_FAIL;
+    HRESULT result = self->held ? WriteHeld(self, sample->time) : S_OK;
+    AddRef(sample); self->held = sample;
+    return result;
 }
 static HRESULT Finalize(Object *self) {
     if (!self->encoder) return E_FAIL;
+    HRESULT result = self->held ? WriteHeld(self, self->held->time + self->held->duration) : S_OK;
     int status = pclose(self->encoder);
     self->encoder = NULL;
-    return WIFEXITED(status) && WEXITSTATUS(status) == 0 ? S_OK : E_FAIL;
+    return result == S_OK && WIFEXITED(status) && WEXITSTATUS(status) == 0 ? S_OK : E_FAIL;
 }
 static void *writerTable[15];
 

@@ -40,7 +40,11 @@ namespace Keystone.UserSupport
             using (Mp4Writer writer = new Mp4Writer(mp4Path, area.Width, area.Height, FramesPerSecond))
             {
                 Stopwatch clock = Stopwatch.StartNew();
-                for (int frame = 0; frame < FramesPerSecond * UserIssueProtocol.RecordingSeconds && !stop.IsCancellationRequested; frame++)
+                // Each frame is stamped with the slot of the time it is taken (later than the one
+                // before), so a capture slower than FramesPerSecond skips slots, the clip plays at
+                // the speed it was taken, and recording stops once RecordingSeconds have passed.
+                for (int frame = 0; frame < FramesPerSecond * UserIssueProtocol.RecordingSeconds && !stop.IsCancellationRequested;
+                    frame = Math.Max(frame + 1, (int)(clock.Elapsed.Ticks * FramesPerSecond / TimeSpan.TicksPerSecond)))
                 {
                     discard.ThrowIfCancellationRequested();
                     using (Bitmap image = Screenshot(area)) writer.WriteFrame(image, frame);

@@ -4,7 +4,6 @@ using System.Text;
 using CYRORIO.Agent.Common.Models;
 using CYRORIO.Agent.Models.Commands;
 using CYRORIO.TrayApp;
-using TorbeRo.Base.CommandLine;
 
 namespace CYRORIO.TrayApp.Tests;
 
@@ -45,30 +44,13 @@ public class TrayAppTests : IClassFixture<CYRORIO.Agent.Legacy.Tests.LegacyServe
             $"{{\"Settings\": {{\"ApiClientEndpoint\": \"{_server}\", \"OwnerId\": \"{Guid.NewGuid()}\"}}}}");
         Program.Init();
 
-        // What App.RunApplicationCode builds for "/sendlog user@example.com text".
-        Program.FeedbackService.SendSynchronously(new FeedbackConfig { AppendRecipients = true, Email = "user@example.com", Text = "tray test", SendToEmail = true, SendToSupport = true });
+        // As the elevated self-restart passes it (ElevatedRestart.SendLog), through the tray's own switches.
+        Assert.Equal(0, App.RunApplicationCode(new[] { "/SENDLOG", "user@example.com", "tray test", "True", "True" }, Program.BootLogger));
 
         using var http = new HttpClient();
         var state = await http.GetStringAsync(_server + "/control/state");
         Assert.Contains("<recepients>", state);
         Assert.Contains("tray test", state);
         Assert.DoesNotContain("\"fileData\":0", state);
-    }
-
-    [Fact]
-    public void SwitchesParseAsTheTrayReadsThem()
-    {
-        var parameters = new CLParameterCollection();
-        var stop = new CLParameter("/stopservice", "Stop service");
-        var sendLog = new CLParameter("/sendlog", "Send diagnostic logs");
-        parameters.Add(stop);
-        parameters.Add(sendLog);
-
-        parameters.Parse(new[] { "/SENDLOG", "user@example.com", "tray test", "True", "False" }, false);
-
-        Assert.True(sendLog.IsSet);
-        Assert.False(stop.IsSet);
-        Assert.Equal(0, parameters.ParseErrors);
-        Assert.Throws<Exception>(() => parameters.Add(new CLParameter("/stopservice", "again")));
     }
 }

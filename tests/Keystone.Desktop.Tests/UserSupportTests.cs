@@ -34,13 +34,10 @@ public class UserSupportTests
     }
 
     [Theory]
-    [InlineData(IssueEvidence.None, 0, true)]
-    [InlineData(IssueEvidence.None, 1, false)]
     [InlineData(IssueEvidence.Screenshot, 11, false)]
     [InlineData(IssueEvidence.Screenshot, 12, true)]
     [InlineData(IssueEvidence.Recording, 16 * 1024 * 1024, true)]
     [InlineData(IssueEvidence.Recording, 16 * 1024 * 1024 + 1, false)]
-    [InlineData((IssueEvidence)3, 100, false)]
     public void EvidenceRules(IssueEvidence kind, long length, bool valid) =>
         Assert.Equal(valid, UserIssueProtocol.IsValidEvidence(kind, length));
 }

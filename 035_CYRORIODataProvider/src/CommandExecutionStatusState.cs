@@ -1,0 +1,9 @@
+namespace CYRORIO.DataProvider;
+
+public enum CommandExecutionStatusState
+{
+    Running,
+    Succeeded,
+    Failed,
+    Cancelled
+}

@@ -1,0 +1,9 @@
+namespace CYRORIO.Plugins.Shared.Software
+{
+    internal static class langString
+    {
+        public const string Default_domain = ".";
+        public const string Invalid_ = "Invalid user name: ";
+        public const string Must_have_password = "A password is required.";
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYRORIO.Utils
+{
+    public interface IFileSystem
+    {
+        void GrantFullAccessToFolder(string path);
+        void GrantFullAccessToFile(string path);
+    }
+}

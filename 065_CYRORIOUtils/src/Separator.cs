@@ -1,0 +1,7 @@
+namespace CYRORIO.Utils
+{
+    public static class Separator
+    {
+        public const string Slash = "/";
+    }
+}

@@ -46,52 +46,213 @@ namespace SELLARIO.Settings.Client
 
         private static HttpContent Body(string settingsBody) => new StringContent(settingsBody ?? string.Empty, Encoding.UTF8, "application/json");
 
-        public Task<HeaderAlertProfile> GetCyrorioHeaderAlertProfileAsync(Guid ownerId, string hid, OsType? osType = null, OsPlatformType? platformType = null, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<HeaderAlertProfile>(_httpClient, Url(SettingsServiceRoutes.HeaderAlertProfile, ownerId, hid, null, osType, platformType), null, cancellationToken);
+        public Task<HeaderAlertProfile> GetCyrorioHeaderAlertProfileAsync(
+            Guid ownerId,
+            string hid,
+            OsType? osType = null,
+            OsPlatformType? platformType = null,
+            CancellationToken cancellationToken = default)
+        {
+            var url = Url(SettingsServiceRoutes.HeaderAlertProfile, ownerId, hid, null, osType, platformType);
+            return HttpHelper.GetAsync<HeaderAlertProfile>(_httpClient, url, null, cancellationToken);
+        }
 
-        public Task<SettingsData> GetCyrorioAlertSettingsAsync(Guid ownerId, string hid, string companyId = null, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => GetCustomSettingsAsync(AlertProduct, AlertType, ownerId, hid, companyId, osType, platformType, cancellationToken);
+        public Task<SettingsData> GetCyrorioAlertSettingsAsync(
+            Guid ownerId,
+            string hid,
+            string companyId = null,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            return GetCustomSettingsAsync(AlertProduct, AlertType, ownerId, hid, companyId, osType, platformType, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> GetCyrorioAlertSettingsMetaDataAsync(Guid ownerId, string hid, string companyId = null, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => GetCustomSettingsMetaDataAsync(AlertProduct, AlertType, ownerId, hid, companyId, osType, platformType, cancellationToken);
+        public Task<SettingsMetaData> GetCyrorioAlertSettingsMetaDataAsync(
+            Guid ownerId,
+            string hid,
+            string companyId = null,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            return GetCustomSettingsMetaDataAsync(AlertProduct, AlertType, ownerId, hid, companyId, osType, platformType, cancellationToken);
+        }
 
-        public Task<SettingsData> GetCustomSettingsAsync(string product, string settingsType, Guid ownerId, string hid, string companyId = null, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsData>(_httpClient, Url(SettingsServiceRoutes.Custom(Public, product, settingsType, Data), ownerId, hid, companyId, osType, platformType), null, cancellationToken);
+        public Task<SettingsData> GetCustomSettingsAsync(
+            string product,
+            string settingsType,
+            Guid ownerId,
+            string hid,
+            string companyId = null,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Public, product, settingsType, Data);
+            var url = Url(route, ownerId, hid, companyId, osType, platformType);
+            return HttpHelper.GetAsync<SettingsData>(_httpClient, url, null, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> GetCustomSettingsMetaDataAsync(string product, string settingsType, Guid ownerId, string hid, string companyId = null, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsMetaData>(_httpClient, Url(SettingsServiceRoutes.Custom(Public, product, settingsType, Metadata), ownerId, hid, companyId, osType, platformType), null, cancellationToken);
+        public Task<SettingsMetaData> GetCustomSettingsMetaDataAsync(
+            string product,
+            string settingsType,
+            Guid ownerId,
+            string hid,
+            string companyId = null,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Public, product, settingsType, Metadata);
+            var url = Url(route, ownerId, hid, companyId, osType, platformType);
+            return HttpHelper.GetAsync<SettingsMetaData>(_httpClient, url, null, cancellationToken);
+        }
 
-        public Task<SettingsData> GetGlobalCustomSettingsAsync(string providerAccessToken, string product, string settingsType, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsData>(_httpClient, Url(SettingsServiceRoutes.Custom(Global, product, settingsType, Data), osType: osType, platformType: platformType), providerAccessToken, cancellationToken);
+        public Task<SettingsData> GetGlobalCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Global, product, settingsType, Data);
+            var url = Url(route, osType: osType, platformType: platformType);
+            return HttpHelper.GetAsync<SettingsData>(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsData> GetCompanyCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string companyId, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsData>(_httpClient, Url(SettingsServiceRoutes.Custom(Company, product, settingsType, Data), companyId: companyId, osType: osType, platformType: platformType), providerAccessToken, cancellationToken);
+        public Task<SettingsData> GetCompanyCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string companyId,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Company, product, settingsType, Data);
+            var url = Url(route, companyId: companyId, osType: osType, platformType: platformType);
+            return HttpHelper.GetAsync<SettingsData>(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsData> GetComputerCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string hid, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsData>(_httpClient, Url(SettingsServiceRoutes.Custom(Computer, product, settingsType, Data), hid: hid), providerAccessToken, cancellationToken);
+        public Task<SettingsData> GetComputerCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string hid,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Computer, product, settingsType, Data);
+            var url = Url(route, hid: hid);
+            return HttpHelper.GetAsync<SettingsData>(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> SaveGlobalCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string settingsBody, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.PostAsync<SettingsMetaData>(_httpClient, Url(SettingsServiceRoutes.Custom(Global, product, settingsType, Data), osType: osType, platformType: platformType), Body(settingsBody), providerAccessToken, cancellationToken);
+        public Task<SettingsMetaData> SaveGlobalCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string settingsBody,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Global, product, settingsType, Data);
+            var url = Url(route, osType: osType, platformType: platformType);
+            return HttpHelper.PostAsync<SettingsMetaData>(_httpClient, url, Body(settingsBody), providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> SaveCompanyCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string settingsBody, string companyId, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.PostAsync<SettingsMetaData>(_httpClient, Url(SettingsServiceRoutes.Custom(Company, product, settingsType, Data), companyId: companyId, osType: osType, platformType: platformType), Body(settingsBody), providerAccessToken, cancellationToken);
+        public Task<SettingsMetaData> SaveCompanyCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string settingsBody,
+            string companyId,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Company, product, settingsType, Data);
+            var url = Url(route, companyId: companyId, osType: osType, platformType: platformType);
+            return HttpHelper.PostAsync<SettingsMetaData>(_httpClient, url, Body(settingsBody), providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> SaveComputerCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string settingsBody, string hid, CancellationToken cancellationToken = default)
-            => HttpHelper.PostAsync<SettingsMetaData>(_httpClient, Url(SettingsServiceRoutes.Custom(Computer, product, settingsType, Data), hid: hid), Body(settingsBody), providerAccessToken, cancellationToken);
+        public Task<SettingsMetaData> SaveComputerCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string settingsBody,
+            string hid,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Computer, product, settingsType, Data);
+            var url = Url(route, hid: hid);
+            return HttpHelper.PostAsync<SettingsMetaData>(_httpClient, url, Body(settingsBody), providerAccessToken, cancellationToken);
+        }
 
-        public Task DeleteGlobalCustomSettingsAsync(string providerAccessToken, string product, string settingsType, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.DeleteAsync(_httpClient, Url(SettingsServiceRoutes.Custom(Global, product, settingsType, Data), osType: osType, platformType: platformType), providerAccessToken, cancellationToken);
+        public Task DeleteGlobalCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Global, product, settingsType, Data);
+            var url = Url(route, osType: osType, platformType: platformType);
+            return HttpHelper.DeleteAsync(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task DeleteCompanyCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string companyId = null, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.DeleteAsync(_httpClient, Url(SettingsServiceRoutes.Custom(Company, product, settingsType, Data), companyId: companyId, osType: osType, platformType: platformType), providerAccessToken, cancellationToken);
+        public Task DeleteCompanyCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string companyId = null,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Company, product, settingsType, Data);
+            var url = Url(route, companyId: companyId, osType: osType, platformType: platformType);
+            return HttpHelper.DeleteAsync(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task DeleteComputerCustomSettingsAsync(string providerAccessToken, string product, string settingsType, string hid = null, CancellationToken cancellationToken = default)
-            => HttpHelper.DeleteAsync(_httpClient, Url(SettingsServiceRoutes.Custom(Computer, product, settingsType, Data), hid: hid), providerAccessToken, cancellationToken);
+        public Task DeleteComputerCustomSettingsAsync(
+            string providerAccessToken,
+            string product,
+            string settingsType,
+            string hid = null,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(Computer, product, settingsType, Data);
+            var url = Url(route, hid: hid);
+            return HttpHelper.DeleteAsync(_httpClient, url, providerAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsData> GetCustomSettingsAsync(string appAccessToken, string product, string settingsType, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsData>(_httpClient, Url(SettingsServiceRoutes.Custom(App, product, settingsType, Data), osType: osType, platformType: platformType), appAccessToken, cancellationToken);
+        public Task<SettingsData> GetCustomSettingsAsync(
+            string appAccessToken,
+            string product,
+            string settingsType,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(App, product, settingsType, Data);
+            var url = Url(route, osType: osType, platformType: platformType);
+            return HttpHelper.GetAsync<SettingsData>(_httpClient, url, appAccessToken, cancellationToken);
+        }
 
-        public Task<SettingsMetaData> GetCustomSettingsMetaDataAsync(string appAccessToken, string product, string settingsType, OsType osType = OsType.Undefined, OsPlatformType platformType = OsPlatformType.Undefined, CancellationToken cancellationToken = default)
-            => HttpHelper.GetAsync<SettingsMetaData>(_httpClient, Url(SettingsServiceRoutes.Custom(App, product, settingsType, Metadata), osType: osType, platformType: platformType), appAccessToken, cancellationToken);
+        public Task<SettingsMetaData> GetCustomSettingsMetaDataAsync(
+            string appAccessToken,
+            string product,
+            string settingsType,
+            OsType osType = OsType.Undefined,
+            OsPlatformType platformType = OsPlatformType.Undefined,
+            CancellationToken cancellationToken = default)
+        {
+            var route = SettingsServiceRoutes.Custom(App, product, settingsType, Metadata);
+            var url = Url(route, osType: osType, platformType: platformType);
+            return HttpHelper.GetAsync<SettingsMetaData>(_httpClient, url, appAccessToken, cancellationToken);
+        }
     }
 }

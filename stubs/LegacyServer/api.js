@@ -16,7 +16,7 @@ const state = {
   registrations: [], settingsRequests: [], licenceChecks: [], uploads: [], reports: [], networks: [], messages: [],
   settings: { ReadOnly: false, AllowPowerShell: true, HideTrayIcon: false, ComputerSettings: [], ValidComputerSettings: true,
     GroupTasks: [], ValidGroupTasks: false, SnmpSettings: null, ValidSnmpSettings: false, CompanyId: null, ValidCompanyId: false },
-  customSettings: { enabled: false, protectuninstall: null },
+  customSettings: {}, // by "product/key", put in with /control/custom (jobs.js)
 };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
@@ -95,12 +95,12 @@ const patterns = [
   }],
   [/^GET \/api\/custom\/public\/([^/]+)\/([^/]+)\/data$/, (req, m) => {
     console.log(`custom settings: ${m[1]}/${m[2]} hid=${req.query.get('hid')}`);
-    return { Body: JSON.stringify(state.customSettings), Md5: null };
+    return { Body: JSON.stringify(state.customSettings[`${m[1]}/${m[2]}`] || {}), Md5: null };
   }],
   [/^GET \/api\/public\/alertsettings\/profile$/, (req) => {
     console.log(`alert profile: hid=${req.query.get('hid')}`);
     const alerts = require('./jobs').state.alertProfile;
-    return { SettingsMetaData: { Md5: alerts.Md5, LastModified: new Date(0).toISOString(), Path: null }, PostActions: alerts.PostActions, Notifications: alerts.Notifications, LastModified: new Date(0).toISOString() };
+    return { SettingsMetaData: { Md5: alerts.Md5, LastModified: alerts.LastModified, Path: null }, PostActions: alerts.PostActions, Notifications: alerts.Notifications, LastModified: alerts.LastModified };
   }],
 ];
 

@@ -1,6 +1,6 @@
 // Stand-in for the cloud API calls of the legacy agent's group tasks, software downloads and SNMP registration
 // (CYRORIO.Agent ApiUrls). Answers come from what a user or test put in with the control routes:
-//   POST /api/agent/grouptask/privatedata  GetGroupTaskPrivateDataRequestData -> private data of a group-task command
+//   POST /api/agent/grouptask/privatedata  GetGroupTaskPrivateDataRequestData{GroupTaskGuid} -> {HidAccess, PrivateData} of that task
 //   POST /api/agent/script/body            GetScriptBodyDataRequestData{VersionGuid} -> {Type, Body} of that script
 //   POST /api/agent/software/sourcepath    GetSoftwareSourcePathDataRequestData{SourceGuid} -> {Path, FileName, Command, Arguments, Verified}
 //   POST /api/agent/snmp/register          RegisterSnmpData{search_guid, Devices} -> ErrorResponseData
@@ -8,11 +8,12 @@
 // The URL white list of the register and upload answers holds this server's /files/ route.
 // POST /check (api.js) answers with checkUpdate: an update when the build put in with /control/build {Version, Url} is newer
 // than the agent's version.
-// Control: POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
-// Verified}, POST /control/files {name, text}, POST /control/custom (merged into the common settings, e.g.
-// {enabled, protectuninstall}), POST /control/alerts {Md5, Notifications, PostActions} (the alert profile api.js answers).
-const state = { downloads: [], urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], scripts: {}, software: {}, files: {}, build: null,
-  alertProfile: { Md5: null, Notifications: null, PostActions: null } };
+// Control: POST /control/privatedata {guid, HidAccess, PrivateData}, POST /control/scripts {guid, Type, Body}, POST /control/software {guid, Path, FileName, Command, Arguments,
+// Verified}, POST /control/files {name, text}, POST /control/custom {product, key, ...} (the rest merged into the custom
+// settings of that product and key, e.g. cyrorio/common {enabled, protectuninstall}), POST /control/alerts {Md5, Notifications,
+// PostActions} (the alert profile api.js answers, its LastModified stamped when it changes).
+const state = { downloads: [], urlWhiteList: ['^http://127\\.0\\.0\\.1:\\d+/files/'], privateDataRequests: [], scriptRequests: [], sourceRequests: [], snmpRegistrations: [], privateData: {}, scripts: {}, software: {}, files: {}, build: null,
+  alertProfile: { Md5: null, Notifications: null, PostActions: null, LastModified: new Date(0).toISOString() } };
 
 const ok = (extra) => Object.assign({ Error: false, ErrorCode: 0, ErrorText: null }, extra);
 const fail = (text) => ({ Error: true, ErrorCode: 404, ErrorText: text });
@@ -23,8 +24,9 @@ const routes = {
   'POST /api/agent/grouptask/privatedata': (req) => {
     const b = json(req);
     state.privateDataRequests.push({ GroupTaskGuid: b.GroupTaskGuid, HID: hid(b) });
-    console.log(`group task private data: ${b.GroupTaskGuid} hid=${hid(b)}`);
-    return ok({ HidAccess: true, PrivateData: { Scopes: [], Roles: [], ReadOnly: false, ActiveCommand: true, PSCommand: false, GroupTaskCommand: true, RmAccess: true } });
+    const data = state.privateData[String(b.GroupTaskGuid).toLowerCase()];
+    console.log(`group task private data: ${b.GroupTaskGuid} hid=${hid(b)} -> ${data ? 'found' : 'unknown'}`);
+    return data ? ok(data) : fail(`unknown group task ${b.GroupTaskGuid}`);
   },
   'POST /api/agent/script/body': (req) => {
     const b = json(req);
@@ -47,12 +49,15 @@ const routes = {
     console.log(`snmp register: search=${b.search_guid} ${devices.length} devices`);
     return ok();
   },
+  'POST /control/privatedata': (req) => { const b = json(req); state.privateData[b.guid.toLowerCase()] = b; return ok(); },
   'POST /control/scripts': (req) => { const b = json(req); state.scripts[b.guid.toLowerCase()] = { Type: b.Type || 0, Body: b.Body }; return ok(); },
   'POST /control/software': (req) => { const b = json(req); state.software[b.guid.toLowerCase()] = b; return ok(); },
   'POST /control/files': (req) => { const b = json(req); state.files[b.name] = Buffer.from(b.text); return ok(); },
   'POST /control/build': (req) => { state.build = json(req); return ok(); },
-  'POST /control/custom': (req) => { Object.assign(require('./api').state.customSettings, json(req)); return ok(); },
-  'POST /control/alerts': (req) => { Object.assign(state.alertProfile, json(req)); return ok(); },
+  'POST /control/custom': (req) => { const { product, key, ...b } = json(req), all = require('./api').state.customSettings;
+    all[`${product}/${key}`] = Object.assign(all[`${product}/${key}`] || {}, b); return ok(); },
+  'POST /control/alerts': (req) => { const before = JSON.stringify(state.alertProfile); Object.assign(state.alertProfile, json(req));
+    if (JSON.stringify(state.alertProfile) !== before) state.alertProfile.LastModified = new Date().toISOString(); return ok(); },
   'GET /control/jobs': () => state,
 };
 

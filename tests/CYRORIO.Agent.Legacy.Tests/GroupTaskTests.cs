@@ -24,6 +24,7 @@ public sealed class Issue9Agent : IDisposable
         while (!Directory.Exists(Path.Combine(root, "stubs", "macos-tools"))) root = Path.GetDirectoryName(root)!;
         Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "macos-tools") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Post("/control/scripts", new { guid = Script, Body = $"echo \"$1\" >> {Out("script.out")}\necho done $1" });
+        Post("/control/privatedata", new { guid = "aaaaaaaa-0000-4000-8000-000000000004", HidAccess = true, PrivateData = new { ActiveCommand = true, GroupTaskCommand = true } });
         Post("/control/files", new { name = "setup.sh", text = $"echo \"$1\" >> {Out("install.out")}" });
         Post("/control/software", new { guid = "22222222-0000-4000-8000-000000000002", Path = Server.Url + "/files/setup.sh", FileName = "setup.sh", Command = "/bin/bash", Arguments = "%FILE% silent" });
         object Task(string guid, string type, int run, object extra) => new Dictionary<string, object?>(

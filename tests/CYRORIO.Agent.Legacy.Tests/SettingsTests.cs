@@ -13,14 +13,14 @@ public class SettingsTests(Issue9Agent agent)
     {
         var protection = Path.Combine(agent.DataPath, "uninstall", "uninstall.config");
         agent.Post("/control/alerts", new { Md5 = "m1", Notifications = new { HighCpuUsage = new { Enabled = true } } });
-        agent.Post("/control/custom", new { enabled = true, protectuninstall = "5e884898da28047151d0e56f8dc6292773603d0d" });
+        agent.Post("/control/custom", new { product = "cyrorio", key = "common", enabled = true, protectuninstall = "5e884898da28047151d0e56f8dc6292773603d0d" });
         agent.Invoke("UpdateSettings", "{\"type\":\"All\"}");
         var plugins = agent.Services.GetRequiredService<IPluginTaskService>();
         bool CpuAlert() => plugins.GetSettingValue("AlertSettings") is { } v && v != "null" && JsonDocument.Parse(v).RootElement.GetProperty("HighCpuUsage").GetProperty("Enabled").GetBoolean();
         Issue9Agent.WaitFor(() => CpuAlert() && File.Exists(protection), 60);
         Assert.Equal("5e884898da28047151d0e56f8dc6292773603d0d", File.ReadAllText(protection));
 
-        agent.Post("/control/custom", new { enabled = false });
+        agent.Post("/control/custom", new { product = "cyrorio", key = "common", enabled = false });
         agent.Invoke("UpdateSettings", "{\"type\":\"Core\"}");
         Issue9Agent.WaitFor(() => !File.Exists(protection), 60);
     }

@@ -8,13 +8,9 @@ public static class Arp
 {
     public static string ArpTablePath { get; set; } = "/proc/net/arp";
 
-    /// <summary>The hardware address the ARP table holds for ip, or null when it holds none.
-    /// Loopback has no ARP entry: its address is that of the loopback adapter.</summary>
+    /// <summary>The hardware address the ARP table holds for ip, or null when it holds none (as for loopback).</summary>
     public static PhysicalAddress Lookup(IPAddress ip)
     {
-        if (IPAddress.IsLoopback(ip))
-            return NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => x.NetworkInterfaceType == NetworkInterfaceType.Loopback)?.GetPhysicalAddress();
-
         // Columns: IP address, HW type, Flags, HW address, Mask, Device. Flags 0x0 marks an incomplete entry.
         var row = File.ReadLines(ArpTablePath).Skip(1)
             .Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries))

@@ -45,18 +45,18 @@ public class SnmpTests(Issue9Agent agent)
     [Fact]
     public void SnmpSettingsStartTheScannerWhoseDetectorsRaiseAlerts()
     {
-        var device = new { AuthData = new Dictionary<string, object> { ["snmp_device_guid"] = Device, ["snmp_device_type_id"] = 3, ["Endpoint"] = "127.0.0.1:16161", ["snmp_auth_data"] = Auth }, Name = "snmpd", Type = "Server" };
+        object Server(string guid, int port) => new { AuthData = new Dictionary<string, object> { ["snmp_device_guid"] = guid, ["snmp_device_type_id"] = 3, ["Endpoint"] = $"127.0.0.1:{port}", ["snmp_auth_data"] = Auth }, Name = "snmpd", Type = "Server" };
         object Alert(string name, string detector, string oids = "") => new Dictionary<string, object> { ["snmp_device_type_id"] = 3, ["Name"] = name, ["Title"] = name, ["Oids"] = oids, ["Detector"] = detector };
         agent.Post("/control/settings", new
         {
             ValidSnmpSettings = true,
-            SnmpSettings = new { DeviceData = new[] { device }, Alerts = new[] { Alert("online", "Online"), Alert("offline", "Offline"), Alert("named", Json(new { Type = "Expression", Expressions = new[] { new { Expression = "exists", Value = "x" } } }), "1.3.6.1.2.1.1.5.0") } },
+            SnmpSettings = new { DeviceData = new[] { Server(Device, 16161), Server("cccccccc-0000-4000-8000-000000000002", 16162) }, Alerts = new[] { Alert("online", "Online"), Alert("offline", "Offline"), Alert("named", Json(new { Type = "Expression", Expressions = new[] { new { Expression = "exists", Value = "x" } } }), "1.3.6.1.2.1.1.5.0") } },
         });
         agent.Invoke("UpdateSettings", "{\"type\":\"All\"}");
         var scanner = (SnmpScannerService)agent.Services.GetRequiredService<ISnmpScannerService>();
         LiveAlertData[] first = [];
         Issue9Agent.WaitFor(() => (first = scanner.LastAlerts).Any(x => x.Type == "online"), 30);
-        Assert.Equal(["online", "named"], first.Select(x => x.Type));
+        Assert.Equal(["online", "named", "offline"], first.Select(x => x.Type)); // the second has no snmpd on its port
         Issue9Agent.WaitFor(() => scanner.LastAlerts.Select(x => x.Type).SequenceEqual(["named"]), 30);
     }
 

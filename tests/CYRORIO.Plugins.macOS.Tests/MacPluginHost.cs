@@ -36,6 +36,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
                 $"<dict>\n\t<key>CFBundleShortVersionString</key>\n\t<string>{version}</string>\n</dict>\n");
         }
         File.WriteAllText(Path.Combine(Dir, "printers.tsv"), "Front_Desk\tidle\nWarehouse_Labels\tstopped\n");
+        File.WriteAllText(Path.Combine(Dir, "disks.tsv"), "/\tssd\tSATA\tFailing\n");
         File.WriteAllText(Path.Combine(Dir, "services.tsv"), "com.test.idler\tsleep 600\n");
         File.WriteAllText(Path.Combine(Dir, "updates.txt"), "Tools Update 3.1-31\tTools Update\t3.1\nBrowser 9.2-92\tBrowser\t9.2\nFonts 1.5-15\tFonts\t1.5\n");
         // The update lists the agent keeps from an earlier run would be answered first.

@@ -31,7 +31,7 @@ public class MacPluginTests
 
     [Theory]
     [InlineData("EventLogCmd", "GetEvents", "EXC_BAD_ACCESS")]
-    [InlineData("PrinterCmd", "GetInfo", "Front_Desk")]
+    [InlineData("PrinterCmd", "GetInfo", "Front_Desk.*\"Name\":\"Warehouse_Labels\"[^{]*\\}\\]")] // the last printer ends the list
     [InlineData("RuntimeCmd", "GetInfo", "\"ProcessId\":{pid},")]
     [InlineData("MemoryCmd", "GetInfo", "\"HardwareVirtualMemorySize\":")]
     [InlineData("SoftwareCmd", "GetInfo", "Text Edit Plus")]
@@ -102,7 +102,7 @@ public class MacPluginTests
         {
             var info = summary.ResultCollector.GetResult(true);
             Assert.True(double.Parse(info.HDD.Value) > 0);
-            Assert.Equal(SummaryState.OK, info.SMART.State);
+            Assert.Equal(SummaryState.Alarm, info.SMART.State); // disks.tsv: the boot volume's disk is failing
             Assert.Contains(info.Temperature.Value, new[] { "Nominal", "Fair", "Serious", "Critical" });
             Assert.Contains(summary.ResultCollector.GetPerformanceInfo().Counters, c => c.Name == "TotalRAM" && c.Value > 0);
         }

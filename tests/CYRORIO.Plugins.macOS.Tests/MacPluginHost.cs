@@ -20,6 +20,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
 {
     public const string Active = "{\"Roles\":[\"provider\"],\"Scopes\":[],\"ActiveCommand\":true}";
     public readonly ConcurrentQueue<PluginTaskCompletedEventArgs> Completed = new();
+    public readonly ConcurrentQueue<CYRORIO.Plugin.Base.Models.ReportMessage> Reports = new();
     public PluginTaskService Service;
     public string Dir, Apps, CrashReport;
     private readonly CancellationTokenSource _cts = new();
@@ -53,6 +54,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
         var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
         Service = new PluginTaskService(null, http, this);
         Service.TaskCompleted += (_, e) => Completed.Enqueue(e);
+        Service.ReportMessage += (_, e) => Reports.Enqueue(e.Message);
         Service.LoadPlugins("stage", Meta("PluginsDir"), "macOS", null, _cts.Token);
         Service.SetSettingValue("ReadOnly", "False");
         await Service.StartAsync();

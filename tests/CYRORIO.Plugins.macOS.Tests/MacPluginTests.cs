@@ -36,7 +36,6 @@ public class MacPluginTests
     [InlineData("MemoryCmd", "GetInfo", "\"HardwareVirtualMemorySize\":")]
     [InlineData("SoftwareCmd", "GetInfo", "Text Edit Plus")]
     [InlineData("UpdateCmd", "GetInfo", "Tools Update 3\\.1")]
-    [InlineData("UpdateCmd", "GetUpdateStatus", "")]
     public async Task Info_command_answers_with_the_plugins_data(string name, string id, string expected)
     {
         var result = await _host.Invoke(name, id);
@@ -79,6 +78,8 @@ public class MacPluginTests
         var info = (await _host.Invoke("UpdateCmd", "GetInfo")).Result;
         Assert.Contains("\"Title\":\"Browser 9.2\"", info);
         Assert.DoesNotContain("Browser 9.2-92", info);
+        var status = await _host.Invoke("UpdateCmd", "GetUpdateStatus"); // answered on its channel
+        Assert.Matches("\"processing\": false,\\s+\"installationError\": \"All updates was successfully installed\"", Assert.Single(_host.Reports, r => r.TaskGuid == status.TaskGuid).ChannelData);
 
         Assert.False((await _host.Invoke("UpdateCmd", "DownloadAndInstallAll")).Error);
         Assert.Equal(3, File.ReadAllLines(Path.Combine(_host.Dir, "state", "updates-installed.tsv")).Length);

@@ -20,6 +20,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
 {
     public const string Active = "{\"Roles\":[\"provider\"],\"Scopes\":[],\"ActiveCommand\":true}";
     public readonly ConcurrentQueue<PluginTaskCompletedEventArgs> Completed = new();
+    public readonly ConcurrentQueue<CYRORIO.Plugin.Base.Models.ReportMessage> Reports = new();
     public PluginTaskService Service;
     public string Dir, Apps, CrashReport;
     private readonly CancellationTokenSource _cts = new();
@@ -36,6 +37,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
                 $"<dict>\n\t<key>CFBundleShortVersionString</key>\n\t<string>{version}</string>\n</dict>\n");
         }
         File.WriteAllText(Path.Combine(Dir, "printers.tsv"), "Front_Desk\tidle\nWarehouse_Labels\tstopped\n");
+        File.WriteAllText(Path.Combine(Dir, "disks.tsv"), "/\tssd\tSATA\tFailing\n");
         File.WriteAllText(Path.Combine(Dir, "services.tsv"), "com.test.idler\tsleep 600\n");
         File.WriteAllText(Path.Combine(Dir, "updates.txt"), "Tools Update 3.1-31\tTools Update\t3.1\nBrowser 9.2-92\tBrowser\t9.2\nFonts 1.5-15\tFonts\t1.5\n");
         // The update lists the agent keeps from an earlier run would be answered first.
@@ -52,6 +54,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
         var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
         Service = new PluginTaskService(null, http, this);
         Service.TaskCompleted += (_, e) => Completed.Enqueue(e);
+        Service.ReportMessage += (_, e) => Reports.Enqueue(e.Message);
         Service.LoadPlugins("stage", Meta("PluginsDir"), "macOS", null, _cts.Token);
         Service.SetSettingValue("ReadOnly", "False");
         await Service.StartAsync();

@@ -6,7 +6,7 @@ namespace ArpLookup;
 
 public static class Arp
 {
-    public static string ArpTablePath { get; set; } = "/proc/net/arp";
+    public static string ArpTablePath { get; } = "/proc/net/arp";
 
     /// <summary>The hardware address the ARP table holds for ip, or null when it holds none (as for loopback).</summary>
     public static PhysicalAddress Lookup(IPAddress ip)

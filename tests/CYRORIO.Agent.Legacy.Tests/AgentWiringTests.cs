@@ -1,7 +1,10 @@
 using System.Diagnostics;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json;
 using CYRORIO.Agent.Common.Helpers;
+using CYRORIO.Agent.Services;
 using CYRORIO.Agent.Services.Support;
 using CYRORIO.Plugin.Base.Interfaces;
 using Microsoft.Extensions.Configuration;
@@ -66,6 +69,13 @@ public class AgentWiringTests(GroupTaskAgent agent)
 /// <summary>The agent's store across a restart: a new process starts with no stores loaded.</summary>
 public class StoreTests
 {
+    private static void ForgetLoadedStores()
+    {
+        var type = typeof(StorageManagerService);
+        ((System.Collections.IDictionary)type.GetField("_storages", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
+        type.GetField("_cleaned", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+    }
+
     [Fact]
     public void TheStoreIsReloadedFromItsFilesAtTheNextStart()
     {
@@ -73,9 +83,7 @@ public class StoreTests
         var configuration = new ConfigurationBuilder().Build();
         IStorageManager Start()
         {
-            var type = typeof(StorageManagerService);
-            ((System.Collections.IDictionary)type.GetField("_storages", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
-            type.GetField("_cleaned", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+            ForgetLoadedStores();
             return Program.BuildServices(configuration).GetRequiredService<IStorageManager>();
         }
         var first = Start();
@@ -83,5 +91,36 @@ public class StoreTests
         var next = Start();
         Assert.True(next.TryGetData(next.GetDefaultStorageId(), "settings", out string data));
         Assert.Equal("cached", data);
+    }
+
+    [Fact]
+    public void ARunOnceGroupTaskRunsOnceAcrossARestart()
+    {
+        using var server = new LegacyServerFixture();
+        AppHelper.AppDataPath = Directory.CreateTempSubdirectory("cyrorio-run-once").FullName;
+        var tokens = Path.Combine(AppHelper.AppDataPath, "tokens");
+        using var http = new HttpClient();
+        http.PostAsJsonAsync(server.Url + "/control/scripts", new { guid = GroupTaskAgent.Script, Body = $"echo $RANDOM >> {tokens}" }, JsonSerializerOptions.Default).Result.EnsureSuccessStatusCode();
+        http.PostAsJsonAsync(server.Url + "/control/settings", new { ValidGroupTasks = true, GroupTasks = new[] { new
+            { GroupTaskGuid = GroupTaskAgent.OneTime, Type = "RunScript", RunType = 1, EnableOffline = true, Name = "once", ScriptGuid = GroupTaskAgent.Script } } }, JsonSerializerOptions.Default).Result.EnsureSuccessStatusCode();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Settings:ApiClientEndpoint"] = server.Url, ["Settings:WorkerNodeEndpoint"] = server.Url, ["Settings:SettingsServiceEndpoint"] = server.Url,
+            ["Settings:OwnerId"] = "0b7c4b1e-0000-4000-8000-000000000009", ["Settings:SELLARIOStageKey"] = "7",
+            ["Settings:PluginsDirectory"] = AppHelper.AppDataPath, ["GroupTasks:InitialDelayInSeconds"] = "1",
+        }).Build();
+        for (var start = 0; start < 2; start++)
+        {
+            ForgetLoadedStores();
+            using var services = Program.BuildServices(configuration);
+            var storage = services.GetRequiredService<IStorageManager>();
+            var control = new AgentServiceControl(services, null, "none");
+            Assert.True(control.Start(null!));
+            ((AgentService)services.GetRequiredService<IAgentService>()).Started.Wait(TimeSpan.FromSeconds(60));
+            if (start == 0) GroupTaskAgent.WaitFor(() => storage.TryGetData(storage.GetDefaultStorageId(), "GroupTasks", out string data) && data.Contains("\"Completed\":true"), 60);
+            else Thread.Sleep(5000); // the task would run 1 s after the settings at start
+            control.Stop(null!);
+        }
+        Assert.Single(File.ReadAllLines(tokens));
     }
 }

@@ -13,6 +13,7 @@ namespace CYRORIO.Agent.Legacy.Tests;
 public sealed class GroupTaskAgent : IDisposable
 {
     public const string Script = "11111111-0000-4000-8000-000000000001", OneTime = "aaaaaaaa-0000-4000-8000-000000000001", BadScript = "aaaaaaaa-0000-4000-8000-000000000006";
+    public const string BashValue = "aaaaaaaa-0000-4000-8000-000000000007", BashFailure = "aaaaaaaa-0000-4000-8000-000000000008";
     public LegacyServerFixture Server { get; } = new();
     public ServiceProvider Services { get; }
     public string DataPath { get; } = Directory.CreateTempSubdirectory("cyrorio-group-task-agent").FullName;
@@ -25,7 +26,9 @@ public sealed class GroupTaskAgent : IDisposable
         while (!Directory.Exists(Path.Combine(root, "stubs", "macos-tools"))) root = Path.GetDirectoryName(root)!;
         Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "macos-tools") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Post("/control/scripts", new { guid = Script, Body = $"echo \"$1\" >> {Out("script.out")}\necho done $1" });
-        Post("/control/privatedata", new { guid = "aaaaaaaa-0000-4000-8000-000000000004", HidAccess = true, PrivateData = new { ActiveCommand = true, GroupTaskCommand = true } });
+        foreach (var guid in new[] { "aaaaaaaa-0000-4000-8000-000000000004", BashValue, BashFailure })
+            Post("/control/privatedata", new { guid, HidAccess = true, PrivateData = new { Roles = new[] { "provider" }, ActiveCommand = true, GroupTaskCommand = true } });
+        string Bash(string script) => $"{{\"Id\":\"Script\",\"Parameters\":[{{\"Name\":\"SCRIPT\",\"Value\":\"{script}\"}}]}}";
         Post("/control/files", new { name = "setup.sh", text = $"echo \"$1\" >> {Out("install.out")}" });
         Post("/control/software", new { guid = "22222222-0000-4000-8000-000000000002", Path = Server.Url + "/files/setup.sh", FileName = "setup.sh", Command = "/bin/bash", Arguments = "%FILE% silent" });
         object Task(string guid, string type, int run, object extra) => new Dictionary<string, object?>(
@@ -42,6 +45,8 @@ public sealed class GroupTaskAgent : IDisposable
                 Task("aaaaaaaa-0000-4000-8000-000000000004", "PluginCommand", 3, new { EventType = "CyrorioAgentStarted", PluginCommandId = "RuntimeCmd" }),
                 Task("aaaaaaaa-0000-4000-8000-000000000005", "InstallSoftware", 1, new { SoftwareSourceGuid = "22222222-0000-4000-8000-000000000002" }),
                 Task(BadScript, "RunScript", 1, new { ScriptGuid = "11111111-0000-4000-8000-00000000dead" }),
+                Task(BashValue, "PluginCommand", 1, new { PluginCommandId = "BashCmd", Parameters = Bash("echo $((6*7))") }),
+                Task(BashFailure, "PluginCommand", 1, new { PluginCommandId = "BashCmd", Parameters = Bash("echo no value >&2") }),
             },
         });
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -128,17 +133,32 @@ public class GroupTaskTests(GroupTaskAgent agent)
         GroupTaskAgent.WaitFor(() => agent.Get("/control/state").GetProperty("licenceChecks").GetArrayLength() > 0);
     }
 
-    [Fact]
-    public void ARunWhoseScriptTheServerDoesNotKnowIsReportedFailed()
+    /// <summary>The last report of the task's first ended run, as the agent stored it.</summary>
+    private JsonElement LastReport(string groupTaskGuid)
     {
         var storage = agent.Services.GetRequiredService<IStorageManager>();
         JsonElement Runs() => storage.TryGetData(storage.GetDefaultStorageId(), "GroupTasks", out string data)
-            ? JsonDocument.Parse(data).RootElement.EnumerateArray().Single(x => x.GetProperty("Descriptor").GetProperty("GroupTaskGuid").GetString() == GroupTaskAgent.BadScript)
+            ? JsonDocument.Parse(data).RootElement.EnumerateArray().Single(x => x.GetProperty("Descriptor").GetProperty("GroupTaskGuid").GetString() == groupTaskGuid)
                 .GetProperty("GroupTaskDataCollection")
             : default;
         GroupTaskAgent.WaitFor(() => Runs().ValueKind == JsonValueKind.Object && Runs().EnumerateObject().Any(r => r.Value.GetProperty("DateEnd").ValueKind != JsonValueKind.Null));
-        var last = Runs().EnumerateObject().First().Value.GetProperty("Reports").EnumerateArray().Last();
+        return Runs().EnumerateObject().First().Value.GetProperty("Reports").EnumerateArray().Last();
+    }
+
+    [Fact]
+    public void ARunWhoseScriptTheServerDoesNotKnowIsReportedFailed()
+    {
+        var last = LastReport(GroupTaskAgent.BadScript);
         Assert.Equal(3, last.GetProperty("State").GetInt32()); // TaskState.Failure
         Assert.Contains("unknown script", last.GetProperty("Error").GetString());
+    }
+
+    [Fact]
+    public void APluginCommandRunStoresThePluginsFinalResult()
+    {
+        var value = LastReport(GroupTaskAgent.BashValue);
+        Assert.Equal(4, value.GetProperty("State").GetInt32()); // TaskState.Success
+        Assert.Equal("42", value.GetProperty("Result").GetString()!.Trim());
+        Assert.Equal(3, LastReport(GroupTaskAgent.BashFailure).GetProperty("State").GetInt32());
     }
 }

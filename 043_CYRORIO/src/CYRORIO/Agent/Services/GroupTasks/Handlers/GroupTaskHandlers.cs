@@ -12,6 +12,8 @@ using CYRORIO.Agent.Settings.Services;
 using CYRORIO.Control.Models;
 using CYRORIO.Control.Models.Enums;
 using CYRORIO.Plugin.Base.Interfaces;
+using CYRORIO.Plugin.Base.Models;
+using CYRORIO.Plugin.Manager.EventArgs;
 using CYRORIO.Plugin.Manager.Models;
 using CYRORIO.Plugin.Manager.Services;
 using CYRORIO.Utils;
@@ -29,8 +31,8 @@ namespace CYRORIO.Agent.Services.GroupTasks.Models
         public GroupTaskDescriptor Descriptor { get; set; }
         public Dictionary<Guid, GroupTaskData> GroupTaskDataCollection { get; set; } = new();
 
-        /// <summary>A task is run while it is enabled and, when manual, not yet completed.</summary>
-        public bool IsActual() => Descriptor != null && !Descriptor.Disabled && !(Descriptor.RunType == RunType.Immediately && Descriptor.Completed);
+        /// <summary>A task is kept while it is enabled; a completed run-once task stays, so its Completed flag outlives a reload.</summary>
+        public bool IsActual() => Descriptor != null && !Descriptor.Disabled;
 
         public void AbortSuspendedTasks()
         {
@@ -221,13 +223,35 @@ namespace CYRORIO.Agent.Services.GroupTasks.Handlers
             var privateData = await PostApiAsync<GetGroupTaskPrivateDataRequestData, GetGroupTaskPrivateDataResponseData>(ApiUrls.GroupTaskPrivateData,
                 new GetGroupTaskPrivateDataRequestData { GroupTaskGuid = _descriptor.GroupTaskGuid });
             var command = _policy ? _descriptor.PolicyId : _descriptor.PluginCommandId;
-            var result = await _pluginTaskService.InvokeCommandAsync(new InvokeCommandData(data.TaskGuid, command,
-                new[] { _descriptor.Parameters, JsonConvert.SerializeObject(privateData.PrivateData) }));
-            if (result.Error)
+            // A group-task command runs async: its answer is only "AsyncID = ...", the plugin reports the run's final result later.
+            var final = new TaskCompletionSource<ReportMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler<ReportMessageEventArgs> onReport = (_, e) =>
             {
-                throw new Exception(result.Exception?.Message ?? result.Result);
+                if (e.Message.TaskGuid == data.TaskGuid && e.Message is ReportSuccessResult or ReportFailureResult) final.TrySetResult(e.Message);
+            };
+            _pluginTaskService.ReportMessage += onReport;
+            try
+            {
+                var result = await _pluginTaskService.InvokeCommandAsync(new InvokeCommandData(data.TaskGuid, command,
+                    new[] { _descriptor.Parameters, JsonConvert.SerializeObject(privateData.PrivateData) }));
+                if (result.Error)
+                {
+                    throw new Exception(result.Exception?.Message ?? result.Result);
+                }
+                if (!result.AsyncMode)
+                {
+                    return result.Result;
+                }
+                return await final.Task switch
+                {
+                    ReportFailureResult failure => throw new Exception(failure.Error ?? failure.Result ?? failure.Message),
+                    var success => ((ReportSuccessResult)success).Result,
+                };
             }
-            return result.Result;
+            finally
+            {
+                _pluginTaskService.ReportMessage -= onReport;
+            }
         }
     }
 

@@ -29,7 +29,9 @@ public class SIOClientServiceTests : IClassFixture<LegacyServerFixture>
         sio.Connect(_server.Url, null);
         await connected.Task.WaitAsync(TimeSpan.FromSeconds(20));
         using var http = new HttpClient();
-        var response = await http.PostAsJsonAsync(_server.Url + "/rm-invoke", body);
+        var request = JsonSerializer.SerializeToNode(body)!.AsObject();
+        request["hardwareId"] = hid; // this test's client, not one a previous test closed
+        var response = await http.PostAsJsonAsync(_server.Url + "/rm-invoke", request);
         return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
 

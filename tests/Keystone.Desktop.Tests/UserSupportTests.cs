@@ -34,6 +34,9 @@ public class UserSupportTests
     }
 
     [Theory]
+    [InlineData(IssueEvidence.None, 0, true)]
+    [InlineData(IssueEvidence.None, 1, false)]
+    [InlineData((IssueEvidence)3, 12, false)]
     [InlineData(IssueEvidence.Screenshot, 11, false)]
     [InlineData(IssueEvidence.Screenshot, 12, true)]
     [InlineData(IssueEvidence.Recording, 16 * 1024 * 1024, true)]

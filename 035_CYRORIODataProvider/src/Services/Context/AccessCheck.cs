@@ -2,34 +2,6 @@ using CYRORIO.Plugin.Commands;
 
 namespace CYRORIO.DataProvider.Services.Context;
 
-public interface IScheduleEnforcer
-{
-    void Enforce();
-}
-
-public interface IAsyncResultChannel
-{
-    void SendSuccessMessage(string message);
-    void SendFailureMessage(string error, string result = null);
-}
-
-public interface IAsyncMessageChannel
-{
-    void SendResponse(object data);
-    void SendProgress(object data);
-    void SendException(Exception exception);
-}
-
-public interface IAccessCheck
-{
-    void CheckAccess(ICommand command, ICommandHandler handler);
-}
-
-public interface IAudit
-{
-    string GetAuditMessage();
-}
-
 /// <summary>
 /// Refuses active handlers in read-only mode, PowerShell handlers when PowerShell is not allowed,
 /// and active handlers whose private data does not allow active commands. Scheduled calls pass.
@@ -58,16 +30,4 @@ public class AccessCheck : IAccessCheck
         if (handler.IsActive && _privateData.PrivateData?.ActiveCommand != true)
             throw new AccessDeniedException("Not enough access rights", new Exception($"Active command {command.ID} without the ActiveCommand flag"));
     }
-}
-
-public class Audit : IAudit
-{
-    private readonly ICommand _command;
-
-    public Audit(ICommand command)
-    {
-        _command = command;
-    }
-
-    public string GetAuditMessage() => _command.Command?.AuditText;
 }

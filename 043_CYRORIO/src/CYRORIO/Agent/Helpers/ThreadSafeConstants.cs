@@ -19,15 +19,4 @@ namespace CYRORIO.Utils.Constants
         public const string FatalDeleteFileName = "df.dat";
         public const string RmFileLockedText = "File is locked: ";
     }
-
-    public static class SnmpConstants
-    {
-        public const string CommunityPublic = "public";
-    }
-
-    public static class ConstantsAgent
-    {
-        public const string SNMP_COMMUNITY_DEFAULT = SnmpConstants.CommunityPublic;
-        public const string SERVER_CONTROLLER_METHOD_LOGIN_SNMP_DEVICE = "/loginsnmpdevice";
-    }
 }

@@ -1,0 +1,6 @@
+namespace CYRORIO.DataProvider.Services.Context;
+
+public interface IAudit
+{
+    string GetAuditMessage();
+}

@@ -1,0 +1,6 @@
+namespace CYRORIO.DataProvider.Services.Context;
+
+public interface IScheduleEnforcer
+{
+    void Enforce();
+}

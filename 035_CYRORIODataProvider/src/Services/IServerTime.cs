@@ -1,0 +1,6 @@
+namespace CYRORIO.DataProvider.Services;
+
+public interface IServerTime
+{
+    DateTime GetServerUtcTime();
+}

@@ -1,0 +1,6 @@
+namespace CYRORIO.DataProvider.Services;
+
+public interface ISettings
+{
+    string this[string index] { get; }
+}

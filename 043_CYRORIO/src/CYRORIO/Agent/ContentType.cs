@@ -1,0 +1,7 @@
+namespace CYRORIO.Agent
+{
+    public static class ContentType
+    {
+        public const string ZIP = "application/zip";
+    }
+}

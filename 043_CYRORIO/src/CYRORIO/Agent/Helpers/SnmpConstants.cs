@@ -1,0 +1,7 @@
+namespace CYRORIO.Utils.Constants
+{
+    public static class SnmpConstants
+    {
+        public const string CommunityPublic = "public";
+    }
+}

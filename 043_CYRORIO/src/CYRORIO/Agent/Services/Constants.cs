@@ -3,7 +3,7 @@ namespace CYRORIO.Agent.Services
     /// <summary>Nearer than the namespace CYRORIO.Agent.Constants, so Constants.X in the services binds here.</summary>
     public static class Constants
     {
-        public const string SERVICE_DESCRIPTION = "common settings";
+        public const string SERVICE_DESCRIPTION = "Service description";
         public const string UNINSTALL_FILE = "uninstall";
         public const string Key = "TaskDataHashes";
         public const string SplitSymbol = "|";

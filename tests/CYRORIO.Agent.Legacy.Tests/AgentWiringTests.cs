@@ -66,8 +66,9 @@ public class AgentWiringTests(GroupTaskAgent agent)
     }
 }
 
-/// <summary>The agent's store across a restart: a new process starts with no stores loaded.</summary>
-public class StoreTests
+/// <summary>The agent's store across a restart: a new process starts with no stores loaded, and so do the agents of the
+/// tests that follow.</summary>
+public class StoreTests : IDisposable
 {
     private static void ForgetLoadedStores()
     {
@@ -75,6 +76,8 @@ public class StoreTests
         ((System.Collections.IDictionary)type.GetField("_storages", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
         type.GetField("_cleaned", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
     }
+
+    public void Dispose() => ForgetLoadedStores();
 
     [Fact]
     public void TheStoreIsReloadedFromItsFilesAtTheNextStart()

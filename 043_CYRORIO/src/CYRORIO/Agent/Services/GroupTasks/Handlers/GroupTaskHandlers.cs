@@ -242,11 +242,12 @@ namespace CYRORIO.Agent.Services.GroupTasks.Handlers
                 {
                     return result.Result;
                 }
-                return await final.Task switch
+                var report = await final.Task;
+                if (report is ReportFailureResult failure)
                 {
-                    ReportFailureResult failure => throw new Exception(failure.Error ?? failure.Result ?? failure.Message),
-                    var success => ((ReportSuccessResult)success).Result,
-                };
+                    throw new Exception(failure.Error ?? failure.Result ?? failure.Message);
+                }
+                return ((ReportSuccessResult)report).Result;
             }
             finally
             {

@@ -78,8 +78,10 @@ public class ScheduleTests
         {
             kind.DateStart = DateTime.Today;
             kind.MisfireHandling = ScheduleMisfireHandling.DoNothing;
+            // Quartz works in whole seconds: a run in the current second is a run to come.
+            var now = DateTimeOffset.Now;
             await scheduler.AddJobAsync(kind.GetType().Name, kind, (_, _) => { });
-            Assert.True((await scheduler.GetNextRunAsync(kind.GetType().Name)) > DateTimeOffset.Now, kind.GetCronExpression());
+            Assert.True((await scheduler.GetNextRunAsync(kind.GetType().Name)) >= now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond)), kind.GetCronExpression());
         }
         await scheduler.Stop();
     }

@@ -17,16 +17,22 @@ public sealed class Lab : IDisposable
     private static readonly string Output = AppContext.BaseDirectory;
     private static readonly string Configuration = new DirectoryInfo(Output).Parent!.Name;
     private static readonly string Root = FindRoot();
+    private static readonly HashSet<int> HandedOutPorts = new();
     private readonly StringBuilder _agentLog = new();
     private Process? _server;
     private Process? _agent;
 
     public Lab()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        // Labs of one test process run side by side: a port already handed to one is never handed to another.
+        lock (HandedOutPorts)
+            do
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            } while (!HandedOutPorts.Add(Port));
         Directory.CreateDirectory(DataDirectory);
         Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/") };
     }

@@ -37,7 +37,7 @@ public sealed class AgentFixture : IDisposable
         }).Build();
         Common.Helpers.AppHelper.AppDataPath = DataPath;
         Services = Program.BuildServices(configuration);
-        MachineFilesGate.Hold();
+        MachineGate.Hold();
         _control = new AgentServiceControl(Services, null, "macOS.Plugin.Runtime");
         Assert.True(_control.Start(null!));
         ((AgentService)Services.GetRequiredService<IAgentService>()).Started.Wait(TimeSpan.FromSeconds(60));

@@ -117,7 +117,7 @@ public class StoreTests : IDisposable
             ForgetLoadedStores();
             using var services = Program.BuildServices(configuration);
             var storage = services.GetRequiredService<IStorageManager>();
-            MachineFilesGate.Hold();
+            MachineGate.Hold();
             var control = new AgentServiceControl(services, null, "none");
             Assert.True(control.Start(null!));
             ((AgentService)services.GetRequiredService<IAgentService>()).Started.Wait(TimeSpan.FromSeconds(60));

@@ -59,7 +59,7 @@ public sealed class GroupTaskAgent : IDisposable
         Common.Helpers.AppHelper.AppDataPath = DataPath;
         Serilog.Log.Logger = new Serilog.LoggerConfiguration().MinimumLevel.Debug().WriteTo.Sink(new LogFile(Out("agent.log"))).CreateLogger();
         Services = Program.BuildServices(configuration);
-        MachineFilesGate.Hold();
+        MachineGate.Hold();
         _control = new AgentServiceControl(Services, null, "CYRORIO.macOS");
         Assert.True(_control.Start(null!));
         ((AgentService)Services.GetRequiredService<IAgentService>()).Started.Wait(TimeSpan.FromSeconds(60));

@@ -28,7 +28,7 @@ public sealed class MacPluginHost : IAsyncLifetime, ILoggerFactory, ILogger
     public async Task InitializeAsync()
     {
         // The legacy agent's tests load these plugins over the same update lists in another test process: the two take turns.
-        CYRORIO.Agent.Legacy.Tests.MachineFilesGate.Hold();
+        CYRORIO.Agent.Legacy.Tests.MachineGate.Hold();
         string Meta(string key) => typeof(MacPluginHost).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
         Dir = Directory.CreateTempSubdirectory("macos-").FullName;
         Apps = Path.Combine(Dir, "Applications");

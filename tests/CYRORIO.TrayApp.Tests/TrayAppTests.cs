@@ -16,6 +16,7 @@ public class TrayAppTests : IClassFixture<CYRORIO.Agent.Legacy.Tests.LegacyServe
     [Fact]
     public async Task AgentNoticeOverUdpIsRaisedAsMessage()
     {
+        CYRORIO.Agent.Legacy.Tests.MachineGate.Hold(); // the legacy agent's tests listen on the tray's port too
         using var listener = new NotifyService();
         var received = new TaskCompletionSource<NotifyMessageData>();
         listener.MessageReceived += (_, e) => received.TrySetResult(e.Message);

@@ -5,12 +5,12 @@ public class LauncherTests
     /// <summary>
     /// The agent's lock file (CommonApplicationData = /usr/share here, so the test runs as root)
     /// starts the tray app next to the launcher on first sighting and again only once it is rewritten. The legacy agent's
-    /// tests, in another test process of the same run, lock and delete that file: the two take turns through MachineFilesGate.
+    /// tests, in another test process of the same run, lock and delete that file: the two take turns through MachineGate.
     /// </summary>
     [Fact]
     public async Task LockFileWriteStartsTrayApp()
     {
-        CYRORIO.Agent.Legacy.Tests.MachineFilesGate.Hold();
+        CYRORIO.Agent.Legacy.Tests.MachineGate.Hold();
         var lockFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CYRORIO Agent", "Agent", "default.lock");
         Directory.CreateDirectory(Path.GetDirectoryName(lockFile)!);
         File.WriteAllText(lockFile, "");

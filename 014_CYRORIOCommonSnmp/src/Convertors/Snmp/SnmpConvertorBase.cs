@@ -145,10 +145,10 @@ namespace CYRORIO.Common.Snmp.Convertors.Snmp
                 int sign = data[8] == 45 ? -1 : 1;
                 byte hoursOffset = data[9];
                 byte minOffset = data[10];
-                // The offset is added to the local time as given, so the result is not converted
+                // The offset is subtracted from the local time as given, so the result is converted
                 // to UTC.
-                dt = dt.AddHours(sign * hoursOffset);
-                dt = dt.AddMinutes(sign * minOffset);
+                dt = dt.AddHours(-sign * hoursOffset);
+                dt = dt.AddMinutes(-sign * minOffset);
             }
             return dt;
         }

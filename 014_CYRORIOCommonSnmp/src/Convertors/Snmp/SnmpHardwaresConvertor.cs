@@ -29,9 +29,12 @@ namespace CYRORIO.Common.Snmp.Convertors.Snmp
                 // The type value is an OID under "1.3.6.1.2.1.25.3.1."; its last part is the type
                 // number.
                 GetStringValue("1.3.6.1.2.1.25.3.2.1.2." + id, values, out string hrDeviceType, out SnmpVariable hrDeviceTypeSnmp);
-                // A row without a type entry or with a non-numeric suffix throws here and stops
-                // the whole conversion.
-                string description = GetEnumName<HrDeviceTypeEnum>(short.Parse(hrDeviceType.Replace("1.3.6.1.2.1.25.3.1.", "")));
+                // A row without a type entry or with a non-numeric suffix is skipped.
+                if (hrDeviceType == null || !short.TryParse(hrDeviceType.Replace("1.3.6.1.2.1.25.3.1.", ""), out short hrDeviceTypeNumber))
+                {
+                    continue;
+                }
+                string description = GetEnumName<HrDeviceTypeEnum>(hrDeviceTypeNumber);
                 GetStringValue("1.3.6.1.2.1.25.3.2.1.3." + id, values, out string hrDeviceDescr, out SnmpVariable hrDeviceDescrSnmp);
                 GetEnumValue<HrDeviceStatusEnum>("1.3.6.1.2.1.25.3.2.1.5." + id, values, out string hrDeviceStatus, out SnmpVariable hrDeviceStatusSnmp);
                 GetIntValue("1.3.6.1.2.1.25.3.2.1.6." + id, values, out int hrDeviceError, out SnmpVariable hrDeviceErrorSnmp);

@@ -33,8 +33,7 @@ namespace CYRORIO.Plugins.Shared.Host
         public string GetInstanceIdGoogle() => RequestInstanceIdGoogle().GetAwaiter().GetResult();
 
         /// <summary>
-        /// Never throws. On any failure it returns the exception message in place of an ID, so
-        /// callers cannot tell an ID from an error text.
+        /// Never throws. On any failure it returns an empty string in place of an ID.
         /// </summary>
         public async Task<string> RequestInstanceIdGoogle()
         {
@@ -54,9 +53,9 @@ namespace CYRORIO.Plugins.Shared.Host
                 // Returns the response body as it arrives, untrimmed.
                 return await resp.Content.ReadAsStringAsync();
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                return ex.Message;
+                return string.Empty;
             }
         }
 
@@ -128,9 +127,12 @@ namespace CYRORIO.Plugins.Shared.Host
 
             if (hostInfo.VM.Manufactured.ToLower().Contains("google") || hostInfo.VM.Model.ToLower().Contains("google"))
             {
-                // This is set even when the request failed, in which case InstanceID holds the
-                // exception message.
-                hostInfo.VM.InstanceID = GetInstanceIdGoogle();
+                // InstanceID is set only when the request returned an ID.
+                string googleInstanceId = GetInstanceIdGoogle();
+                if (!string.IsNullOrEmpty(googleInstanceId))
+                {
+                    hostInfo.VM.InstanceID = googleInstanceId;
+                }
                 hostInfo.VM.Enumerator = "Google";
             }
         }

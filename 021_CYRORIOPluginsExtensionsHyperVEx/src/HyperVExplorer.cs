@@ -94,15 +94,12 @@ public class HyperVExplorer : Common
 
             foreach (ManagementObject vs in vsObjects)
             {
-                lstVmName.Add(vs["ElementName"].ToString()!);
-            }
-
-            if (lstVmName.Count > 0)
-            {
-                // The first Msvm_ComputerSystem instance is dropped on the assumption that it is
-                // the host rather than a virtual machine; this depends on WMI returning the host
-                // first, and an empty result skips the removal.
-                lstVmName.RemoveAt(0);
+                // The host's Name is the computer name, while each virtual machine's Name is a
+                // GUID, so only instances whose Name parses as a GUID are listed.
+                if (Guid.TryParse(vs["Name"]?.ToString(), out _))
+                {
+                    lstVmName.Add(vs["ElementName"].ToString()!);
+                }
             }
         }
         catch (Exception ex)
@@ -397,6 +394,8 @@ public class HyperVExplorer : Common
             vm = GetTargetComputerByVmElementName(vmNameOrVmElementName, scope);
         }
 
+        if (vm is null) return null;
+
         // Follows Msvm_SettingsDefineState from the computer system to its settings data; only the
         // first related Msvm_VirtualSystemSettingData is used, and null is returned when there is
         // none.
@@ -552,11 +551,16 @@ public class HyperVExplorer : Common
             }
 
             var inParams = vm.GetMethodParameters("RequestStateChange");
-            // The enum value is passed in as the RequestedState argument; the return code and any
-            // job that is started are not examined, so a request that is accepted but later fails
-            // still looks successful.
+            // The enum value is passed in as the RequestedState argument; a return code other than
+            // completed or job started is treated as a failure, but any job that is started is not
+            // examined, so a request that is accepted but later fails still looks successful.
             inParams["RequestedState"] = action;
-            vm.InvokeMethod("RequestStateChange", inParams, null);
+            using var outParams = vm.InvokeMethod("RequestStateChange", inParams, null);
+            var ret = Convert.ToUInt32(outParams["ReturnValue"]);
+            if (ret != HyperVRequestState.Completed && ret != HyperVRequestState.Started)
+            {
+                throw new InvalidOperationException("RequestStateChange returned " + ret);
+            }
         }
         catch (Exception ex)
         {
@@ -623,15 +627,15 @@ public static class HyperVRequestState
 public enum HyperVRequestedState
 {
     /// <summary>
-    /// Values are RequestStateChange codes; Paused and Suspended use the 32768 range, matching the
-    /// EnabledState values quoted in the OperationalStatus texts above.
+    /// Values are RequestStateChange codes; Paused and Suspended use the v2 Quiesce (9) and
+    /// Offline (6) codes, matching VMEnabledState.
     /// </summary>
     Enabled = 2,
     Disabled = 3,
     Reboot = 10,
     Reset = 11,
-    Paused = 32768,
-    Suspended = 32769
+    Paused = 9,
+    Suspended = 6
 }
 
 public static class HyperVReturnCode

@@ -51,5 +51,7 @@ public class PluginCommandsTests
         var command = Command.Extract("""{"id":"Run","parameters":[{"name":"Path","value":"/tmp"}]}""");
         Assert.Equal("/tmp", command.Find(" path ").Value);
         Assert.Throws<ParameterNotFoundException>(() => command.Find("Other"));
+        var audited = Command.Extract("""{"id":"Audited","parameters":[{"name":"Note","value":"it's"},{"name":"Pwd","value":"'secret'"}]}""");
+        Assert.DoesNotContain("secret", audited.RegAsAudit().AuditText);
     }
 }

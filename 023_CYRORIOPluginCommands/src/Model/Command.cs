@@ -113,10 +113,10 @@ namespace CYRORIO.Plugin.Commands.Model
                         string s = item.Value;
                         // Longer values are cut to 125 characters plus "...", giving 128 at most.
                         if (s.Length > 128) s = s.Substring(0, 125) + "...";
-                        parameters += $"[{item.Name}:{s}]";
+                        parameters += $"[{item.Name}:{ExcludeSecureData(s)}]";
                     }
 
-                return ExcludeSecureData(parameters);
+                return parameters ?? string.Empty;
             }
         }
 

@@ -155,8 +155,8 @@ namespace CYRORIO.Plugin.Commands
             else
             {
                 msg = " Access denied for the passive command " + commandId + " because: ";
-                // The passive branch reads privateData without a null test, so null private data
-                // throws a null reference here.
+                // Null private data is rejected at once, because the rules below dereference it.
+                if (privateData == null) { msg += " Private data is null; "; throw new AccessDeniedException("Not enough access rights", new Exception(msg)); }
                 if (privateData.ActiveCommand) { msg += " ActiveCommand flag is true; "; err = true; }
                 if (privateData.PSCommand) { msg += " PSCommand flag is true; "; err = true; }
             }

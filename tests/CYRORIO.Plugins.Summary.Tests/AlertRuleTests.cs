@@ -2,6 +2,7 @@ using AlertCommon;
 using CYRORIO.Plugins.AlertCommon.Alerts;
 using CPUAlert = CYRORIO.Plugins.Shared.Summary.Alerts.CPUAlert;
 using CYRORIO.Plugins.Shared.Summary.Alerts;
+using CYRORIO.Alert.Models.Data;
 using CYRORIO.Root;
 using CYRORIO.Stat.Models.Entities;
 using Xunit;
@@ -24,11 +25,16 @@ public class AlertRuleTests
         alert.Processing(90);
         Assert.Null(alert.GetResult(false));
 
+        alert.ProcessesListWithTotal = [new() { ProcessId = 1, Name = "app", CPUUsagePercent = 10 }, new() { ProcessId = 2, Name = "app", CPUUsagePercent = 10 }];
         alert.Processing(95);
         var raised = alert.GetResult(false);
         Assert.True(raised.IsNewAlert);
         Assert.Equal("HighCpuUsage", raised.Type);
         Assert.Null(raised.EndUtcTime);
+        // Same-named processes are summed afresh on every build.
+        int AppUsage(SummaryAlertInfo info) => ((AlertHighCpuUsage)info.CreateAlert()).Detail.CpuProcesses.Single().CpuUsagePercent;
+        Assert.Equal(20, AppUsage(raised));
+        Assert.Equal(20, AppUsage(alert.GetResult(true)));
         alert.DisableIsNewStatus();
 
         alert.Processing(86);

@@ -151,15 +151,15 @@ public class CPUAlert : Alert<double>
             {
                 // Merges entries with the same name into the first one, which has the highest
                 // usage after the sort. Every "svchost" entry stays a separate row. Note that the
-                // merge adds to CPUUsagePercent on the shared object, which
-                // LastAlertProcessesListWithTotal also holds.
+                // merge adds to CPUUsagePercent on a copy, so the objects that
+                // LastAlertProcessesListWithTotal holds keep their values.
                 if (temp.Exists(x => x.Name == process.Name) & (process.Name != "svchost"))
                 {
                     temp.Find(x => x.Name == process.Name).CPUUsagePercent 
                         += process.CPUUsagePercent;
                 }
                 else
-                    temp.Add(process);
+                    temp.Add(Deserialize<ProcessRuntimeInfo>(Serialize(process)));
             }
             // The list is sorted again because merged sums can change the order. For example, two
             // processes at 5% each total 10% and move above a single process at 8%.

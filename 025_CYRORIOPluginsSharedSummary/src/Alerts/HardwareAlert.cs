@@ -99,9 +99,9 @@ public class HardwareAlert : Common
                 {
                     // Reports a status change only when the status differs and the new status does
                     // not contain "OK", ignoring case. A return to OK is not reported. A null
-                    // current Status would throw here.
+                    // current Status counts as not OK.
                     if ((oldInfo.Status != currentInfo.Status)
-                        && (!currentInfo.Status.Contains("OK", StringComparison.InvariantCultureIgnoreCase)))
+                        && (currentInfo.Status?.Contains("OK", StringComparison.InvariantCultureIgnoreCase) != true))
                     {
                         problem = true;
                         currentStatus = currentInfo.Status;

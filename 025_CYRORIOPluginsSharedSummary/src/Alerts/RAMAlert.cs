@@ -86,7 +86,7 @@ namespace CYRORIO.Plugins.Shared.Summary.Alerts
 				_LastAlertState = true;
 
 				// Only the list is copied; the elements are shared with ProcessesListWithTotal,
-				// and Build adds to their PhysicalMemoryUsage in place.
+				// and Build sums memory on copies of them, not on the shared objects.
 				LastAlertProcessesListWithTotal.Clear();
 
 				foreach (ProcessRuntimeInfo processInfo in ProcessesListWithTotal)
@@ -177,7 +177,7 @@ namespace CYRORIO.Plugins.Shared.Summary.Alerts
 					}
 					else
 					{
-						listUniqueProcesses.Add(process);
+						listUniqueProcesses.Add(Deserialize<ProcessRuntimeInfo>(Serialize(process)));
 					}
 				}
 

@@ -51,9 +51,9 @@ namespace CYRORIO.Plugins.Shared.Summary.Collectors
         }
         public bool AutoUpdateIsOn()
         {
-            // The path starts with a backslash. A missing key or value counts as auto-update on,
+            // The path is relative to HKLM. A missing key or value counts as auto-update on,
             // and only NoAutoUpdate = 1 counts as off.
-            var result = Registry.LocalMachine.OpenSubKey("\\SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU");
+            var result = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Policies\\Microsoft\\Windows\\WindowsUpdate\\AU");
             if (result != null)
             {
                 var AUOptions = result.GetValue("NoAutoUpdate");
@@ -66,7 +66,7 @@ namespace CYRORIO.Plugins.Shared.Summary.Collectors
         }
         public bool EnableOSUpgrade()
         {
-            var result = Registry.LocalMachine.OpenSubKey("\\SOFTWARE\\Policies\\Microsoft\\WindowsStore");
+            var result = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Policies\\Microsoft\\WindowsStore");
             if (result != null)
             {
                 var AUOptions = result.GetValue("DisableOSUpgrade");

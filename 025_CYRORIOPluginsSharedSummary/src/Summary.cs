@@ -82,11 +82,12 @@ namespace CYRORIO.Plugins.Shared.Summary
             RegisterHandler(SummaryCommandID.Lock,
                             (command, response) =>
                             {
-                                // The batch file is written only when missing. An existing file is
-                                // launched as it is.
+                                // The batch file is recreated on every call so only the lock
+                                // command is launched.
                                 var BatFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "lock.bat");
-                                if (!File.Exists(BatFile))
-                                    File.WriteAllText(BatFile, "Rundll32.exe user32.dll, LockWorkStation");
+                                if (File.Exists(BatFile))
+                                    File.Delete(BatFile);
+                                File.WriteAllText(BatFile, "Rundll32.exe user32.dll, LockWorkStation");
 
                                 ProcessLauncher.LaunchProcessAsUser(BatFile, null, null, true);
                                 return response;

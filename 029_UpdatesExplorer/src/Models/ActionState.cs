@@ -41,18 +41,17 @@ namespace UpdatesExplorer.Models
         {
             lock (_lock)
             {
-                // Adds 10 only from idle (0) or refresh (1), giving 10 or 11. From 40, set by
+                // Sets 10 only from idle (0) or refresh (1). From 40, set by
                 // Start(), the value is left as is, so IsDownload stays false after Start().
-                _state = _state < 10 ? _state + 10 : _state;
+                _state = _state < 10 ? 10 : _state;
             }
         }
         public void Install()
         {
             lock (_lock)
             {
-                // Adds 20 only when below 20. Idle gives 20, but download (10) gives 30, which
-                // reads as IsUninstall, and 11 gives 31, which matches no flag.
-                _state = _state < 20 ? _state + 20 : _state;
+                // Sets 20 only when below 20, so idle, refresh and download all give 20.
+                _state = _state < 20 ? 20 : _state;
             }
         }
         public void Uninstall()

@@ -56,7 +56,7 @@ namespace UpdatesExplorer
         /// </summary>
         public static void Abort()
         {
-            UpdateDownloader.EndDownload(DownloadJob);
+            DownloadJob.RequestAbort();
         }
                
 

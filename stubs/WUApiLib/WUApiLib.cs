@@ -91,7 +91,7 @@ namespace WUApiLib
     }
 
     public interface IUpdateResult { OperationResultCode ResultCode { get; } }
-    public interface IDownloadJob { object Updates { get; } }
+    public interface IDownloadJob { object Updates { get; } void RequestAbort(); }
     public interface IDownloadResult { OperationResultCode ResultCode { get; } IUpdateResult GetUpdateResult(int updateIndex); }
     public interface IDownloadProgress { int CurrentUpdateIndex { get; } decimal TotalBytesDownloaded { get; } decimal TotalBytesToDownload { get; } }
     public interface IDownloadProgressChangedCallbackArgs { IDownloadProgress Progress { get; } }

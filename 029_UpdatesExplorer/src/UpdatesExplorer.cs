@@ -695,8 +695,11 @@ namespace UpdatesExplorer
             {
                 foreach (var service in ServiceController.GetServices().Where(x => x.ServiceName.ToLower() == "wuauserv"))
                 {
-                    service.Stop();
-                    service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(this.UpdateServiceStartStopTimeoutMs));
+                    if (service.Status != ServiceControllerStatus.Stopped)
+                    {
+                        service.Stop();
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(this.UpdateServiceStartStopTimeoutMs));
+                    }
                     service.Start();
                     service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(this.UpdateServiceStartStopTimeoutMs));
 

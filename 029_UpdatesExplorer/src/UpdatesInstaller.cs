@@ -103,12 +103,12 @@ namespace UpdatesExplorer
         }
 
         /// <summary>
-        /// Calls EndInstall on the stored job; StartInstallation must have run first, or
-        /// UpdateInstaller and InstallationJob are null.
+        /// Requests an abort of the stored job; StartInstallation must have run first, or
+        /// InstallationJob is null.
         /// </summary>
         public static void Abort()
         {
-            UpdateInstaller.EndInstall(InstallationJob);
+            InstallationJob.RequestAbort();
         }
 
     }

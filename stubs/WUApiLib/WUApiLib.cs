@@ -107,7 +107,7 @@ namespace WUApiLib
         IDownloadResult EndDownload(IDownloadJob value);
     }
 
-    public interface IInstallationJob { UpdateCollection Updates { get; } }
+    public interface IInstallationJob { UpdateCollection Updates { get; } void RequestAbort(); }
     public interface IInstallationResult { OperationResultCode ResultCode { get; } bool RebootRequired { get; } IUpdateResult GetUpdateResult(int updateIndex); }
     public interface IInstallationProgress { int CurrentUpdateIndex { get; } int CurrentUpdatePercentComplete { get; } }
     public interface IInstallationProgressChangedCallbackArgs { IInstallationProgress Progress { get; } }

@@ -72,12 +72,12 @@ namespace UpdatesExplorer
                     UpdateStatus.SearchStatus = Status.Completed;
                     UpdateStatus.SearchError = new SearchResultToString().ExtractResultCodeAndWarnings(SearchResult);
                 }
-                catch
+                catch (Exception ex)
                 {
                     UpdateStatus.SearchStatus = Status.CompletedError;
                     // If EndSearch threw, SearchResult still holds the previous search's result,
-                    // or null on the first run.
-                    UpdateStatus.SearchError = new SearchResultToString().ExtractResultCodeAndWarnings(SearchResult);
+                    // or null on the first run, so the exception text is reported instead.
+                    UpdateStatus.SearchError = ex.Message;
                 }
 
                 OnJobEnd(ResultUpdates, UpdateStatus);

@@ -123,14 +123,15 @@ namespace CYRORIO.macOS.Plugins.Shared
                                 CloseAll();
                             }
                         });
-                        pollingThread.Start();
-                        // Set only after Start succeeds. If thread creation throws, polling stays
-                        // off and the next call retries.
+                        // Set before Start, so the new thread sees it. If thread creation throws,
+                        // polling is turned off again and the next call retries.
                         IsPollingOn = true;
+                        pollingThread.Start();
 
                     }
                     catch (Exception e)
                     {
+                        IsPollingOn = false;
                         Error(e);
                     }
                 }
@@ -198,9 +199,9 @@ namespace CYRORIO.macOS.Plugins.Shared
                 SMART(result, alerts, onlyRefresh);
                 Services(result, alerts, onlyRefresh);
                 // Normalises locale decimal separators, for example "12,5" becomes "12.5".
-                result.CPU.Value = result.CPU.Value.Replace(',', '.');
-                result.RAM.Value = result.RAM.Value.Replace(',', '.');
-                result.HDD.Value = result.HDD.Value.Replace(',', '.');
+                if (result.CPU?.Value != null) result.CPU.Value = result.CPU.Value.Replace(',', '.');
+                if (result.RAM?.Value != null) result.RAM.Value = result.RAM.Value.Replace(',', '.');
+                if (result.HDD?.Value != null) result.HDD.Value = result.HDD.Value.Replace(',', '.');
                 // Post-actions run and the new-alert flags are cleared only on the request path.
                 // Otherwise a background pass would consume alerts before they were reported.
                 if (!onlyRefresh)

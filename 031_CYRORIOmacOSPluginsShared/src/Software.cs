@@ -197,6 +197,7 @@ namespace CYRORIO.macOS.Plugins.Shared
             catch (Exception ex)
             {
                 Error(ex);
+                throw;
             }
         }
 

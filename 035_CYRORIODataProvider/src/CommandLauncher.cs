@@ -112,7 +112,10 @@ namespace CYRORIO.DataProvider
             Information(command?.UnitedID + "[CALL]" );
             // The command is only queued here. The returned AsyncID lets the host match later
             // channel messages to it.
-            AsyncCommandsQueue.Enqueue(command);
+            lock (AsyncCommandsQueue)
+            {
+                AsyncCommandsQueue.Enqueue(command);
+            }
             return new PluginTaskResult("AsyncID = " + command.AsyncID)
             {
                 AuditText = command.AuditText
@@ -151,7 +154,11 @@ namespace CYRORIO.DataProvider
                         // through a job end or error callback. If neither fires, the queue stalls.
                         if (AsyncCommandsQueue.Count > 0 && !ProcessingLocker.IsLocked())
                         {
-                            Command command = AsyncCommandsQueue.Dequeue();
+                            Command command;
+                            lock (AsyncCommandsQueue)
+                            {
+                                command = AsyncCommandsQueue.Dequeue();
+                            }
                             Information("[QUEUE] Next command from queue");
                             // The lock is set before the handler runs. A handler exception goes
                             // through JobErrorCallback in CallCommandHandler, which clears the
@@ -281,8 +288,9 @@ namespace CYRORIO.DataProvider
                         Information($"{command?.UnitedID}[JOB][END DATA] Command is null (async channel is not exists): data ({strData?.Length} bytes) not sending.");
                 
                     // Runs even when command is null or the send failed, so the queue never stays
-                    // locked after a job ends.
-                    ProcessingLocker.Unlock();
+                    // locked after a queued job ends.
+                    if (command == null || command.LaunchType == LaunchType.Async)
+                        ProcessingLocker.Unlock();
                 }
             };
             Provider.JobErrorCallback = (data, rawData, command) =>
@@ -327,9 +335,10 @@ namespace CYRORIO.DataProvider
                     else
                         Information($"{command?.UnitedID}[JOB][ERROR] Command is null (async channel is not exists): data ({strData?.Length} bytes) not sending.");
                 
-                    // Also releases the queue after a failure. This path is also reached from
-                    // CallCommandHandler when a handler throws.
-                    ProcessingLocker.Unlock();
+                    // Also releases the queue after a failure of a queued command. This path is also
+                    // reached from CallCommandHandler when a handler throws.
+                    if (command == null || command.LaunchType == LaunchType.Async)
+                        ProcessingLocker.Unlock();
                 }
             };
         }
@@ -366,8 +375,8 @@ namespace CYRORIO.DataProvider
                     // catch leaves result null.
                     responce.Status = "Error";
                     var dest = responce.SetData(ex.Message);
-                    // Reports the failure to the host and releases the processing lock, even for
-                    // commands that were not queued.
+                    // Reports the failure to the host and releases the processing lock for
+                    // queued commands.
                     Provider.JobErrorCallback(dest, null, command);
                     result = new PluginTaskResult(
                         dest

@@ -76,9 +76,10 @@ namespace CYRORIO.DataProvider
             _unloadCancellationTokenSource = new CancellationTokenSource();
             Logger.LogInformation("Loading...");
             // Warm-up stops either on unload or when the caller's token is cancelled.
-            using var asyncLoadSource = CancellationTokenSource.CreateLinkedTokenSource(_unloadCancellationTokenSource.Token, cancellationToken);
+            var asyncLoadSource = CancellationTokenSource.CreateLinkedTokenSource(_unloadCancellationTokenSource.Token, cancellationToken);
 
             var asyncLoadCancellationToken = asyncLoadSource.Token;
+            var context = _context;
 
             // Load returns at once; the plugin reports itself loaded only after the background
             // warm-up finishes. A cancelled warm-up never sets the loaded flag.
@@ -103,10 +104,11 @@ namespace CYRORIO.DataProvider
                     }
                 }
 
-                _context.SetIsLoaded(true);
+                asyncLoadCancellationToken.ThrowIfCancellationRequested();
+                context.SetIsLoaded(true);
                 stopwatch.Stop();
                 Logger.LogInformation($@"Loaded => SetIsLoaded=true; (warm-up elapsed time {stopwatch.Elapsed})");
-            }, asyncLoadCancellationToken);
+            }, asyncLoadCancellationToken).ContinueWith(_ => asyncLoadSource.Dispose(), TaskScheduler.Default);
         }
 
         /// <summary>

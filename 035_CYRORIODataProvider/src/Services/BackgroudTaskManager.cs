@@ -49,18 +49,19 @@ public class BackgroudTaskManager : IBackgroudTaskManager, IDisposable
 
         async Task RunManagedTask(CancellationToken linkedToken)
         {
-            var task = func(linkedToken);
-            _logger.LogTrace($"{nameof(BackgroudTaskManager)} task#{task.Id}...");
+            Task? task = null;
             // Job exceptions are logged and swallowed so one failure does not terminate the merged
             // stream and the other jobs.
             try
             {
+                task = func(linkedToken);
+                _logger.LogTrace($"{nameof(BackgroudTaskManager)} task#{task.Id}...");
                 await task;
                 _logger.LogTrace($"{nameof(BackgroudTaskManager)} task#{task.Id} -> {task.Status}");
             }
             catch (Exception e)
             {
-                _logger.LogError($"{nameof(BackgroudTaskManager)} task#{task.Id} -> {task.Status}: {e.Message}");
+                _logger.LogError($"{nameof(BackgroudTaskManager)} task#{task?.Id} -> {task?.Status}: {e.Message}");
             }
         }
     }

@@ -120,7 +120,9 @@ namespace CYRORIO.DataProvider
             {
                 var failureCallStrategy = ActivatorUtilities.CreateInstance<RegisterAsyncFailureResultCallStrategy>(_serviceProvider);
                 strategy = ActivatorUtilities.CreateInstance<ChainAsyncCallStrategy>(_serviceProvider, failureCallStrategy, strategy);
-                var asyncStrategy = (IAsyncOperationExecutionStrategy)ActivatorUtilities.CreateInstance(_serviceProvider, AsyncCallStrategy ?? typeof(IAsyncOperationExecutionStrategy));
+                var asyncStrategy = AsyncCallStrategy != null
+                    ? (IAsyncOperationExecutionStrategy)ActivatorUtilities.CreateInstance(_serviceProvider, AsyncCallStrategy)
+                    : _serviceProvider.GetRequiredService<IAsyncOperationExecutionStrategy>();
                 strategy = ActivatorUtilities.CreateInstance<ChainAsyncCallStrategy>(_serviceProvider, strategy, asyncStrategy);
             }
 

@@ -20,7 +20,7 @@ namespace CYRORIO.Utils.Network.Models
 
         public override string ToString()
         {
-            return $"StartAddress={StartAddress} EndAddress={EndAddress} SnmpAuthData={SnmpAuthData} SnmpAuthData={SnmpAuthData}";
+            return $"StartAddress={StartAddress} EndAddress={EndAddress} Port={Port} SnmpAuthData={SnmpAuthData} SnmpAuthData={SnmpAuthData}";
         }
     }
 }

@@ -51,7 +51,7 @@ namespace CYRORIO.Utils.Network.Models
 
         private string Describe(string authPassphrase, string privacyPassphrase)
         {
-            return $"{base.ToString()} SecurityLevel={SecurityLevel} AuthMethod={AuthMethod} AuthPassphrase={authPassphrase} PrivacyPassphrase{privacyPassphrase} SecurityName={SecurityName} ContextName={ContextName}";
+            return $"{base.ToString()} SecurityLevel={SecurityLevel} AuthMethod={AuthMethod} AuthPassphrase={authPassphrase} PrivacyMethod={PrivacyMethod} PrivacyPassphrase{privacyPassphrase} SecurityName={SecurityName} ContextName={ContextName}";
         }
 
         /// <summary>

@@ -64,6 +64,7 @@ namespace CYRORIO.Root
         /// <summary>
         /// Relaxed escaping leaves non-ASCII text, such as Cyrillic, unescaped in the output.
         /// </summary>
+        [JsonIgnore]
         public JsonSerializerOptions JsonSerializerOptions { get; private set; } = new JsonSerializerOptions()
         {
             WriteIndented = true,
@@ -76,6 +77,7 @@ namespace CYRORIO.Root
         /// Case-insensitive matching lets the camelCase names written by Serialize map back onto
         /// PascalCase properties.
         /// </summary>
+        [JsonIgnore]
         public JsonSerializerOptions JsonDeserializerOptions { get; private set; } = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true,
@@ -305,6 +307,7 @@ namespace CYRORIO.Root
 
         #region HELPERS
 
+        [JsonIgnore]
         public Action<object /* data */, object /* rawData */, Command> NewResultCallback { get; set; }
 
         /// <summary>
@@ -326,6 +329,7 @@ namespace CYRORIO.Root
                 }
             }
         }
+        [JsonIgnore]
         public Action<object /* data */, object /* rawData */, Command> JobEndCallback { get; set; }
 
         public void OnJobEnd(object data, object rawData, Command command)
@@ -343,6 +347,7 @@ namespace CYRORIO.Root
             }
         }
 
+        [JsonIgnore]
         public Action<object /* data */, object /* rawData */, Command> JobErrorCallback { get; set; }
 
         public void OnJobError(object data, object rawData, Command command)
@@ -359,6 +364,7 @@ namespace CYRORIO.Root
                 }
             }
         }
+        [JsonIgnore]
         public Action<object /* data */, object /* rawData */, Command> JobProgressCallback { get; set; }
 
         public void OnJobProgress(object data, object rawData, Command command)

@@ -34,10 +34,10 @@ public sealed class InventoryCollector(
                 collectedAt,
                 includePatchScan,
                 cancellationToken).ConfigureAwait(false);
-            // Save only after a real scan and otherwise load the last saved list, so a run that
-            // skips the update scan still reports the pending updates it last found. On a fresh
-            // machine with no cache that list is empty.
-            if (includePatchScan)
+            // Save only after a scan that succeeded and otherwise load the last saved list, so a
+            // run that skips or fails the update scan still reports the pending updates it last
+            // found. On a fresh machine with no cache that list is empty.
+            if (includePatchScan && !ReferenceEquals(patches, FailedPatchScan))
             {
                 await SavePatchCacheAsync(patches, cancellationToken).ConfigureAwait(false);
             }
@@ -383,7 +383,7 @@ public sealed class InventoryCollector(
             || ex is InvalidCastException
             || ex is System.Reflection.TargetInvocationException)
         {
-            return [];
+            return FailedPatchScan;
         }
         finally
         {
@@ -520,4 +520,8 @@ public sealed class InventoryCollector(
     /// </summary>
     private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new(
         System.Text.Json.JsonSerializerDefaults.Web);
+    /// <summary>
+    /// Distinct empty instance returned when the update scan throws, so the cache is kept.
+    /// </summary>
+    private static readonly IReadOnlyList<PatchStatusDto> FailedPatchScan = new List<PatchStatusDto>();
 }

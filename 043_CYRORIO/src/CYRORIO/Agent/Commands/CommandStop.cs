@@ -52,7 +52,7 @@ public static class CommandStop
             {
                 const string serviceLabel = "com.LandaDor.CYRORIO.Agent";
 
-                var arguments = "unload -w " + serviceLabel;
+                var arguments = "bootout system/" + serviceLabel;
 
                 AppHelper.Run("launchctl", arguments, serviceLabel);
             }

@@ -34,7 +34,7 @@ public static class CommandWakeOnLan
                 {
                     // A matching IPv6 multicast address carries a scope suffix after "%", so only
                     // the prefix is compared.
-                    case var ip when ip.StartsWith("ff02::ff%", StringComparison.OrdinalIgnoreCase):
+                    case var ip when ip.StartsWith("ff02::1%", StringComparison.OrdinalIgnoreCase):
                         // Binds to the first non-link-local IPv6 address; with none, this
                         // interface sends no IPv6 packet.
                         var localAddress = properties.UnicastAddresses.FirstOrDefault(

@@ -215,8 +215,10 @@ public sealed class CommandCompletionJournal
             bufferSize: 4 * 1024,
             FileOptions.WriteThrough | FileOptions.Asynchronous);
 
-        await stream.WriteAsync(serialized, cancellationToken).ConfigureAwait(false);
-        await stream.WriteAsync(NewLine, cancellationToken).ConfigureAwait(false);
+        var record = new byte[serialized.Length + NewLine.Length];
+        serialized.CopyTo(record, 0);
+        NewLine.CopyTo(record, serialized.Length);
+        await stream.WriteAsync(record, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task CompactAsync(

@@ -67,6 +67,7 @@ namespace CYRORIO.Agent.Models
         /// </summary>
         public void LoadContainer()
         {
+            lock (_dataLocker)
             lock (_fileLocker)
             {
                 // Opening the connection creates the file, table and reserved rows when the file

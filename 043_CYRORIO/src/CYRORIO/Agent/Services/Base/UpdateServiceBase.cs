@@ -113,7 +113,7 @@ namespace CYRORIO.Agent.Services.Base
             }
             finally
             {
-                _isRunning = false;
+                if (Cts.Token == token) _isRunning = false;
             }
         }
 

@@ -218,6 +218,7 @@ public sealed class BufferService : IBufferService, IDisposable
         private async Task<ProcessWorkerActionResult> PerformAction(int intervalCounter)
         {
             var messages = new List<string>();
+            var sent = new Dictionary<string, string>();
 
             foreach (var type in _types)
             {
@@ -226,6 +227,7 @@ public sealed class BufferService : IBufferService, IDisposable
                 if (_pool.TryGetValue(bufferId, out var base64String) && !string.IsNullOrWhiteSpace(base64String))
                 {
                     messages.Add(base64String);
+                    sent[bufferId] = base64String;
 
                     _logger.Debug($"#{nameof(PerformAction)} => message.Len={base64String.Length}. type={type.Name}");
                 }
@@ -245,9 +247,12 @@ public sealed class BufferService : IBufferService, IDisposable
             foreach (var type in _types)
             {
                 var bufferId = _bufferId + type.Name;
-                // Clearing is per type after upload, so a snapshot written during the upload for
-                // the same type is removed too.
-                _pool.Remove(bufferId, out _);
+                // Clearing is per type after upload, and only the snapshot that was sent is
+                // removed, so a snapshot written during the upload stays for the next cycle.
+                if (sent.TryGetValue(bufferId, out var sentValue))
+                {
+                    _pool.TryRemove(new KeyValuePair<string, string>(bufferId, sentValue));
+                }
             }
 
             return new ProcessWorkerActionResult(0, true);

@@ -780,7 +780,10 @@ namespace CYRORIO.Agent.Services
             }
             if (encrypted && arguments != null && arguments.Length > 0)
             {
-                TrimDataIfNeed(ref arguments, out algorithm);
+                if (TrimDataIfNeed(ref arguments, out var argumentsAlgorithm))
+                {
+                    algorithm = argumentsAlgorithm;
+                }
             }
             return encrypted;
         }

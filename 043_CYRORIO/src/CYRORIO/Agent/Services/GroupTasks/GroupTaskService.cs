@@ -203,9 +203,12 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
                                     //Remove freeze state
                                     task.AbortTask("Task state has been changed downcoastly");
 
-                                    if (_handlers.ContainsKey(item.Key))
+                                    lock (_handlers)
                                     {
-                                        _ = _handlers.Remove(item.Key);
+                                        if (_handlers.ContainsKey(item.Key))
+                                        {
+                                            _ = _handlers.Remove(item.Key);
+                                        }
                                     }
                                 }
                             }
@@ -349,9 +352,12 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
 
             // Handlers of removed tasks are dropped only after the new set is published. If one of
             // these tasks is still running, its later reports find no wrapper and are not stored.
-            foreach (var item in removeFreezeHandlersId)
+            lock (_handlers)
             {
-                _ = _handlers.Remove(item);
+                foreach (var item in removeFreezeHandlersId)
+                {
+                    _ = _handlers.Remove(item);
+                }
             }
 
             // The one-second pause gives the job just added time to register before the forced
@@ -947,7 +953,10 @@ public sealed class GroupTaskService : IGroupTaskService, IDisposable
             {
                 e.GroupTaskData.DateEnd = e.DateReport;
 
-                _ = _handlers.Remove(groupTaskGuid);
+                lock (_handlers)
+                {
+                    _ = _handlers.Remove(groupTaskGuid);
+                }
             }
 
             if (groupTask is not null)

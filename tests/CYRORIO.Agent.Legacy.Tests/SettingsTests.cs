@@ -1,4 +1,5 @@
 using System.Text.Json;
+using CYRORIO.Agent.Services.Settings;
 using CYRORIO.Plugin.Manager.Services;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -19,6 +20,11 @@ public class SettingsTests(GroupTaskAgent agent)
         bool CpuAlert() => plugins.GetSettingValue("AlertSettings") is { } v && v != "null" && JsonDocument.Parse(v).RootElement.GetProperty("HighCpuUsage").GetProperty("Enabled").GetBoolean();
         GroupTaskAgent.WaitFor(() => CpuAlert() && File.Exists(protection), 60);
         Assert.Equal("5e884898da28047151d0e56f8dc6292773603d0d", File.ReadAllText(protection));
+
+        // Settings that can't be read leave the protection as it was.
+        agent.Post("/control/custom", new { product = "cyrorio", key = "common", enabled = "unreadable" });
+        Assert.False(agent.Services.GetRequiredService<IUpdateCommonSettingsService>().TryUpdateSettingsAsync().Result);
+        Assert.True(File.Exists(protection));
 
         agent.Post("/control/custom", new { product = "cyrorio", key = "common", enabled = false });
         agent.Invoke("UpdateSettings", "{\"type\":\"Core\"}");

@@ -58,6 +58,7 @@ namespace CYRORIO.Agent.Services.Settings
         {
             var uninstallSettings = new UninstallSettings();
             bool result = false;
+            bool noSettings = false;
             try
             {
                 var settings = await _settingsClient.GetCustomSettingsAsync(
@@ -70,6 +71,10 @@ namespace CYRORIO.Agent.Services.Settings
                     uninstallSettings = JsonConvert.DeserializeObject<UninstallSettings>(settings.Body);
                     result = SetUninstallSettings(uninstallSettings);
                 }
+                else
+                {
+                    noSettings = true;
+                }
             }
             catch (Exception ex)
             {
@@ -81,7 +86,8 @@ namespace CYRORIO.Agent.Services.Settings
                 if (!result)
                 {
                     _notifyService.Warning(Constants.Errors.ERROR_WHEN_UPDATING_SETTINGS, false);
-                    SetUninstallSettings(uninstallSettings = new UninstallSettings());
+                    if (noSettings)
+                        SetUninstallSettings(uninstallSettings = new UninstallSettings());
                 }
             }
             return result;

@@ -32,8 +32,40 @@ public sealed class NetworkService: IDisposable, INetworkService
 
 	private readonly JsonSerializerSettings settings = new()
 	{
-		TypeNameHandling = TypeNameHandling.All
+		TypeNameHandling = TypeNameHandling.All,
+		SerializationBinder = new RequestTypeBinder()
 	};
+
+	private sealed class RequestTypeBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
+	{
+		public override Type BindToType(string? assemblyName, string typeName)
+		{
+			var type = base.BindToType(assemblyName, typeName);
+
+			if(!IsAllowed(type))
+				throw new JsonSerializationException($"Type {typeName} is not allowed");
+
+			return type;
+		}
+
+		private static bool IsAllowed(Type type)
+		{
+			if(type.IsArray)
+				return IsAllowed(type.GetElementType()!);
+
+			if(type.IsGenericType)
+			{
+				var definition = type.GetGenericTypeDefinition();
+
+				if(definition != typeof(Nullable<>) && definition.Namespace != "System.Collections.Generic" && !(definition.Namespace?.StartsWith("CYRORIO.") ?? false))
+					return false;
+
+				return type.GetGenericArguments().All(IsAllowed);
+			}
+
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid) || (type.Namespace?.StartsWith("CYRORIO.") ?? false);
+		}
+	}
 
 	private CancellationTokenSource cancelDelayUpdateToken = new();
 

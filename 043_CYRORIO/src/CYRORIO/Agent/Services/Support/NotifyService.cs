@@ -57,7 +57,7 @@ public sealed class NotifyService : INotifyService, IDisposable
         if (_udpClient is null)
         {
             _udpClient = new UdpClient();
-            _udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+            _udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         }
 
         try

@@ -191,9 +191,9 @@ namespace CYRORIO.Plugin.Base.Models
 
         private static TAttribute GetAttribute<TAttribute>(IPluginTask task) where TAttribute : Attribute
         {
-            // The key is built from the class name and attribute name, e.g.
-            // "MyTask_ScheduleTaskAttribute", so all instances of one class share one entry.
-            string key = task.GetType().Name + "_" + typeof(TAttribute).Name;
+            // The key is built from the assembly-qualified class name and attribute name, so all
+            // instances of one class share one entry.
+            string key = task.GetType().AssemblyQualifiedName + "_" + typeof(TAttribute).Name;
 
             lock (attributeCache) // If we have already initiated the parameters - we use the recorded data.
             {

@@ -268,8 +268,8 @@ public abstract class TaskExecutorBase
     /// <returns>Task</returns>
     public async Task Stop()
     {
-        // Check if task is running
-        while (State == PluginTaskExecutorState.Running)
+        // Wait for a stop already in progress
+        while (State == PluginTaskExecutorState.Stopping)
         {
             await System.Threading.Tasks.Task.Delay(1000);
         }

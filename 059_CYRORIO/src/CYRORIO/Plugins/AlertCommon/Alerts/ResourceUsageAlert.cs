@@ -157,7 +157,7 @@ public abstract class ResourceUsageAlert : global::AlertCommon.Alert<double>
 
 		// If the last recorded total is under the main threshold, the alert was caused by a
 		// selected process, so the other title form is used.
-		string title = IsHighUsage(detailData.UsagePercent, detailData.Threshold.MaxUsagePercent)
+		string title = IsHighUsage(_lastAlertValue, Threshold)
 			? $"{_alertConfig.ResourceTitle}{Title.P_203}{_alertConfig.AlertPercent}{Title.P_204}"
 			: $"{Title.P_205}{_alertConfig.ResourceTitle}{Title.P_206}";
 		title += $"{Title.P_207}{_alertConfig.Duration.TotalMinutes}{Title.P_208}";
@@ -192,7 +192,7 @@ public abstract class ResourceUsageAlert : global::AlertCommon.Alert<double>
 
 				if (current == null)
 				{
-					processesRuntimeInfos.Add(process);
+					processesRuntimeInfos.Add(Deserialize<ProcessRuntimeInfoEx>(Serialize(process)));
 				}
 				else
 				{

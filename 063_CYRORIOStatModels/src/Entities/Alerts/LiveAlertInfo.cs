@@ -47,7 +47,7 @@ namespace CYRORIO.Stat.Models.Entities.Alerts
 
             // A non-live source has no end time, so the alert is treated as already ended at its
             // start time and never counts as active, because a null EndUtcTime means active.
-            if (alert is LiveAlertBase local)
+            if (alert is ILiveAlertBase local)
             {
                 EndUtcTime = local.EndUtcTime;
             }

@@ -57,10 +57,10 @@ namespace CYRORIO.Stat.Models.Entities
         public DateTime LastModified { get => lastModified; set => lastModified = value; }
 
         /// <summary>
-        /// Mapped as integer although the field is uint; sizes above int.MaxValue, 2147483647, fall
-        /// outside that range.
+        /// Mapped as long because the field is uint; sizes above int.MaxValue, 2147483647, would fall
+        /// outside an integer mapping's range.
         /// </summary>
-        [Number(NumberType.Integer, Name = "LogFileSize")]
+        [Number(NumberType.Long, Name = "LogFileSize")]
         public uint LogFileSize { get => logFileSize; set => logFileSize = value; }
 
         [PropertyName("Name"), Keyword(Normalizer = "lowercase")]

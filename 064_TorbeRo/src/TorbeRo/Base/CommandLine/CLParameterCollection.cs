@@ -253,13 +253,14 @@ namespace TorbeRo.Base.CommandLine
                 if (isWithUnexpected == false && found == false)
                 {
                     //надо ли поправить неожиданное разделение параметров с пробелами
-                    if (!string.IsNullOrEmpty(cmd))
+                    if (!string.IsNullOrEmpty(cmd) && cmd == foundCommand!.Value)
                     {
                         string param = args[i];
                         ulong result = 0;
                         if (DataSizes.TryParse(new[] { param, cmd }, true, ref result) == false)
                         {
                             foundCommand!.Value = new StringBuilder(cmd).Append(' ').Append(param).ToString();
+                            foundCommand.Values[foundCommand.Values.Count - 1] = foundCommand.Value;
                             // cmd takes the joined text, so further stray tokens keep being
                             // appended.
                             cmd = foundCommand.Value;

@@ -61,7 +61,7 @@ namespace TorbeRo.Shared.WPF
             {
                 AddValidationResult("SendLogsToEmailText", Resources.strLogDescriptionNoSelected_Text);
             }
-            return res;
+            return _validationResults.Count == 0;
         }
 
         private static bool CheckUserEmails(string emailsStr, out string errorText)

@@ -25,6 +25,11 @@ public class IPEndPointConverter : JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         JObject jo = JObject.Load(reader);
 
         IPAddress address = jo[SearchPattern.IPAddress]?.ToObject<IPAddress>(serializer);

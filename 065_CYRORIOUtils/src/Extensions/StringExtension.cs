@@ -144,7 +144,7 @@ namespace CYRORIO.Utils.Extensions
             if (values.Length == 0)
                 return @string;
             //  为了发生式编程流畅性,让把两个字符串相加写在一个 Lambda 中,为此声明了 a 和 b 两个临时变量.
-            return values.Aggregate(@string, (a, b) => a.TrimEnd(demiliter) + @"/" + b.TrimStart(demiliter));
+            return values.Aggregate(@string, (a, b) => a.TrimEnd(demiliter) + demiliter + b.TrimStart(demiliter));
         }
         #endregion
     }

@@ -152,13 +152,14 @@ public static class ZipHelper
     /// <param name="fileEntry">File entry to add</param>
     private static void AddFiles(ZipArchive archive, FileZipEntry fileEntry)
     {
-        string path = fileEntry.Path;
+        string[] pathSplit = fileEntry.Path.Split(';');
+        string path = pathSplit.Length > 1 ? pathSplit[1] : pathSplit[0];
         string filePattern = SearchPattern.NotPresent;
       
         if (path.Contains('*'))
         {
-            path = Path.GetDirectoryName(fileEntry.Path);
-            filePattern = Path.GetFileName(fileEntry.Path);
+            filePattern = Path.GetFileName(path);
+            path = Path.GetDirectoryName(path);
         }
 
         if (path == null)
@@ -202,7 +203,7 @@ public static class ZipHelper
 
             // Reads the file before creating the entry, so a file that cannot be opened leaves no
             // empty entry.
-            Stream entryStream = archive.CreateEntry(name).Open();
+            using Stream entryStream = archive.CreateEntry(name).Open();
 
             source.CopyTo(entryStream);
             entryStream.Dispose();

@@ -47,11 +47,11 @@ namespace CYRORIO.Utils.Schedule
             }
 
             // The upper limits apply per unit: 24 for hours and 60 for minutes and seconds.
-            if (TimeInterval > 24 && TimeUnit == ScheduleTimeUnit.Hours)
+            if (TimeInterval >= 24 && TimeUnit == ScheduleTimeUnit.Hours)
             {
                 if (throwException)
                 {
-                    throw new Exception("TimeInterval must be less than or equal to 24");
+                    throw new Exception("TimeInterval must be less than 24");
                 }
                 else
                 {
@@ -59,11 +59,11 @@ namespace CYRORIO.Utils.Schedule
                 }
             }
 
-            if (TimeInterval > 60 && TimeUnit == ScheduleTimeUnit.Minutes)
+            if (TimeInterval >= 60 && TimeUnit == ScheduleTimeUnit.Minutes)
             {
                 if (throwException)
                 {
-                    throw new Exception("TimeInterval must be less than or equal to 60");
+                    throw new Exception("TimeInterval must be less than 60");
                 }
                 else
                 {
@@ -71,11 +71,11 @@ namespace CYRORIO.Utils.Schedule
                 }
             }
 
-            if (TimeInterval > 60 && TimeUnit == ScheduleTimeUnit.Seconds)
+            if (TimeInterval >= 60 && TimeUnit == ScheduleTimeUnit.Seconds)
             {
                 if (throwException)
                 {
-                    throw new Exception("TimeInterval must be less than or equal to 60");
+                    throw new Exception("TimeInterval must be less than 60");
                 }
                 else
                 {
@@ -207,7 +207,7 @@ namespace CYRORIO.Utils.Schedule
                 }
                 // TimeUnit is written by its enum name, for example "every 5 Minutes", and
                 // FixCapitalized then lowercases it.
-                description += string.Format(", every {0} {1}, daily", TimeInterval, TimeUnit);
+                description += string.Format(", every {0} {1}, {2}", TimeInterval, TimeUnit, DayInterval == 1 ? "daily" : string.Format("every {0} days", DayInterval));
 
                 if (MisfireHandling == CYRORIO.Utils.Schedule.Enums.ScheduleMisfireHandling.IgnoreMisfires)
                 {

@@ -108,5 +108,6 @@ public class ScheduleTests
         Assert.False(noDays.IsValid());
         Assert.Throws<Exception>(() => noDays.IsValid(true));
         Assert.False(new ScheduleDailyEveryTimeData { DayInterval = 1, TimeInterval = 61, TimeUnit = ScheduleTimeUnit.Minutes }.IsValid());
+        Assert.False(new ScheduleDailyEveryTimeData { DayInterval = 1, TimeInterval = 24, TimeUnit = ScheduleTimeUnit.Hours }.IsValid());
     }
 }

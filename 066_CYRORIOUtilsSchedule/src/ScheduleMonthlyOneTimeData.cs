@@ -89,11 +89,16 @@ namespace CYRORIO.Utils.Schedule
 
             var start = DateStart;
 
-            // A start date before Day moves forward to Day in the same month.
+            // A start date before Day moves forward to Day in the same month, or in the next month that has Day.
             if (start.Day < Day)
             {
-                // For a month shorter than Day, the DateTime constructor throws.
-                start = new DateTime(start.Year, start.Month, Day);
+                // A month shorter than Day is skipped, as the cron expression never fires in it.
+                var month = new DateTime(start.Year, start.Month, 1);
+                while (DateTime.DaysInMonth(month.Year, month.Month) < Day)
+                {
+                    month = month.AddMonths(1);
+                }
+                start = new DateTime(month.Year, month.Month, Day);
             }
 
             // A start date past Day moves to Day of the next month. For example, a start of 20 May

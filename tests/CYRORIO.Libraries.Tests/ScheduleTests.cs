@@ -99,6 +99,8 @@ public class ScheduleTests
         var second = new ScheduleMonthlyOneTimeData { DateStart = start, TimeStart = TimeSpan.FromHours(23), Day = 15 };
         Assert.Equal(new DateTime(2026, 3, 15, 23, 0, 0), second.GetDateTimeStart());
         Assert.Contains("on day 15 of the month, monthly", second.GetDescription());
+        var lastDay = new ScheduleMonthlyOneTimeData { DateStart = new DateTime(2026, 4, 2), TimeStart = TimeSpan.FromHours(1), Day = 31 };
+        Assert.Equal(new DateTime(2026, 5, 31, 1, 0, 0), lastDay.GetDateTimeStart());
     }
 
     [Fact]

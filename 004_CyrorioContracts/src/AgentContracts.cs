@@ -43,3 +43,12 @@ public sealed record AgentCommandEnvelope(
     string IdempotencyKey,
     string PayloadHash,
     JsonElement Payload);
+
+public sealed record AgentCommandResult(
+    Guid CommandId,
+    Guid DeviceId,
+    JobState State,
+    DateTimeOffset OccurredAt,
+    int ExitCode,
+    string? Output,
+    string? Error);

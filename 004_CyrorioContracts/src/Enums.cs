@@ -60,12 +60,3 @@ public enum AlertSeverity
     Warning,
     Critical
 }
-
-public sealed record AgentCommandResult(
-    Guid CommandId,
-    Guid DeviceId,
-    JobState State,
-    DateTimeOffset OccurredAt,
-    int ExitCode,
-    string? Output,
-    string? Error);

@@ -48,6 +48,6 @@ namespace CYRORIO.macOS.Plugin.Printer
 
         private readonly PluginData _pluginData = new (new Guid(TextCache.GetSecondText()), TextCache.GetFirstText(), 
             CYRORIO.DataProvider.VersionHelper.GetAssemblyFileVersionOfType<PluginTaskGetPrinterInfo>(), TextCache.GetThirdText(), 3000);
-        private static PluginTaskContextWrapper _context = new ((IPluginTaskContext)new PluginTaskContext<PluginTaskGetPrinterInfo>());
+        private static PluginTaskContextWrapper _context = new (new PluginTaskContext<PluginTaskGetPrinterInfo>());
     }
 }

@@ -25,7 +25,7 @@ public class PluginTaskGetEventLogInfo : CYRORIO.DataProvider.PluginTaskCommon
     /// Default context, so Load works even if SetContext is never called.
     /// </summary>
     private static PluginTaskContextWrapper? _context = new(
-        (IPluginTaskContext)new PluginTaskContext<PluginTaskGetEventLogInfo>());
+        new PluginTaskContext<PluginTaskGetEventLogInfo>());
 
 
     private static Plugins.Shared.EventLogNS.EventLog? _dataProvider;

@@ -565,7 +565,7 @@ namespace CYRORIO.Plugins.Shared.Host
                 {
                     // The whole snapshot, as filled in so far, is saved for the next idle call to
                     // read back. Fields set after this step are not stored.
-                    File.WriteAllText(CommonPaths.HostBufferFile, this.Serialize((object)hostInfo));
+                    File.WriteAllText(CommonPaths.HostBufferFile, this.Serialize(hostInfo));
                 }
                 catch (Exception ex)
                 {

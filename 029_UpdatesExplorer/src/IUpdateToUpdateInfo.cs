@@ -48,15 +48,15 @@ namespace UpdatesExplorer
                 }
                 // A first KB article ID that already contains "kb" is kept as is; otherwise "KB"
                 // is prefixed, so "5005565" becomes "KB5005565".
-                if( ((update.KBArticleIDs != null) && ((IStringCollection)update.KBArticleIDs).Count > 0))
+                if( ((update.KBArticleIDs != null) && update.KBArticleIDs.Count > 0))
                 {
-                    if(((IStringCollection)update.KBArticleIDs)[0].Trim().ToLower().Contains("kb"))
+                    if(update.KBArticleIDs[0].Trim().ToLower().Contains("kb"))
                     {
-                        newUpdate.KB = ((IStringCollection)update.KBArticleIDs)[0] ?? "";
+                        newUpdate.KB = update.KBArticleIDs[0] ?? "";
                     }
                     else
                     {
-                        newUpdate.KB = "KB"  + ((IStringCollection)update.KBArticleIDs)[0];
+                        newUpdate.KB = "KB"  + update.KBArticleIDs[0];
                     }
                 }
                 newUpdate.Title = update.Title;

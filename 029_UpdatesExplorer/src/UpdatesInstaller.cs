@@ -23,7 +23,7 @@ namespace UpdatesExplorer
                 {
                     CurrentUpdateIndex = e.Progress.CurrentUpdateIndex + 1,
                     UpdatesCount = installationJob.Updates.Count,
-                    CurrentUpdatePercentComplete = (decimal)e.Progress.CurrentUpdatePercentComplete
+                    CurrentUpdatePercentComplete = e.Progress.CurrentUpdatePercentComplete
                 };
                 OnNewResult(UpdateStatus);
             }
@@ -96,7 +96,7 @@ namespace UpdatesExplorer
             UpdateStatus.ClearInstallationStatus();
             SelectedUpdates = selectedUpdates;
             UpdateSession = new UpdateSessionClass();
-            UpdateInstaller = UpdateSession.CreateUpdateInstaller() as IUpdateInstaller;
+            UpdateInstaller = UpdateSession.CreateUpdateInstaller();
             
             UpdateInstaller.Updates = SelectedUpdates;
             InstallationJob = (IInstallationJob)UpdateInstaller.BeginInstall(new InstallationProgressChangedCallback(), new InstallationCompletedCallback(), new InstallationStartedCallback());

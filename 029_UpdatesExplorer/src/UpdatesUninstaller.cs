@@ -18,7 +18,7 @@ namespace UpdatesExplorer
                 {
                     CurrentUpdateIndex = e.Progress.CurrentUpdateIndex + 1,
                     UpdatesCount = installationJob.Updates.Count,
-                    CurrentUpdatePercentComplete = (decimal)e.Progress.CurrentUpdatePercentComplete
+                    CurrentUpdatePercentComplete = e.Progress.CurrentUpdatePercentComplete
                 };
                 OnNewResult(UpdateStatus);
             }
@@ -90,7 +90,7 @@ namespace UpdatesExplorer
         {
             SelectedUpdates = selectedUpdates;
             UpdateSession = new UpdateSessionClass();
-            UpdateInstaller = UpdateSession.CreateUpdateInstaller() as IUpdateInstaller;
+            UpdateInstaller = UpdateSession.CreateUpdateInstaller();
             UpdateInstaller.Updates = SelectedUpdates;
             IInstallationResult instResult = UpdateInstaller.Uninstall();
             OperationResultCode result = instResult.ResultCode;
@@ -106,7 +106,7 @@ namespace UpdatesExplorer
             UpdateStatus.ClearUnInstallationStatus();
             SelectedUpdates = selectedUpdates;
             UpdateSession = new UpdateSessionClass();
-            UpdateInstaller = UpdateSession.CreateUpdateInstaller() as IUpdateInstaller;
+            UpdateInstaller = UpdateSession.CreateUpdateInstaller();
             UpdateInstaller.Updates = SelectedUpdates;
             InstallationJob = (IInstallationJob)UpdateInstaller.BeginUninstall(new UninstallationProgressChangedCallback(), new UninstallationCompletedCallback(), new UninstallationStartedCallback());
         }

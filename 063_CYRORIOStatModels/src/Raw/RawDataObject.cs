@@ -27,7 +27,7 @@ namespace CYRORIO.Stat.Models.Raw
       string str = base.ToString();
       // StatData is JSON-encoded here, so a null payload prints as "null".
       if (includeStatData)
-        str = str + "\r\nData: " + JsonConvert.SerializeObject((object)this.StatData);
+        str = str + "\r\nData: " + JsonConvert.SerializeObject(this.StatData);
       return str.Trim();
     }
 

@@ -40,7 +40,7 @@ public static class CommandRegenerateClientHID
                 {
                     // Read back from the UtcNow.Ticks saved below; those values carry no kind
                     // bits, so they decode as ticks.
-                    var regenAt = DateTime.FromBinary((long)ts);
+                    var regenAt = DateTime.FromBinary(ts);
                     elapsed = DateTime.UtcNow - regenAt;
                 }
                 catch (Exception ex)

@@ -91,7 +91,7 @@ namespace CYRORIO.TrayApp.ViewModel
 				// Only the topmost panel stays enabled, so the previous top is disabled.
 				if (m_collection.Count > 0)
 				{
-					((ModalControl)WpfHelper.FindParent<ModalControl>(m_collection[^1].UserControl)).IsEnabled =
+					WpfHelper.FindParent<ModalControl>(m_collection[^1].UserControl).IsEnabled =
 						false;
 				}
 				((DialogWindowVM)controlItem.UserControl.DataContext).Closed += (sender, args) =>
@@ -102,7 +102,7 @@ namespace CYRORIO.TrayApp.ViewModel
 					Count = Collection.Count;
 					if (m_collection.Count > 0)
 					{
-						((ModalControl)WpfHelper.FindParent<ModalControl>(m_collection[^1].UserControl)).IsEnabled =
+						WpfHelper.FindParent<ModalControl>(m_collection[^1].UserControl).IsEnabled =
 							true;
 					}
 					else

@@ -84,7 +84,7 @@ namespace CYRORIO.Plugins.AlertCommon.DataProviders.Summary
                     PostAction.Processing(this, SettingsAlerts.PostActions, alerts);
                     // An alert is important if it is new or has just ended. The cast assumes every
                     // collected alert is a LiveAlertInfo and throws otherwise.
-                    importantAlertsExist = alerts.Any(a => a.IsNewAlert || ((LiveAlertInfo)a).EndUtcTime is not null);
+                    importantAlertsExist = alerts.Any(a => a.IsNewAlert || a.EndUtcTime is not null);
                     if (importantAlertsExist)
                     {
                         // Clearing the new flag after reporting keeps the same alert from counting

@@ -129,8 +129,8 @@ namespace CYRORIO.Plugin.Commands.Model
             if (string.IsNullOrEmpty(inStr)) return string.Empty;
 
             var outStr = string.Empty;
-            bool s1 = false;
-            bool s2 = false;
+            bool inSingleQuotes = false;
+            bool inDoubleQuotes = false;
             for (int i = 0; i < inStr.Length; i++)
             {
                 if (inStr[i] == '\'')
@@ -138,15 +138,15 @@ namespace CYRORIO.Plugin.Commands.Model
                     // The quote kinds are tracked separately, so one kind inside the other (like
                     // ") is counted as a delimiter too; an unclosed quote masks the rest of the
                     // string.
-                    if (s1) s1 = false; else s1 = true;
+                    if (inSingleQuotes) inSingleQuotes = false; else inSingleQuotes = true;
                     outStr += inStr[i].ToString();
                 }
                 else if (inStr[i] == '"')
                 {
-                    if (s2) s2 = false; else s2 = true;
+                    if (inDoubleQuotes) inDoubleQuotes = false; else inDoubleQuotes = true;
                     outStr += inStr[i].ToString();
                 }
-                else if (s1 | s2)
+                else if (inSingleQuotes | inDoubleQuotes)
                 {
                     outStr += "*";
                 }

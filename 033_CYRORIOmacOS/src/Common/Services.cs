@@ -104,8 +104,8 @@ namespace CYRORIO.macOS.Common
         public string Stop(string serviceName)
         {
             var pe = new CYRORIO.macOS.Common.ProcessExecutor(this);
-            var start = pe.Start("launchctl", "stop "+QuoteArgument(serviceName));
-            return start;
+            var stop = pe.Start("launchctl", "stop "+QuoteArgument(serviceName));
+            return stop;
         }
 
         /// <summary>

@@ -206,7 +206,6 @@ public static class ZipHelper
             using Stream entryStream = archive.CreateEntry(name).Open();
 
             source.CopyTo(entryStream);
-            entryStream.Dispose();
         }
         catch { }
     }

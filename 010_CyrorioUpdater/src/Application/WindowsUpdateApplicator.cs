@@ -81,7 +81,9 @@ public sealed class WindowsUpdateApplicator : IUpdateApplicator
             await VerifyHealthAsync(
                 services, broker, agent, cancellationToken).ConfigureAwait(false);
             // The backup is deleted only after the health check passes. Until then its presence
-            // lets the next run recover.
+            // lets the next run recover. From here a failure keeps the healthy swap: a partly
+            // deleted backup is left for the next run's roll forward, not moved back into place.
+            stopped = backupCreated = false;
             DeleteContainedDirectory(rollbackDirectory, Path.Combine(installRoot, ".updates"));
         }
         catch (Exception applyException) when (backupCreated)
@@ -99,8 +101,8 @@ public sealed class WindowsUpdateApplicator : IUpdateApplicator
         }
         catch
         {
-            // Reached only when no backup exists, so the folders are untouched and restarting is
-            // enough.
+            // Reached when no backup exists, so the folders are untouched and restarting is
+            // enough, or when deleting the backup failed after the services came back healthy.
             if (stopped)
                 await RestoreActiveServicesBestEffortAsync(
                     services, broker, agent).ConfigureAwait(false);

@@ -198,8 +198,17 @@ public static class NetworkAssistant
             // Nothing is left to request, so the SNMP round trip is skipped.
             if (deviceOids.Length == 0) continue;
 
-            // Getting variables from connected devices...
-            var vars = SnmpGet(device.Endpoint, device.ActualDiscoveryOptions.SnmpAuthData, deviceOids, timeoutMs);
+            // Getting variables from connected devices... A device that does not answer in time
+            // or rejects the get keeps what the discovery or scan found.
+            SnmpVariable[] vars = null;
+            try
+            {
+                vars = SnmpGet(device.Endpoint, device.ActualDiscoveryOptions.SnmpAuthData, deviceOids, timeoutMs);
+            }
+            catch
+            {
+
+            }
 
             // Filtering out unsupported OIDs...
             if (vars is not null && vars.Length > 0)
@@ -423,7 +432,7 @@ public static class NetworkAssistant
         // to .20 gives 11.
         var rangeCount = endAddress.AddressToInt() - startAddress.AddressToInt() + 1;
 
-        var result = Parallel.ForEach(
+        var result = await Task.Run(() => Parallel.ForEach(
                 Enumerable.Range(0, (int)rangeCount),
                 new ParallelOptions()
                 {
@@ -448,10 +457,10 @@ public static class NetworkAssistant
                     {
 
                     }
-                });
+                }));
 
-        // Parallel.ForEach blocks until the loop ends, so this wait normally sees it already
-        // completed. Cancellation throws out of ForEach before this point.
+        // The loop runs on the thread pool, so the caller's thread is not held for the scan, and
+        // it has ended when awaited. Cancellation throws out of ForEach before this point.
         while (!result.IsCompleted)
         {
             await Task.Delay(100);
@@ -502,7 +511,7 @@ public static class NetworkAssistant
         var startAddressInt = startAddress.AddressToInt();
         var rangeCount = endAddress.AddressToInt() - startAddress.AddressToInt() + 1;
 
-        var result = Parallel.ForEach(
+        var result = await Task.Run(() => Parallel.ForEach(
                 Enumerable.Range(0, (int)rangeCount),
                 new ParallelOptions()
                 {
@@ -527,7 +536,7 @@ public static class NetworkAssistant
                     {
 
                     }
-                });
+                }));
 
         while (!result.IsCompleted)
         {
@@ -614,7 +623,7 @@ public static class NetworkAssistant
         long startAddressInt = startAddress.AddressToInt();
         long rangeCount = endAddress.AddressToInt() - startAddress.AddressToInt() + 1;
 
-        var result = Parallel.ForEach(
+        var result = await Task.Run(() => Parallel.ForEach(
                 Enumerable.Range(0, (int)rangeCount),
                 new ParallelOptions()
                 {
@@ -642,7 +651,7 @@ public static class NetworkAssistant
                     {
 
                     }
-                });
+                }));
 
         while (!result.IsCompleted)
         {
@@ -798,7 +807,7 @@ public static class NetworkAssistant
         long startAddressInt = discoveryOptions.StartAddress.AddressToInt();
         long rangeCount = discoveryOptions.EndAddress.AddressToInt() - discoveryOptions.StartAddress.AddressToInt() + 1;
 
-        var result = Parallel.ForEach(
+        var result = await Task.Run(() => Parallel.ForEach(
                 Enumerable.Range(0, (int)rangeCount),
                 new ParallelOptions()
                 {
@@ -837,7 +846,7 @@ public static class NetworkAssistant
 
                     }
 
-                });
+                }));
 
         while (!result.IsCompleted)
         {

@@ -60,6 +60,20 @@ public class NetworkAssistantTests
     }
 
     [Fact]
+    public async Task A_silent_device_neither_holds_the_caller_nor_stops_the_others()
+    {
+        using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var silentPort = ((IPEndPoint)silent.Client.LocalEndPoint!).Port;
+        var scan = NetworkAssistant.SnmpScanDevicesAsync(new[] { new SnmpScanOptions { StartAddress = "127.0.0.1", EndAddress = "127.0.0.1", Port = silentPort, SnmpAuthData = Auth() } }, timeoutMs: 1000);
+        var device = new SnmpDevice { Endpoint = Endpoint, DiscoveryOptions = new[] { Range() } };
+
+        Assert.False(scan.IsCompleted);
+        Assert.Empty(await scan);
+        NetworkAssistant.SnmpExpandDevices(new[] { device, new SnmpDevice { Endpoint = $"127.0.0.1:{silentPort}", DiscoveryOptions = new[] { Range() } } }, new[] { Oids.SysName }, 500);
+        Assert.Equal(Dns.GetHostName(), device.Name);
+    }
+
+    [Fact]
     public async Task SnmpDiscoveryDevicesAsync_finds_the_agent()
     {
         var options = new SnmpDiscoveryOptions { BroadcastEndpoint = Endpoint, SnmpAuthData = Auth() };

@@ -80,9 +80,9 @@ namespace TorbeRo.Shared.DynamicProxies
 
                 if (NewValues.ContainsKey(propertyName))
                 {
+                    // The same value again is already staged and stays so.
                     if (Equals(NewValues[propertyName], value))
                     {
-                        NewValues.Remove(propertyName);
                         return;
                     }
                     NewValues[propertyName] = value;

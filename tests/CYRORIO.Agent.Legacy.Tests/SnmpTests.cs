@@ -72,4 +72,13 @@ public class SnmpTests(GroupTaskAgent agent)
             "1.3.6.1.2.1.1.5.0", [new SnmpVariable { Id = "1.3.6.1.2.1.1.5.0", Data = data }]);
         Assert.Equal(alert, alerts.Any());
     }
+
+    [Fact]
+    public void NumberComparisonPassesOverVariablesHoldingText()
+    {
+        var detectData = JObject.FromObject(new { Expressions = new[] { new { Expression = "greaterthan", Value = "5" } } });
+        var alerts = new SnmpExpressionDetector().Detect(detectData, "n", "t", new SnmpDeviceAuthData { Endpoint = "e" }, "title", null, new SnmpStateData { Online = true },
+            "1.3.6.1.2.1.1.1.0,1.3.6.1.2.1.1.7.0", [new SnmpVariable { Id = "1.3.6.1.2.1.1.1.0", Data = "Linux vm" }, new SnmpVariable { Id = "1.3.6.1.2.1.1.7.0", Data = "72" }]);
+        Assert.Single(alerts);
+    }
 }

@@ -115,6 +115,8 @@ namespace CYRORIO.Agent.Detectors.Snmp
         /// </summary>
         private static bool CheckExpressionValue(SnmpVariable variable, ExpressionDetectData.ExpressionDetectDataItem v)
         {
+            // Hold the variable's parsed text for the numeric, double and time comparisons.
+            long number; double real; TimeSpan time;
             // ToLower uses the current culture, which can change how some names match.
             switch (v.Expression.ToLower())
             {
@@ -124,27 +126,26 @@ namespace CYRORIO.Agent.Detectors.Snmp
                 case "equals": return !string.IsNullOrEmpty(variable.Data) && variable.Data.EqualsIgnoreCase(v.Value);
                 case "startswith": return !string.IsNullOrEmpty(variable.Data) && variable.Data.StartsWithIgnoreCase(v.Value);
                 case "endswith": return !string.IsNullOrEmpty(variable.Data) && variable.Data.EndsWithIgnoreCase(v.Value);
-                // long.Parse throws on non-integer text in either operand, and the exception
-                // leaves Detect.
-                case "greaterthan": return !string.IsNullOrEmpty(variable.Data) && long.Parse(variable.Data) > long.Parse(v.Value);
-                case "greaterorequal": return !string.IsNullOrEmpty(variable.Data) && long.Parse(variable.Data) >= long.Parse(v.Value);
-                case "equalnumber": return !string.IsNullOrEmpty(variable.Data) && long.Parse(variable.Data) == long.Parse(v.Value);
-                case "lessthan": return !string.IsNullOrEmpty(variable.Data) && long.Parse(variable.Data) < long.Parse(v.Value);
-                case "lessorequal": return !string.IsNullOrEmpty(variable.Data) && long.Parse(variable.Data) <= long.Parse(v.Value);
+                // A variable whose text does not parse, such as a description, does not match;
+                // Value that does not parse throws, and the exception leaves Detect.
+                case "greaterthan": return !string.IsNullOrEmpty(variable.Data) && long.TryParse(variable.Data, out number) && number > long.Parse(v.Value);
+                case "greaterorequal": return !string.IsNullOrEmpty(variable.Data) && long.TryParse(variable.Data, out number) && number >= long.Parse(v.Value);
+                case "equalnumber": return !string.IsNullOrEmpty(variable.Data) && long.TryParse(variable.Data, out number) && number == long.Parse(v.Value);
+                case "lessthan": return !string.IsNullOrEmpty(variable.Data) && long.TryParse(variable.Data, out number) && number < long.Parse(v.Value);
+                case "lessorequal": return !string.IsNullOrEmpty(variable.Data) && long.TryParse(variable.Data, out number) && number <= long.Parse(v.Value);
                 // double.Parse uses the current culture, so a decimal comma or point in Data or
                 // Value parses differently by locale.
-                case "greaterdouble": return !string.IsNullOrEmpty(variable.Data) && double.Parse(variable.Data) > double.Parse(v.Value);
-                case "greatereqdouble": return !string.IsNullOrEmpty(variable.Data) && double.Parse(variable.Data) >= double.Parse(v.Value);
-                case "equaldouble": return !string.IsNullOrEmpty(variable.Data) && double.Parse(variable.Data) == double.Parse(v.Value);
-                case "lessdouble": return !string.IsNullOrEmpty(variable.Data) && double.Parse(variable.Data) < double.Parse(v.Value);
-                case "lesseqdouble": return !string.IsNullOrEmpty(variable.Data) && double.Parse(variable.Data) <= double.Parse(v.Value);
-                // These compare TimeSpan text such as "1.02:03:04" (1 day 2 h 3 min 4 s);
-                // unparsable text throws.
-                case "greaterdate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.Parse(variable.Data) > TimeSpan.Parse(v.Value);
-                case "greaterdateeq": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.Parse(variable.Data) >= TimeSpan.Parse(v.Value);
-                case "equaldate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.Parse(variable.Data) == TimeSpan.Parse(v.Value);
-                case "lessdate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.Parse(variable.Data) < TimeSpan.Parse(v.Value);
-                case "lessdateeq": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.Parse(variable.Data) <= TimeSpan.Parse(v.Value);
+                case "greaterdouble": return !string.IsNullOrEmpty(variable.Data) && double.TryParse(variable.Data, out real) && real > double.Parse(v.Value);
+                case "greatereqdouble": return !string.IsNullOrEmpty(variable.Data) && double.TryParse(variable.Data, out real) && real >= double.Parse(v.Value);
+                case "equaldouble": return !string.IsNullOrEmpty(variable.Data) && double.TryParse(variable.Data, out real) && real == double.Parse(v.Value);
+                case "lessdouble": return !string.IsNullOrEmpty(variable.Data) && double.TryParse(variable.Data, out real) && real < double.Parse(v.Value);
+                case "lesseqdouble": return !string.IsNullOrEmpty(variable.Data) && double.TryParse(variable.Data, out real) && real <= double.Parse(v.Value);
+                // These compare TimeSpan text such as "1.02:03:04" (1 day 2 h 3 min 4 s).
+                case "greaterdate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.TryParse(variable.Data, out time) && time > TimeSpan.Parse(v.Value);
+                case "greaterdateeq": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.TryParse(variable.Data, out time) && time >= TimeSpan.Parse(v.Value);
+                case "equaldate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.TryParse(variable.Data, out time) && time == TimeSpan.Parse(v.Value);
+                case "lessdate": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.TryParse(variable.Data, out time) && time < TimeSpan.Parse(v.Value);
+                case "lessdateeq": return !string.IsNullOrEmpty(variable.Data) && TimeSpan.TryParse(variable.Data, out time) && time <= TimeSpan.Parse(v.Value);
             }
             return false;
         }

@@ -31,6 +31,10 @@ public class UtilsTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(new[] { "Retry [http://127.0.0.1/stat][HTTP status code: BadGateway][0retry_seconds]", "Retry [http://127.0.0.1/stat][HTTP status code: BadGateway][0retry_seconds]" }, retries);
         Assert.Null(HttpRetryableRequest.RetryStrategyFromHttpResponse(HttpStatusCode.NotFound, null, out _));
+
+        // the client's own timeout is retried too
+        handler = new Handler(_ => handler.Calls < 2 ? throw new TaskCanceledException("timeout", new TimeoutException()) : new HttpResponseMessage(HttpStatusCode.OK));
+        Assert.Equal(HttpStatusCode.OK, (await new HttpRetryableRequest(handler, () => new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/stat"), new RetryStrategy(5, TimeSpan.Zero, 10, true)).ExecuteAsync(CancellationToken.None)).StatusCode);
     }
 
     [Fact]

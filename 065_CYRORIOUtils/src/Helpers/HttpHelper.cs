@@ -388,6 +388,11 @@ public static class HttpHelper
         {
             webException = exception;
         }
+        else if (ex is TaskCanceledException { InnerException: TimeoutException })
+        {
+            // HttpClient reports its own request timeout as a cancellation around a TimeoutException.
+            webException = new WebException(ex.Message, ex, WebExceptionStatus.Timeout, null);
+        }
         else if (ex is AggregateException)
         {
             var agg = ex as AggregateException;

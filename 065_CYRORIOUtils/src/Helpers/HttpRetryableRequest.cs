@@ -43,8 +43,10 @@ public class HttpRetryableRequest(
                 httpResponse = await httpClient.SendAsync(request, cancellationToken);
                 retryStrategy = GetRetryStrategy(httpResponse.StatusCode, null);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
+                // Only the caller's cancellation ends the loop here; the client's own timeout goes
+                // on to be classified below.
                 throw;
             }
             catch (Exception ex)

@@ -93,12 +93,7 @@ namespace CYRORIO.Stat.Models.Entities
         [Keyword(Normalizer = "lowercase")]
         public string VolumeLabel { get; set; }    
 
-        /// <summary>
-        /// A double mapped as a lowercase keyword is indexed as text, so range queries and numeric
-        /// sorting on it behave as string comparisons.
-        /// </summary>
-        [PropertyName("CurrentPercent")]
-        [Keyword(Normalizer = "lowercase")]
+        [Number(NumberType.Double, Name = "CurrentPercent")]
         public double CurrentPercent { get; set; }
 
         [PropertyName("CurrentState")]

@@ -65,8 +65,8 @@ namespace CYRORIO.Stat.Models.Entities.Alerts
             base.CopyTo(alert);
 
             // Non-live targets have no end-time field, so EndUtcTime is dropped when copying to
-            // them.
-            if (alert is LiveAlertBase local)
+            // them; every live target, a LiveAlertInfo too, gets it.
+            if (alert is ILiveAlertBase local)
             {
                 local.EndUtcTime = EndUtcTime;
             }

@@ -34,9 +34,7 @@ namespace CYRORIO.macOS.Common
         public StringBuilder StdErr { get; set; } = new StringBuilder();
 
         /// <summary>
-        /// This counter is never reset, so the signature must appear this many times across the
-        /// lifetime of the object, not per Start call. Once it passes zero it only goes negative,
-        /// and the flag cannot be set again by a later run.
+        /// How many times the signature must appear in one Start call; each call counts afresh.
         /// </summary>
         public int TerminateBySignatureCounter { get; set; } = 2;
 
@@ -52,6 +50,7 @@ namespace CYRORIO.macOS.Common
                 StdOut.Clear();
                 StdErr.Clear();
                 TerminateBySignature = false;
+                var signaturesLeft = TerminateBySignatureCounter;
 
                 Process = new Process()
                 {
@@ -77,8 +76,8 @@ namespace CYRORIO.macOS.Common
                             {
                                 // The check is case-insensitive and counts lines, so two matches
                                 // on one line count once.
-                                TerminateBySignatureCounter--;
-                                if (TerminateBySignatureCounter == 0)
+                                signaturesLeft--;
+                                if (signaturesLeft == 0)
                                     TerminateBySignature = true;
                             }
                     }

@@ -89,9 +89,25 @@ namespace CYRORIO.macOS.Common.OSDataReaders
             for (int i = 0; i < chars.Length - 1; i++)
             {
                 var ch = chars[i];
+                // Text before the first brace or bracket has no item to attach to and is skipped.
+                if (CurrentItem == null && ch != BlockBegin && ch != ArrayBegin)
+                    continue;
 
                 if (DataParsing)
                 {
+                    // Spaces before the value are skipped. A bare value such as 5 or true has no
+                    // quote or bracket to count, so it ends before the next comma or closing
+                    // bracket, which is then read again as structure.
+                    if (ch == Space && DataParsingString.Length == 0)
+                        continue;
+                    if (DataParsingCount == 0 && DataParsingString.Length > 0 && (ch == NextItemSign || ch == BlockEnd || ch == ArrayEnd))
+                    {
+                        CurrentItem.Data.Append($" : {DataParsingString}");
+                        DataParsing = false;
+                        CloseItem(false);
+                        i--;
+                        continue;
+                    }
                     switch (ch)
                     {
                         case BlockBegin:
@@ -125,10 +141,9 @@ namespace CYRORIO.macOS.Common.OSDataReaders
 
                     }
                     DataParsingString.Append(ch);
-                    // The value ends when depth comes back to zero. For a bare value such as 5,
-                    // depth is already zero after the first character, so only that character is
-                    // taken.
-                    if (DataParsingCount <= 0)
+                    // A quoted or bracketed value ends when its closing quote or bracket brings the
+                    // depth back to zero.
+                    if (DataParsingCount <= 0 && (ch == BlockEnd || ch == ArrayEnd || ch == Quote))
                     {
                         CurrentItem.Data.Append($" : {DataParsingString}");
                         DataParsing = false;
